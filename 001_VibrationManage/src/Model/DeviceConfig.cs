@@ -5,6 +5,8 @@ namespace VibrationManage.Model
 {
     public class DeviceConfig : Model.Device
     {
+        //无温度值标记
+        public const double Temperature_None = -1000;
         //温湿度传感器单位
         public int TemperatureUnit { get; set; }
         //采样间隔(秒)

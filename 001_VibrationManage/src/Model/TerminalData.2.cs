@@ -13,12 +13,14 @@ namespace VibrationManage.Model
         Alarm_H,
         Alarm_L,
         MarkAlarm,
+        Error,
     }
 
     public enum DeviceType
     {
         Unknown = 0,
         TDL06,
+        TDL05,
     }
 
 
