@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using VibrationManage;
+using VibrationManage.Builder;
+using VibrationManage.Model;
+using VibrationManage.Services;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>PDF export, chart images and printing of reports read from the logger stand-in.</summary>
+    public class PdfTests : AppDataTest
+    {
+        readonly AppServer _Server = new AppServer { AppSetting = new Setting() };
+
+        public PdfTests()
+        {
+            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
+        }
+
+        /// <summary>Reads the logger as the program does and stores the report.</summary>
+        Report ReadLogger(LoggerImage image)
+        {
+            string path = Path.Combine(Root, "logger.img");
+            image.Save(path);
+            Environment.SetEnvironmentVariable("TDL_DEVICE_IMAGE", path);
+            var service = new DeviceService();
+            Assert.True(service.ConnectDevice() && service.GetDeviceInfo());
+            Assert.NotNull(service.GetDeviceConfig());
+            var report = service.GetReport();
+            AppServer._ReportDbService.Create(report);
+            return _Server.GetReport(AppServer._ReportDbService.GetLastReport(report.DeviceID).ID);
+        }
+
+        static string Run(string command, string args)
+        {
+            var psi = new ProcessStartInfo(command, args) { UseShellExecute = false, RedirectStandardOutput = true };
+            using (var p = Process.Start(psi))
+            {
+                string output = p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                return output;
+            }
+        }
+
+        static int Pages(string pdf)
+        {
+            return int.Parse(Run("pdfinfo", "\"" + pdf + "\"").Split('\n').First(l => l.StartsWith("Pages:")).Substring(6).Trim());
+        }
+
+        string Export(Report report, PdfUtil pdf)
+        {
+            string chartByTemp = new PngChartUtil(new BuilderOptions()).GeneratePngChart(_Server, report, 1);
+            string chartByV = new PngChartUtil(new BuilderOptions()).GeneratePngChart(_Server, report, 2);
+            string file = pdf.GeneratePDF(_Server, report, chartByTemp, chartByV);
+            Assert.True(File.Exists(file));
+            return file.Replace('\\', '/');
+        }
+
+        static LoggerImage Image(int count)
+        {
+            var image = new LoggerImage { ID = "TDL069876543" };
+            image.Temperatures = Enumerable.Range(0, count).Select(i => i % 50 == 7 ? 11.5 : 4.0 + i % 3).ToList();
+            image.Settings.Interval = 60;
+            image.Settings.TemperatureAlarmList[0].H_DelayTime = 0;
+            return image;
+        }
+
+        [Fact]
+        public void IntervalReport_GivesSummaryChartAndReadings()
+        {
+            var report = ReadLogger(Image(600));
+            report.Datas[3].DataTypeID = DataType.Mark;
+            var pdf = new PdfUtil(new BuilderOptions());
+            string file = Export(report, pdf);
+
+            Assert.Equal(4, pdf.GetPdf_PageSize());
+            Assert.Equal(pdf.GetPdf_PageSize(), Pages(file));
+            string text = Run("pdftotext", "-layout \"" + file + "\" -");
+            Assert.Contains("TDL069876543", text);
+            Assert.Contains("11.5", text);
+            Assert.Contains(report.TempAlarmInfo[1][0].Replace("℃", "°C"), text);
+            Assert.Contains(_Server.GetDateTime(report.Datas[599].CreateTime), text);
+            Assert.Contains(_Server.GetDateTime(report.Datas[3].CreateTime), text.Split('\f')[0]);
+        }
+
+        [Fact]
+        public void TriggerReport_PutsEventPagesBeforeTemperaturePages()
+        {
+            var image = Image(10);
+            image.Settings.AccelerationMode = AccelerationMode.Trigger;
+            image.TriggerEvents = new List<KeyValuePair<DateTime, double>> { new KeyValuePair<DateTime, double>(image.BeginTime.AddSeconds(70), 12.25) };
+            var report = ReadLogger(image);
+            var pdf = new PdfUtil(new BuilderOptions());
+            string file = Export(report, pdf);
+
+            Assert.Equal(4, Pages(file));
+            string[] pages = Run("pdftotext", "-layout \"" + file + "\" -").Split('\f');
+            Assert.Contains("12.3", pages[2]);
+            Assert.DoesNotContain("12.3", pages[3]);
+            Assert.Contains(_Server.GetDateTime(report.Datas[9].CreateTime), pages[3]);
+        }
+
+        [Fact]
+        public void ChineseReport_UsesItsTemplatesAndFont_AndPrints()
+        {
+            AppServer.AppLanguage = "zh-CN";
+            string spool = Path.Combine(Root, "spool");
+            Environment.SetEnvironmentVariable("PRINTER_SPOOL", spool);
+            var report = ReadLogger(Image(20));
+
+            string chart = new PngChartUtil(new BuilderOptions()).GeneratePngChart(_Server, report, 1);
+            byte[] png = File.ReadAllBytes(chart);
+            Assert.Equal(new[] { 0, 0, 2, 0xBC, 0, 0, 1, 0x5E }, png.Skip(16).Take(8).Select(b => (int)b));
+
+            var pdf = new PdfUtil(new BuilderOptions());
+            string file = pdf.GeneratePDF(_Server, report, chart, null).Replace('\\', '/');
+            Assert.Equal(3, Pages(file));
+            Assert.Contains("CID TrueType      Identity-H", Run("pdffonts", "\"" + file + "\""));
+
+            pdf.Printer();
+            Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(Path.Combine(spool, Path.GetFileName(file))));
+        }
+    }
+}
