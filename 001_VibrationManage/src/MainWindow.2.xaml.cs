@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Markup;
-using VibrationManage.ChartView;
 using VibrationManage.Model;
 using VibrationManage.Utils;
 

@@ -15,7 +15,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Xml.Serialization;
 using VibrationManage.Builder;
-using VibrationManage.Core;
 using VibrationManage.Model;
 using VibrationManage.Properties;
 using VibrationManage.Utils;
@@ -534,7 +533,6 @@ namespace VibrationManage
                 string subject = Properties.Resources.l_195;
                 string contents = "";
                 List<string> filesUrl = new List<string>();
-                string receiveEmail = "";
                 var win = new SendMailWindow();
                 if (win.ShowDialog().GetValueOrDefault())
                 {
@@ -546,42 +544,11 @@ namespace VibrationManage
                     // send starts.
                     var chartPngPathByTemp = new PngChartUtil(new BuilderOptions()).GeneratePngChart(_AppServer, _Report, 1);
                     var chartPngPathByV = new PngChartUtil(new BuilderOptions()).GeneratePngChart(_AppServer, _Report, 2);
-                    new Task(() =>
-                    {
-                        try
-                        {
-                            string msg = null;
-                            // SendEmail finishes through this callback. A non-null Error, or a
-                            // UserState of false, both count as failure.
-                            AppServer.SendEmail(this._AppServer.AppSetting.MailName, receiveEmail, subject, contents, filesUrl, out msg, (s, ee) =>
-                                {
-                                    bool isOk;
-                                    if (ee.Error != null) isOk = false;
-                                    else isOk = (bool)ee.UserState;
-                                    // The callback may run off the UI thread, so the spinner and
-                                    // message boxes are handled through the Dispatcher.
-                                    Dispatcher.Invoke(() =>
-                                    {
-                                        _loading.Visibility = Visibility.Hidden;
-                                        if (isOk)
-                                        {
-                                            SetStatus(Properties.Resources.l_266
-                                       );
-                                            MessageBox.Show(Properties.Resources.l_194, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
-                                          }
-                                        else
-                                        {
-                                            SetStatus(Properties.Resources.l_267);
-                                            MessageBox.Show(Properties.Resources.l_196, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
-                                        }
-                                    });
-                                });
-                        }
-                        catch (Exception ex)
-                        {
-                            _loading.Visibility = Visibility.Hidden;
-                        }
-                    }).Start();
+                    // SendMailJob builds the attachments chosen in the dialog and sends them off the UI
+                    // thread.
+                    SendMailJob job = new SendMailJob { chartPngPathByTemp = chartPngPathByTemp, chartPngPathByV = chartPngPathByV };
+                    job.context = new SendMailContext { sendMailWindow = win, filesUrl = filesUrl, subject = subject, contents = contents, owner = this };
+                    new Task(job.Run).Start();
                 }
             }
             catch (Exception ex)

@@ -16,10 +16,7 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using VibrationManage.Model;
 using VibrationManage.Properties;
-using VibrationManage.SQLite;
-using VibrationManage.Util;
 using VibrationManage.WpfControls;
-using static VibrationManage.Util.Language;
 using Application = System.Windows.Application;
 using Button = System.Windows.Controls.Button;
 using CheckBox = System.Windows.Controls.CheckBox;
@@ -115,7 +112,7 @@ namespace VibrationManage
             System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo(AppServer.AppLanguage);
             Dispatcher.BeginInvoke(new Action(() =>
             {
-                if (device == null || device.DType == Device.DTypes.Undefined)
+                if (device == null || device.DType == DeviceType.Unknown)
                 {
                     SetStatus(Properties.Resources.l_141);
                     labDeviceType.Content = Properties.Resources.l_141;

@@ -9,7 +9,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using VibrationManage.Builder;
-using VibrationManage.Enums;
 using VibrationManage.Model;
 using VibrationManage.Properties;
 using VibrationManage.Utils;

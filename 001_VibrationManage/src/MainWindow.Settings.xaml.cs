@@ -5,15 +5,12 @@ using System.Windows.Controls;
 using System.Management;
 using System.Windows.Threading;
 using VibrationManage.Model;
-using VibrationManage.Ioc;
-using VibrationManage.Ioc.Service;
 using VibrationManage.Utils;
 using System.IO.Ports;
 using System.IO;
 using System.Net.NetworkInformation;
 using System.Collections.Generic;
 using Spire.Pdf;
-using Spire.Pdf.Graphics;
 using System.Drawing.Imaging;
 
 namespace VibrationManage

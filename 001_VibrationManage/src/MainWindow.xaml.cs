@@ -169,7 +169,7 @@ namespace VibrationManage
                  {
                      // A null or Error device ends the chain here, and configuration and report
                      // are not requested.
-                     if (device == null || device.DType == DeviceType.Error)
+                     if (device == null || device.DType == DeviceType.Unknown)
                      {
                          SetStatus(Properties.Resources.l_141);
 
@@ -496,7 +496,7 @@ namespace VibrationManage
                          {
                              // The device name is shown only when a report has been read and its
                              // type is not Error; otherwise the status line keeps its last text.
-                             if (_AppServer._Report != null && _AppServer._Report.DType != DeviceType.Error)
+                             if (_AppServer._Report != null && _AppServer._Report.DType != DeviceType.Unknown)
                              {
                                  SetStatus(_AppServer._Report.GetDeviceTypeName() + " " + Properties.Resources.l_136);
                              }

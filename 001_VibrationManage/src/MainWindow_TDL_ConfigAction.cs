@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Forms;
 using VibrationManage.Model;
-using VibrationManage.Server;
 using VibrationManage.Utils;
 using VibrationManage.WpfControls.Chart;
 using Clipboard = System.Windows.Clipboard;

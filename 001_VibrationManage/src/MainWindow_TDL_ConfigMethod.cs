@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using VibrationManage.Model;
-using VibrationManage.Server;
 using VibrationManage.Utils;
 using System.Windows.Controls.Primitives;
 namespace VibrationManage

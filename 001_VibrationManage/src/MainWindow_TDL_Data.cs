@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using VibrationManage.Model;
-using VibrationManage.Server;
 using VibrationManage.Utils;
 using VibrationManage.WpfControls.Chart;
 using Clipboard = System.Windows.Clipboard;
