@@ -113,8 +113,11 @@ namespace Tests
             var report = ReadLogger(Image(20));
 
             string chart = new PngChartUtil(new BuilderOptions()).GeneratePngChart(_Server, report, 1);
-            byte[] png = File.ReadAllBytes(chart);
-            Assert.Equal(new[] { 0, 0, 2, 0xBC, 0, 0, 1, 0x5E }, png.Skip(16).Take(8).Select(b => (int)b));
+            foreach (string png in new[] { chart, new PngChartUtil(new BuilderOptions()).GeneratePngChart(_Server, report, 2) })
+            {
+                // 700 x 350 in the PNG header.
+                Assert.Equal(new[] { 0, 0, 2, 0xBC, 0, 0, 1, 0x5E }, File.ReadAllBytes(png).Skip(16).Take(8).Select(b => (int)b));
+            }
 
             var pdf = new PdfUtil(new BuilderOptions());
             string file = pdf.GeneratePDF(_Server, report, chart, null).Replace('\\', '/');

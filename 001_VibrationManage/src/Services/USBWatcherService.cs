@@ -13,7 +13,7 @@ namespace VibrationManage.Services
         private ManagementEventWatcher _InsertWatcher;
         private ManagementEventWatcher _RemoveWatcher;
 
-        public bool AddUSBEventWatcher(EventArrivedEventHandler usbInsertHandler, EventArrivedEventHandler usbRemoveHandler, TimeSpan withinInterval)
+        public void AddUSBEventWatcher(EventArrivedEventHandler usbInsertHandler, EventArrivedEventHandler usbRemoveHandler, TimeSpan withinInterval)
         {
             try
             {
@@ -24,13 +24,11 @@ namespace VibrationManage.Services
                 _RemoveWatcher = new ManagementEventWatcher(new WqlEventQuery("__InstanceDeletionEvent", withinInterval, "TargetInstance ISA 'Win32_USBControllerDevice'"));
                 _RemoveWatcher.EventArrived += usbRemoveHandler;
                 _RemoveWatcher.Start();
-                return true;
             }
             catch (Exception ex)
             {
                 RemoveUSBEventWatcher();
                 LogHelper.WriteLog(LogFile.Error, this.GetType().ToString() + " AddUSBEventWatcher => " + ex.Message.ToString());
-                return false;
             }
         }
 
