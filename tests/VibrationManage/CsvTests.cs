@@ -23,6 +23,7 @@ namespace Tests
 
             Assert.EndsWith(extension, path);
             string[] lines = File.ReadAllLines(path);
+            Assert.Contains("Device Information", lines);
             Assert.Contains("ID:   D0004", lines);
             Assert.Contains("Firmware Ver:   1.09", lines);
             Assert.Contains(lines, l => l.EndsWith(":      12"));

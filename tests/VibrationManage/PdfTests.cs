@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text;
+using System.Threading;
 using VibrationManage;
 using VibrationManage.Builder;
 using VibrationManage.Model;
@@ -37,7 +40,7 @@ namespace Tests
 
         static string Run(string command, string args)
         {
-            var psi = new ProcessStartInfo(command, args) { UseShellExecute = false, RedirectStandardOutput = true };
+            var psi = new ProcessStartInfo(command, args) { UseShellExecute = false, RedirectStandardOutput = true, StandardOutputEncoding = Encoding.UTF8 };
             using (var p = Process.Start(psi))
             {
                 string output = p.StandardOutput.ReadToEnd();
@@ -81,6 +84,8 @@ namespace Tests
             Assert.Equal(pdf.GetPdf_PageSize(), Pages(file));
             string text = Run("pdftotext", "-layout \"" + file + "\" -");
             Assert.Contains("TDL069876543", text);
+            Assert.Contains("First Point:", text);
+            Assert.Contains("60 sec", text);
             Assert.Contains("11.5", text);
             Assert.Contains(report.TempAlarmInfo[1][0].Replace("℃", "°C"), text);
             Assert.Contains(_Server.GetDateTime(report.Datas[599].CreateTime), text);
@@ -105,9 +110,24 @@ namespace Tests
         }
 
         [Fact]
-        public void ChineseReport_UsesItsTemplatesAndFont_AndPrints()
+        public void ChineseReport_ReadsInChinese_AndPrints()
         {
+            // As the program's export handlers do before a PDF or CSV is made.
             AppServer.AppLanguage = "zh-CN";
+            var culture = Thread.CurrentThread.CurrentUICulture;
+            Thread.CurrentThread.CurrentUICulture = new CultureInfo(AppServer.AppLanguage);
+            try
+            {
+                ExportChineseReport();
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentUICulture = culture;
+            }
+        }
+
+        void ExportChineseReport()
+        {
             string spool = Path.Combine(Root, "spool");
             Environment.SetEnvironmentVariable("PRINTER_SPOOL", spool);
             var report = ReadLogger(Image(20));
@@ -123,6 +143,11 @@ namespace Tests
             string file = pdf.GeneratePDF(_Server, report, chart, null).Replace('\\', '/');
             Assert.Equal(3, Pages(file));
             Assert.Contains("CID TrueType      Identity-H", Run("pdffonts", "\"" + file + "\""));
+            string text = Run("pdftotext", "-layout \"" + file + "\" -");
+            Assert.Contains("60 秒", text);
+            Assert.Contains("第一个记录点：", text);
+            string csv = new CsvUtil(new BuilderOptions()).GenerateCSV(_Server, report, false);
+            Assert.Contains("设备信息", File.ReadAllLines(csv, Encoding.GetEncoding("gb2312")));
 
             pdf.Printer();
             Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(Path.Combine(spool, Path.GetFileName(file))));
