@@ -636,7 +636,7 @@ namespace VibrationManage
                             return;
                         }
                         AppServer._ReportDbService.Create(report);
-                        AppServer._ReportDbService.GetReport(report.DeviceID, report.SerialID);
+                        report = AppServer._ReportDbService.GetReport(report.DeviceID, report.SerialID);
                         MessageBox.Show(Properties.Resources.l_202, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                         ShowReport(report);
                     }

@@ -47,6 +47,8 @@ namespace VibrationManage
                 {
                     DeviceConfig config = (DeviceConfig)ConfigTempXmlConvert.Deserialize(sr);
                     sr.Close();
+                    // The serializer appends the file's alarm bands to the one the constructor made.
+                    config.TemperatureAlarmList.RemoveRange(0, new DeviceConfig().TemperatureAlarmList.Count);
 
                     // Only the settings come from the template. The device ID in the form and the
                     // current clock time replace whatever the file held, so loading a template

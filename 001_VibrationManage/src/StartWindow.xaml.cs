@@ -71,7 +71,7 @@ namespace VibrationManage
 
                     if (File.Exists(dbFile))//备份原数据库
                     {
-                        File.Copy(dbFile, dbFile + "_backup_" + DateTime.Now.ToString("yyMMddHVmmss"));
+                        File.Copy(dbFile, dbFile + "_backup_" + DateTime.Now.ToString("yyMMddHHmmss"));
 
                         Thread.Sleep(200);
                         ShowProgress("10%");

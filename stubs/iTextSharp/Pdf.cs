@@ -149,10 +149,13 @@ namespace iTextSharp.text.pdf
         }
 
         /// <summary>
-        /// The port has no AddDocument: every page of the reader is imported in turn.
+        /// The port has no AddDocument: every page of the reader is imported in turn. The port would name
+        /// the reader's AcroForm in the merged catalog without copying it; the pages come flattened, so
+        /// it is dropped from the reader first.
         /// </summary>
         public void AddDocument(PdfReader reader)
         {
+            reader.Inner.Catalog.Remove(LgplPdf.PdfName.Acroform);
             for (int i = 1; i <= reader.Inner.NumberOfPages; i++)
             {
                 Inner.AddPage(Inner.GetImportedPage(reader.Inner, i));

@@ -40,10 +40,10 @@ namespace Tests
 
         static string Run(string command, string args)
         {
-            var psi = new ProcessStartInfo(command, args) { UseShellExecute = false, RedirectStandardOutput = true, StandardOutputEncoding = Encoding.UTF8 };
+            var psi = new ProcessStartInfo(command, args) { UseShellExecute = false, RedirectStandardOutput = true, StandardOutputEncoding = Encoding.UTF8, RedirectStandardError = true };
             using (var p = Process.Start(psi))
             {
-                string output = p.StandardOutput.ReadToEnd();
+                string output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
                 p.WaitForExit();
                 return output;
             }
@@ -51,7 +51,9 @@ namespace Tests
 
         static int Pages(string pdf)
         {
-            return int.Parse(Run("pdfinfo", "\"" + pdf + "\"").Split('\n').First(l => l.StartsWith("Pages:")).Substring(6).Trim());
+            string info = Run("pdfinfo", "\"" + pdf + "\"");
+            Assert.DoesNotContain("Error", info);
+            return int.Parse(info.Split('\n').First(l => l.StartsWith("Pages:")).Substring(6).Trim());
         }
 
         string Export(Report report, PdfUtil pdf)

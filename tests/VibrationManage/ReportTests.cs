@@ -89,7 +89,11 @@ namespace Tests
             Assert.Equal(23.47, report.T_Max);
             Assert.Equal(20, report.T_Min);
             Assert.Equal(21.1, report.T_Average);
-            Assert.InRange(Report.CalcMKT(Readings(20, 20, DeviceConfig.Temperature_None)), 19.9, 20);
+            Assert.Equal(20.0, Report.CalcMKT(Readings(20, 20, DeviceConfig.Temperature_None)));
+            // 20 and 30 °C are 293.1 and 303.1 K; 10000 / T gives 34.1180 and 32.9924. The mean of
+            // e^-34.1180 and e^-32.9924 is e^-32.9924 × (1 + e^-1.1256) / 2 = e^-32.9924 × 0.66222,
+            // whose log is -32.9924 - 0.4122 = -33.4046. MKT = 10000 / 33.4046 = 299.360 K = 26.26 °C.
+            Assert.Equal(26.2, Report.CalcMKT(Readings(20, 30)));
             Assert.InRange(report.MKT, report.T_Average, report.T_Max);
         }
     }

@@ -972,10 +972,9 @@ namespace VibrationManage.Model
                 for (int i = 0; i < list_temp.Count; i++)
                 {
                     double temp = list_temp[i].Temperature;
-                    // These constants fix the unit and scale of the result. Keep them consistent
-                    // with the offset subtracted below.
-                    temp += 2731;
-                    temp = -(100000 / temp);
+                    // Readings are in °C: to kelvin, then e^(-ΔH/RT) with ΔH/R = 10000 K.
+                    temp += 273.1;
+                    temp = -(10000 / temp);
                     temp = Math.Exp(temp);
                     sum += temp;
                 }
@@ -984,10 +983,10 @@ namespace VibrationManage.Model
                 temp1 = Math.Log(temp1);
                 temp1 = -10000 / temp1;
 
-                temp1 *= 10;
-                temp1 -= 2731;
+                temp1 -= 273.1;
 
-                MKT = Math.Truncate(temp1 * 10) / 10;
+                // Rounded to six places before the cut, so that a steady 20 (19.99999…) stays 20.0.
+                MKT = Math.Truncate(Math.Round(temp1 * 10, 6)) / 10;
             }
             catch (Exception)
             {
