@@ -99,7 +99,12 @@ namespace Tests
         {
             var image = Image(10);
             image.Settings.AccelerationMode = AccelerationMode.Trigger;
-            image.TriggerEvents = new List<KeyValuePair<DateTime, double>> { new KeyValuePair<DateTime, double>(image.BeginTime.AddSeconds(70), 12.25) };
+            image.TriggerEvents = new List<KeyValuePair<DateTime, double>>
+            {
+                new KeyValuePair<DateTime, double>(image.BeginTime.AddSeconds(70), 12.25),
+                // Under the 5 g limit: the vibration reads rounded (3.4), as in the CSV, not truncated (3.3).
+                new KeyValuePair<DateTime, double>(image.BeginTime.AddSeconds(130), 3.37)
+            };
             var report = ReadLogger(image);
             var pdf = new PdfUtil(new BuilderOptions());
             string file = Export(report, pdf);
@@ -107,6 +112,7 @@ namespace Tests
             Assert.Equal(4, Pages(file));
             string[] pages = Run("pdftotext", "-layout \"" + file + "\" -").Split('\f');
             Assert.Contains("12.3", pages[2]);
+            Assert.Matches(@"\s3\.4\s", pages[2]);
             Assert.DoesNotContain("12.3", pages[3]);
             Assert.Contains(_Server.GetDateTime(report.Datas[9].CreateTime), pages[3]);
         }

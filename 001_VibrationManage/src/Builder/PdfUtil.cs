@@ -1152,7 +1152,7 @@ namespace VibrationManage.Builder
                     ///设置表格下面空白宽度
                     table2.SpacingAfter = 0f;
                     var createTimeText = new PdfPCell(new Paragraph(_AppServer.GetDateTime(item.CreateTime), font1_6_Black));
-                    var temperatureText = new PdfPCell(new Paragraph(_Report.GetStringTemperature(item.Vibration), font1_6_Black));
+                    var temperatureText = new PdfPCell(new Paragraph(_Report.GetStringVibration(item.Vibration), font1_6_Black));
 
                     if (item.Vibration != -1000)
                     {
