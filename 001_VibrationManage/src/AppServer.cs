@@ -119,7 +119,8 @@ namespace VibrationManage
         }
 
         /// <summary>
-        /// Resets IsRunning, so Start can create a new watcher and timer afterwards.
+        /// Resets IsRunning and IsConnected, so Start can create a new watcher and timer afterwards
+        /// and they connect again.
         /// </summary>
         public void Dispose()
         {
@@ -132,6 +133,7 @@ namespace VibrationManage
 
             //释放驱动资源
             _DeviceService.TM_RemoveDevice();
+            IsConnected = false;
 
             if (_UsbWatcher != null)
             {
@@ -178,13 +180,17 @@ namespace VibrationManage
             {
                 return;
             }
-            if (IsFinding)
-            {
-                return;
-            }
             // Keeps the timer and the USB handler from starting overlapping connect attempts; it
-            // is cleared after each attempt, whether it succeeded or threw.
-            IsFinding = true;
+            // is tested and set under one lock, and cleared after each attempt, whether it
+            // succeeded or threw.
+            lock (_DeviceService)
+            {
+                if (IsFinding)
+                {
+                    return;
+                }
+                IsFinding = true;
+            }
             var t = new System.Threading.Tasks.Task(() =>
             {
                 try

@@ -146,9 +146,9 @@ namespace VibrationManage
                     multReport.ShowDialog();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                MessageBox.Show(ex.Message, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
             }
         }
 
@@ -169,9 +169,9 @@ namespace VibrationManage
                 ShowReport(this._AppServer.GetReport(ckIds[0]));
                 ShowMenu(1);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                MessageBox.Show(ex.Message, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
             }
         }
         #endregion
@@ -220,6 +220,7 @@ namespace VibrationManage
                 var saveFilePath = string.Empty;
                 var saveFileDialog = new Microsoft.Win32.SaveFileDialog();
                 saveFileDialog.InitialDirectory = System.Environment.GetFolderPath(System.Environment.SpecialFolder.DesktopDirectory);
+                saveFileDialog.RestoreDirectory = true;
                 saveFileDialog.Filter = "PDF(*.pdf)|*.pdf";
                 if (saveFileDialog.ShowDialog().GetValueOrDefault())
                 {
@@ -262,8 +263,8 @@ namespace VibrationManage
                                 }
 
                                 // The generator writes to its own path; the copy puts that file
-                                // where the user asked. Any failure here is swallowed, and the
-                                // status line is still updated.
+                                // where the user asked. A failure here, or a report that was not
+                                // generated, is shown as a failed export.
                                 File.Copy(strFilePath, saveFilePath);
 
                                 if (MessageBox.Show(String.Format(Properties.Resources.l_230, saveFilePath), Properties.Resources.l_229, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
@@ -273,7 +274,9 @@ namespace VibrationManage
                             }
                             catch (Exception)
                             {
-
+                                SetStatus(Properties.Resources.l_192);
+                                MessageBox.Show(Properties.Resources.l_192, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                                return;
                             }
                         }
 
@@ -311,6 +314,7 @@ namespace VibrationManage
                 var saveFilePath = string.Empty;
                 var saveFileDialog = new Microsoft.Win32.SaveFileDialog();
                 saveFileDialog.InitialDirectory = System.Environment.GetFolderPath(System.Environment.SpecialFolder.DesktopDirectory);
+                saveFileDialog.RestoreDirectory = true;
                 saveFileDialog.Filter = "CSV(*.csv)|*.csv";
                 if (saveFileDialog.ShowDialog().GetValueOrDefault())
                 {
@@ -350,7 +354,9 @@ namespace VibrationManage
                             }
                             catch (Exception)
                             {
-
+                                SetStatus(Properties.Resources.l_192);
+                                MessageBox.Show(Properties.Resources.l_192, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                                return;
                             }
                         }
                         SetStatus(Properties.Resources.l_187);
@@ -385,7 +391,7 @@ namespace VibrationManage
 
         /// <summary>
         /// Text export reuses the CSV generator, and the true flag switches it to the text layout.
-        /// Unlike the CSV path, the copy here has no handler of its own.
+        /// As in the CSV path, a failed copy is shown as a failed export.
         /// </summary>
         private void btnExportTXT_Click(object sender, RoutedEventArgs e)
         {
@@ -400,6 +406,7 @@ namespace VibrationManage
                 var saveFilePath = string.Empty;
                 var saveFileDialog = new Microsoft.Win32.SaveFileDialog();
                 saveFileDialog.InitialDirectory = System.Environment.GetFolderPath(System.Environment.SpecialFolder.DesktopDirectory);
+                saveFileDialog.RestoreDirectory = true;
                 saveFileDialog.Filter = "Notepad(*.txt)|*.txt";
                 if (saveFileDialog.ShowDialog().GetValueOrDefault())
                 {
@@ -421,14 +428,23 @@ namespace VibrationManage
 
                         if (!string.IsNullOrEmpty(saveFilePath))
                         {
-                            if (File.Exists(saveFilePath))
+                            try
                             {
-                                File.Delete(saveFilePath);
+                                if (File.Exists(saveFilePath))
+                                {
+                                    File.Delete(saveFilePath);
+                                }
+                                File.Copy(strFilePath, saveFilePath);
+                                if (MessageBox.Show(String.Format(Properties.Resources.l_247, saveFilePath), Properties.Resources.l_229, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
+                                {
+                                    Process.Start(saveFilePath);
+                                }
                             }
-                            File.Copy(strFilePath, saveFilePath);
-                            if (MessageBox.Show(String.Format(Properties.Resources.l_247, saveFilePath), Properties.Resources.l_229, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
+                            catch (Exception)
                             {
-                                Process.Start(saveFilePath);
+                                SetStatus(Properties.Resources.l_192);
+                                MessageBox.Show(Properties.Resources.l_192, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                                return;
                             }
                         }
                         SetStatus(Properties.Resources.l_190);
@@ -459,6 +475,7 @@ namespace VibrationManage
             var saveFilePath = string.Empty;
             var saveFileDialog = new Microsoft.Win32.SaveFileDialog();
             saveFileDialog.InitialDirectory = System.Environment.GetFolderPath(System.Environment.SpecialFolder.DesktopDirectory);
+            saveFileDialog.RestoreDirectory = true;
             saveFileDialog.Filter = "DAT(*.dat)|*.dat";
             if (saveFileDialog.ShowDialog().GetValueOrDefault())
             {
@@ -494,11 +511,20 @@ namespace VibrationManage
 
                         if (!string.IsNullOrEmpty(saveFilePath))
                         {
-                            if (File.Exists(saveFilePath))
+                            try
                             {
-                                File.Delete(saveFilePath);
+                                if (File.Exists(saveFilePath))
+                                {
+                                    File.Delete(saveFilePath);
+                                }
+                                File.Copy(strFilePath, saveFilePath);
                             }
-                            File.Copy(strFilePath, saveFilePath);
+                            catch (Exception)
+                            {
+                                SetStatus(Properties.Resources.l_192);
+                                MessageBox.Show(Properties.Resources.l_192, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                                return;
+                            }
                         }
                         SetStatus(Properties.Resources.l_191);
                         MessageBox.Show(String.Format(Properties.Resources.l_193, saveFilePath), Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
@@ -551,9 +577,10 @@ namespace VibrationManage
                     new Task(job.Run).Start();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-
+                HideLoading();
+                ShowSendMailFailed();
             }
         }
 
@@ -583,11 +610,18 @@ namespace VibrationManage
                 // GeneratePDF and Printer must run on the same instance, because printing works on
                 // the document that instance generated.
                 PdfUtil httpService = new PdfUtil(new BuilderOptions());
-                httpService.GeneratePDF(_AppServer, _Report, chartPngPathByTemp, chartPngPathByV);
+                var strFilePath = httpService.GeneratePDF(_AppServer, _Report, chartPngPathByTemp, chartPngPathByV);
                 httpService.Printer();
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
                     _loading.Visibility = Visibility.Hidden;
+                    // GeneratePDF logs its own failure and returns null; nothing was printed then.
+                    if (strFilePath == null)
+                    {
+                        SetStatus(Properties.Resources.l_192);
+                        MessageBox.Show(Properties.Resources.l_192, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                        return;
+                    }
                     SetStatus(Properties.Resources.l_201);
                 }));
             }).Start();
@@ -611,6 +645,7 @@ namespace VibrationManage
                 }
                 var openFileDialog = new Microsoft.Win32.OpenFileDialog();
                 openFileDialog.Filter = "DAT|*.dat";
+                openFileDialog.RestoreDirectory = true;
                 if (openFileDialog.ShowDialog().GetValueOrDefault())
                 {
                     var path = openFileDialog.FileName;
@@ -734,6 +769,7 @@ namespace VibrationManage
             }
             catch (Exception)
             {
+                MessageBox.Show(Properties.Resources.l_250, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
             }
         }
 
@@ -761,7 +797,7 @@ namespace VibrationManage
                 }
 
                 // A port that is not a number throws here, and the outer handler then discards the
-                // whole save, so nothing is written.
+                // whole save, so nothing is written, and says that a setting is not valid.
                 _AppServer.AppSetting.MailPort = Convert.ToInt32(txtSettingEmailPort.Text);
                 string llkk = cbbSettingLanguage.SelectedIndex == 0 ? "zh-CN" : "en-US";
                 bool reload = false;
@@ -815,6 +851,7 @@ namespace VibrationManage
             }
             catch (Exception)
             {
+                MessageBox.Show(Properties.Resources.l_169, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
             }
         }
 

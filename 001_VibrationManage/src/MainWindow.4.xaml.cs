@@ -34,7 +34,10 @@ namespace VibrationManage
                 }
                 OpenFileDialog dialog = new OpenFileDialog
                 {
-                    Filter = "Image|*.png;*.jpg"
+                    Filter = "Image|*.png;*.jpg",
+                    // The working directory stays the program's folder, where Resources is
+                    // looked up.
+                    RestoreDirectory = true
                 };
                 bool? dialogResult = dialog.ShowDialog();
                 if (dialogResult.GetValueOrDefault())
@@ -131,7 +134,8 @@ namespace VibrationManage
                 }
                 OpenFileDialog dialog = new OpenFileDialog
                 {
-                    Filter = "Database|*.db"
+                    Filter = "Database|*.db",
+                    RestoreDirectory = true
                 };
                 bool? dialogResult = dialog.ShowDialog();
                 if (dialogResult.GetValueOrDefault())

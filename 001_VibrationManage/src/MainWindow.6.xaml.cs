@@ -181,6 +181,7 @@ namespace VibrationManage
                 }
                 catch (Exception)
                 {
+                    context.owner.Dispatcher.BeginInvoke(new Action(context.owner.ShowSendMailFailed));
                 }
 
                 // Always queued last, so the loading overlay is hidden and the idle status set

@@ -542,17 +542,22 @@ namespace VibrationManage
         private void rbtTemperatureUnit1_Checked(object sender, RoutedEventArgs e)
         {
             // The TemperatureUnit guard stops a repeated Checked event from converting the values
-            // twice. It is set after the try block, so the unit still flips even if parsing fails
-            // halfway and only some fields were converted.
+            // twice. It is set after the try block. A limit box that is empty (disabled) is left
+            // as it is, and the labels and alarm list are still converted.
             if(TemperatureUnit == 0){ return; }
             try
             {
-                double lowtemp = Convert.ToDouble(txtLT.Text);
-                double hightemp = Convert.ToDouble(txtHT.Text);
+                double lowtemp, hightemp;
                 // Converts Fahrenheit to Celsius rounded to one decimal, for example 212 ℉ → (212
                 // - 32) / 1.8 = 100.0 ℃. Repeated switching can drift by the rounding error.
-                txtLT.Text = Convert.ToDouble(Math.Round((lowtemp - 32) / 1.8, 1)) + "";
-                txtHT.Text = Convert.ToDouble(Math.Round((hightemp - 32) / 1.8, 1)) + "";
+                if (double.TryParse(txtLT.Text, out lowtemp))
+                {
+                    txtLT.Text = Convert.ToDouble(Math.Round((lowtemp - 32) / 1.8, 1)) + "";
+                }
+                if (double.TryParse(txtHT.Text, out hightemp))
+                {
+                    txtHT.Text = Convert.ToDouble(Math.Round((hightemp - 32) / 1.8, 1)) + "";
+                }
                 labTemperatureCalibration.Content = "[-5,5]℃";
                 labHT.Content = "[-30,60]℃";
                 if (_Device != null && _Device.DType == DeviceType.TDL06)
@@ -584,12 +589,17 @@ namespace VibrationManage
             if (TemperatureUnit == 1) { return; }
             try
             {
-                double lowtemp = Convert.ToDouble(txtLT.Text);
-                double hightemp = Convert.ToDouble(txtHT.Text);
+                double lowtemp, hightemp;
                 // Converts Celsius to Fahrenheit, for example 25 ℃ → 25 × 1.8 + 32 = 77.0 ℉. An
-                // empty limit box throws here, which skips the label and alarm-list conversion.
-                txtLT.Text = Convert.ToDouble(Math.Round(lowtemp * 1.8 + 32, 1)) + "";
-                txtHT.Text = Convert.ToDouble(Math.Round(hightemp * 1.8 + 32, 1)) + "";
+                // empty limit box is left as it is; the labels and alarm list are still converted.
+                if (double.TryParse(txtLT.Text, out lowtemp))
+                {
+                    txtLT.Text = Convert.ToDouble(Math.Round(lowtemp * 1.8 + 32, 1)) + "";
+                }
+                if (double.TryParse(txtHT.Text, out hightemp))
+                {
+                    txtHT.Text = Convert.ToDouble(Math.Round(hightemp * 1.8 + 32, 1)) + "";
+                }
                 labTemperatureCalibration.Content = "[-9,9]℉";
                 labHT.Content = "[-22,140]℉";
                 if (_Device != null && _Device.DType == DeviceType.TDL06)

@@ -198,7 +198,7 @@ namespace VibrationManage
                          // Firmware is shown with a dot after its first digit. Example: 105 is
                          // shown as "1.05". If the text has fewer than two characters or cannot be
                          // split, the raw number is shown instead.
-                         labFirmwareVersion.Content = device.FirmwareVersion.ToString().Substring(0, 1) + "." + device.FirmwareVersion.ToString().Substring(1);
+                         labFirmwareVersion.Content = device.FirmwareVersion > 9 ? device.FirmwareVersion.ToString().Substring(0, 1) + "." + device.FirmwareVersion.ToString().Substring(1) : device.FirmwareVersion.ToString();
                      }
                      catch (Exception)
                      {
@@ -206,8 +206,12 @@ namespace VibrationManage
                      }
 
                      // A clone is kept so that later changes to the event's object do not alter
-                     // the stored device.
-                     _Device = (Device)device.Clone();
+                     // the stored device. A disconnect that came before this queued work keeps
+                     // it cleared.
+                     if (_AppServer.IsConnected)
+                     {
+                         _Device = (Device)device.Clone();
+                     }
                      SetStatus(Properties.Resources.l_143);
                      _AppServer.GetDeviceConfig();
                  }));
@@ -338,11 +342,12 @@ namespace VibrationManage
             try
             {
                 // The UTC offset is turned into whole hours plus minutes by splitting its decimal
-                // text. Example: 5.5 hours gives "5.5", so hours = 5 and minutes = 50 * 0.6 = 30.
-                // An offset of 8 gives "8" with no fraction, so only the hour is set. Any failure
-                // here, such as a current culture whose decimal separator is not '.', drops to the
-                // catch and selects "UTC".
-                string TimeZone = System.TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).TotalHours.ToString().TrimEnd('0').TrimEnd('.');
+                // text. Example: 5.5 hours gives "5.50", trimmed to "5.5", so hours = 5 and
+                // minutes = 50 * 0.6 = 30. An offset of 8 or 10 gives "8.00" or "10.00", trimmed to
+                // "8" or "10" with no fraction, so only the hour is set. A zero offset leaves no
+                // text, and like any other failure here, such as a current culture whose decimal
+                // separator is not '.', it drops to the catch and selects "UTC".
+                string TimeZone = System.TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).TotalHours.ToString("#.00").TrimEnd('0').TrimEnd('.');
 
                 string[] TempTimeZoneArray = TimeZone.Split('.');
 
@@ -353,6 +358,12 @@ namespace VibrationManage
                     // Example: "75" from 5.75 becomes 75 * 0.6 = 45 minutes; "5" from 5.5 becomes
                     // "50", which gives 30.
                     _TimeZone_Min = Convert.ToInt32(Convert.ToInt32(TempTimeZoneArray[1].PadRight(2, '0')) * 0.6);
+                    // The minutes take the hour's sign, as the time zone handlers give them: -3.5
+                    // is -3 h -30 min.
+                    if (_TimeZone < 0)
+                    {
+                        _TimeZone_Min = -_TimeZone_Min;
+                    }
                 }
                 else
                 {
@@ -363,7 +374,7 @@ namespace VibrationManage
                 // entries; zero and negative values are used as they are. If the text matches no
                 // entry, nothing is selected.
                 cbbTimeZone.SelectedValue = _TimeZone > 0 ? "+" + _TimeZone.ToString() : _TimeZone.ToString();
-                cbbTimeZoneMinute.SelectedValue = _TimeZone_Min.ToString().PadLeft(2, '0');
+                cbbTimeZoneMinute.SelectedValue = Math.Abs(_TimeZone_Min).ToString().PadLeft(2, '0');
             }
             catch (Exception)
             {

@@ -409,7 +409,7 @@ namespace VibrationManage
                     DType = "SYBEZO-" + a.GetDeviceTypeName(),
                     Count = a.DataCount,
                     HighLow = (a.V_Max != -1000 ? a.V_Max.ToString("F1") + "g" : "--g") + "\n" + a.GetStringTemperature(a.T_Max) + a.GetTemperatureUnit(),
-                    HighLow1 = (a.V_Max != -1000 ? a.V_Min.ToString("F1") + "g" : "--g") + "\n" + a.GetStringTemperature(a.T_Min) + a.GetTemperatureUnit(),
+                    HighLow1 = (a.V_Min != -1000 ? a.V_Min.ToString("F1") + "g" : "--g") + "\n" + a.GetStringTemperature(a.T_Min) + a.GetTemperatureUnit(),
                     BT = _AppServer.GetDateTime(a.BeginTime),
                     ET = _AppServer.GetDateTime(a.EndTime),
                     Status = a.Status == 1 ? Properties.Resources.l_087 : Properties.Resources.l_179,
@@ -499,6 +499,8 @@ namespace VibrationManage
         /// <param name="e"></param>
         private void btnDataSearch_Click(object sender, RoutedEventArgs e)
         {
+            // A new search starts at its first page.
+            PageIndex = 1;
             ShowData();
         }
 

@@ -25,8 +25,17 @@ namespace VibrationManage
 
         private void btnSubmit_Click(object sender, RoutedEventArgs e)
         {
-            BeginTime = DateTimeUtil.GetTimestamp(Convert.ToDateTime(txtDataBeginTime.Text.Trim()));
-            EndTime = DateTimeUtil.GetTimestamp(Convert.ToDateTime(txtDataEndTime.Text.Trim()));
+            try
+            {
+                BeginTime = DateTimeUtil.GetTimestamp(Convert.ToDateTime(txtDataBeginTime.Text.Trim()));
+                EndTime = DateTimeUtil.GetTimestamp(Convert.ToDateTime(txtDataEndTime.Text.Trim()));
+            }
+            catch (FormatException)
+            {
+                // A date that does not parse shows an error and leaves the dialog open.
+                MessageBox.Show(Properties.Resources.l_453, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                return;
+            }
             // Begin must be strictly earlier than End. Equal or reversed times show an error and
             // leave the dialog open.
             if (BeginTime < EndTime)

@@ -94,7 +94,9 @@ namespace VibrationManage
             }
             catch (Exception)
             {
-
+                // The user is told before the main window starts; the old database is still in
+                // place or in its _backup_ copy.
+                MessageBox.Show(Properties.Resources.l_211, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
             }
         }
 

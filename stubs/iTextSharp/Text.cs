@@ -139,5 +139,6 @@ namespace iTextSharp.text
     {
         public const int ALIGN_LEFT = Lgpl.Element.ALIGN_LEFT;
         public const int ALIGN_CENTER = Lgpl.Element.ALIGN_CENTER;
+        public const int ALIGN_MIDDLE = Lgpl.Element.ALIGN_MIDDLE;
     }
 }

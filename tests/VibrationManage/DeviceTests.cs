@@ -84,6 +84,11 @@ namespace Tests
             Assert.Equal(8, stored.TemperatureAlarmList[0].H);
             string[] alarm = report.TempAlarmInfo[1];
             Assert.Equal(new[] { (begin + 2 * 60000).ToString(), "00:02:00", "1", "1" }, new[] { alarm[3], alarm[4], alarm[5], alarm[6] });
+
+            // Stopped while connected, then started again: the new timer connects.
+            _Server.Dispose();
+            _Server.Start();
+            Assert.Equal("connected", Next<string>());
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
@@ -39,6 +40,21 @@ namespace Tests
 
             Assert.Equal(2, server.DelReports(reports.Where(a => a.DeviceID == "A0001").Select(a => a.ID).ToArray()));
             Assert.Equal("B0002", Assert.Single(server.GetReports(1, 14, all0, all1, "", out total)).DeviceID);
+            int deleted = reports.First(a => a.DeviceID == "A0001").ID;
+            Assert.Null(server.GetReport(deleted));
+            Assert.Null(AppServer._ReportDbService.AddData(deleted, MakeReport("A0001", day, 7).Datas, null));
+        }
+
+        [Fact]
+        public void CreateAndAddData_ReturnNull_WhenReadingsAreNotSaved()
+        {
+            var report = MakeReport("D0004", new DateTime(2024, 6, 1, 9, 0, 0), 5, 6);
+            report.AccelerationTriggerEventDatas = new List<AccelerationTriggerEventData> { new AccelerationTriggerEventData { Vibration = double.NaN, CreateTime = report.BeginTime } };
+            Assert.Null(AppServer._ReportDbService.Create(report));
+
+            int id = AppServer._ReportDbService.GetLastReport("D0004").ID;
+            var more = MakeReport("D0004", new DateTime(2024, 6, 2, 10, 0, 0), double.NaN).Datas;
+            Assert.Null(AppServer._ReportDbService.AddData(id, more, null));
         }
 
         [Fact]

@@ -95,6 +95,9 @@ namespace Tests
             // whose log is -32.9924 - 0.4122 = -33.4046. MKT = 10000 / 33.4046 = 299.360 K = 26.26 °C.
             Assert.Equal(26.2, Report.CalcMKT(Readings(20, 30)));
             Assert.InRange(report.MKT, report.T_Average, report.T_Max);
+
+            var none = Generate(new List<AlarmSetting>(), Readings(DeviceConfig.Temperature_None, DeviceConfig.Temperature_None));
+            Assert.Equal(new[] { DeviceConfig.Temperature_None, DeviceConfig.Temperature_None }, new[] { none.T_Max, none.MKT });
         }
     }
 }

@@ -600,7 +600,7 @@ namespace VibrationManage.Builder
                 }
                 else
                 {
-                    form.SetField("txtPageIndex", "1/1");
+                    form.SetField("txtPageIndex", "1/2");
                 }
 
                 // Flattening turns the filled fields into static content, so the merged report
@@ -1083,7 +1083,7 @@ namespace VibrationManage.Builder
                     PdfPCell tableCell = new PdfPCell();
                     tableCell.AddElement(table2);
                     tableCell.BorderWidth = 0;
-                    tableCell.VerticalAlignment = Element.ALIGN_CENTER;
+                    tableCell.VerticalAlignment = Element.ALIGN_MIDDLE;
                     tableCell.HorizontalAlignment = Element.ALIGN_LEFT;
                     tableCell.SetLeading(0, 0.5f);
 
@@ -1181,7 +1181,7 @@ namespace VibrationManage.Builder
                     PdfPCell tableCell = new PdfPCell();
                     tableCell.AddElement(table2);
                     tableCell.BorderWidth = 0;
-                    tableCell.VerticalAlignment = Element.ALIGN_CENTER;
+                    tableCell.VerticalAlignment = Element.ALIGN_MIDDLE;
                     tableCell.HorizontalAlignment = Element.ALIGN_LEFT;
                     tableCell.SetLeading(0, 0.5f);
 
@@ -1233,7 +1233,7 @@ namespace VibrationManage.Builder
                     markText.BorderWidth = 0;
                     markText.SetLeading(0, 0.5f);
 
-                    markText.VerticalAlignment = Element.ALIGN_CENTER;
+                    markText.VerticalAlignment = Element.ALIGN_MIDDLE;
                     markText.HorizontalAlignment = Element.ALIGN_LEFT;
 
                     table.AddCell(markText);
@@ -1280,7 +1280,7 @@ namespace VibrationManage.Builder
                     markText.BorderWidth = 0;
                     markText.SetLeading(0, 0.5f);
 
-                    markText.VerticalAlignment = Element.ALIGN_CENTER;
+                    markText.VerticalAlignment = Element.ALIGN_MIDDLE;
                     markText.HorizontalAlignment = Element.ALIGN_LEFT;
 
                     table.AddCell(markText);

@@ -584,8 +584,7 @@ namespace VibrationManage.Builder
             LinearAxis dataAxisTemp = new OxyPlot.Axes.LinearAxis();
             dataAxisTemp.Key = "Temp";
             dataAxisTemp.Title = Properties.Resources.l_075 + "(" + _Report.GetTemperatureUnit() + ")";
-            // The temperature axis is pinned to the left. The vibration axis keeps OxyPlot's
-            // default placement.
+            // The temperature axis is pinned to the left and the vibration axis to the right.
             dataAxisTemp.Position = OxyPlot.Axes.AxisPosition.Left;
             dataAxisTemp.AxisTitleDistance = 2;
             dataAxisTemp.MajorGridlineStyle = OxyPlot.LineStyle.Solid;
@@ -594,6 +593,7 @@ namespace VibrationManage.Builder
             LinearAxis dataAxisV = new OxyPlot.Axes.LinearAxis();
             dataAxisV.Key = "V";
             dataAxisV.Title = Properties.Resources.l_076 + "(g)";
+            dataAxisV.Position = OxyPlot.Axes.AxisPosition.Right;
             dataAxisV.MajorGridlineStyle = OxyPlot.LineStyle.Solid;
             dataAxisV.IsPanEnabled = true;
             dataAxisV.IsZoomEnabled = true;

@@ -57,8 +57,8 @@ namespace VibrationManage.Database
         /// <param name="accelerationTriggerEventDatas"></param>
         public void Add(List<AccelerationTriggerEventData> accelerationTriggerEventDatas)
         {
-            // Any failure is only logged; nothing is rethrown, and a transaction that was never
-            // committed is discarded when the connection is disposed.
+            // Any failure is logged and rethrown, and a transaction that was never committed is
+            // discarded when the connection is disposed.
             try
             {
                 //对字符串格式化设置
@@ -118,6 +118,7 @@ namespace VibrationManage.Database
             catch (Exception ex)
             {
                 LogHelper.WriteLog(LogFile.Error, this.GetType().ToString() + " Insert ex:" + ex.StackTrace + ex.Message);
+                throw;
             }
         }
 

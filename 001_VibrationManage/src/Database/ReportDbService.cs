@@ -101,6 +101,8 @@ namespace VibrationManage.Database
             catch (Exception ex)
             {
                 LogHelper.WriteLog(LogFile.Error, GetType().ToString() + " Create ex:" + ex.StackTrace + ex.Message);
+                // Null tells the caller that the report or its readings were not saved.
+                terminalDataTableName = null;
             }
 
             return terminalDataTableName;
@@ -178,6 +180,7 @@ namespace VibrationManage.Database
             catch (Exception ex)
             {
                 LogHelper.WriteLog(LogFile.Error, GetType().ToString() + " Create ex:" + ex.StackTrace + ex.Message);
+                tableName = null;
             }
 
             return tableName;
@@ -277,8 +280,9 @@ namespace VibrationManage.Database
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogHelper.WriteLog(LogFile.Error, " GetLastReport ex:" + ex.StackTrace + ex.Message);
             }
 
             return null;
@@ -331,6 +335,11 @@ namespace VibrationManage.Database
                         report.CreateTime = TypeConvert.GetInteger(dr["CreateTime"]);
                         report.IsDelete = TypeConvert.GetInt(dr["IsDelete"]);
                     }
+                }
+                else
+                {
+                    // No such report, or it was deleted.
+                    return null;
                 }
 
                 report.Datas = new List<TerminalData>();
@@ -408,6 +417,11 @@ namespace VibrationManage.Database
                         report.CreateTime = TypeConvert.GetInteger(dr["CreateTime"]);
                         report.IsDelete = TypeConvert.GetInt(dr["IsDelete"]);
                     }
+                }
+                else
+                {
+                    // No such report, or it was deleted.
+                    return null;
                 }
 
                 report.Datas = new List<TerminalData>();
@@ -561,6 +575,8 @@ namespace VibrationManage.Database
         /// <param name="id"></param>
         public bool DelReport(int id)
         {
+            // Set once the row is flagged deleted: the report is gone even if a drop fails.
+            var deleted = false;
             try
             {
                 var tsql_1 = "select * from [" + TableName + "] where id = " + id.ToString() + " limit 0,1";
@@ -583,18 +599,23 @@ namespace VibrationManage.Database
                 {
                     tsql_1 = "update [" + TableName + "] set isdelete = 1 where id = '" + id.ToString() + "'";
                     SQLiteHelper.ExecuteNonQuery(DatabaseName, tsql_1);
+                    deleted = true;
 
                     tsql_1 = "drop table " + QuoteIdentifier("TerminalData_" + terminalID + "-" + serialID);
+                    SQLiteHelper.ExecuteNonQuery(DatabaseName, tsql_1);
+
+                    tsql_1 = "drop table " + QuoteIdentifier("AccelerationTriggerEventData_" + terminalID + "-" + serialID);
                     SQLiteHelper.ExecuteNonQuery(DatabaseName, tsql_1);
 
                     return true;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogHelper.WriteLog(LogFile.Error, " DelReport ex:" + ex.StackTrace + ex.Message);
             }
 
-            return false;
+            return deleted;
         }
 
         private static string QuoteIdentifier(string name)

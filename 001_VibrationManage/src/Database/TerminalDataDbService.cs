@@ -93,9 +93,9 @@ namespace VibrationManage.Database
             }
             catch (Exception ex)
             {
-                // Failures are logged, not rethrown; the caller cannot tell whether the rows were
-                // saved.
+                // Failures are logged and rethrown, so the caller knows the rows were not saved.
                 LogHelper.WriteLog(LogFile.Error, this.GetType().ToString() + " Insert ex:" + ex.StackTrace + ex.Message);
+                throw;
             }
         }
         public List<TerminalData> GetTerminalDatas(long beginTime, long endTime)

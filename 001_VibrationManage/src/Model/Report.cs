@@ -968,6 +968,11 @@ namespace VibrationManage.Model
             try
             {
                 List<TerminalData> list_temp = list.Where(a => a.Temperature != DeviceConfig.Temperature_None).ToList();
+                // With no temperature reading MKT stays the sentinel.
+                if (list_temp.Count == 0)
+                {
+                    return MKT;
+                }
                 double sum = 0;
                 for (int i = 0; i < list_temp.Count; i++)
                 {

@@ -120,8 +120,7 @@ namespace VibrationManage.Services
             {
                 // 搜索并连接TDL终端
                 TM_RemoveDevice();
-                // Any old handle is closed before searching again. hSCSI itself is not reset, so
-                // it keeps the old value if FindDevice throws.
+                // Any old handle is closed and cleared before searching again.
                 hSCSI = TM_FindDevice();
                 
                 if (hSCSI.ToInt32() > 0)
@@ -227,6 +226,8 @@ namespace VibrationManage.Services
             {
                 Utils.LogHelper.WriteLog(Utils.LogFile.Error, this.GetType().ToString() + " TM_RemoveDevice => " + ex.Message);
             }
+            // The closed handle is never used or closed again; the next read or write reconnects.
+            hSCSI = IntPtr.Zero;
         }
 
         /// <summary>
@@ -1123,6 +1124,7 @@ namespace VibrationManage.Services
             DATA_Address_M = null;
             DATA_Address_T = null;
             DATA_Address_V = null;
+            DATA_Address_Offset = null;
             try
             {
                 var report = new Report((DeviceConfig)_DeviceConfig.Clone());

@@ -59,8 +59,9 @@ namespace VibrationManage.WpfControls.Chart
                     CreateChartByTempV();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogHelper.WriteLog(LogFile.Error, GetType().ToString() + " CreateChart => " + ex.Message);
             }
         }
         /// <summary>
