@@ -670,7 +670,12 @@ namespace VibrationManage
                             MessageBox.Show(Properties.Resources.l_255, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                             return;
                         }
-                        AppServer._ReportDbService.Create(report);
+                        // Null means the report or its readings were not stored.
+                        if (AppServer._ReportDbService.Create(report) == null)
+                        {
+                            MessageBox.Show(Properties.Resources.l_203, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                            return;
+                        }
                         report = AppServer._ReportDbService.GetReport(report.DeviceID, report.SerialID);
                         MessageBox.Show(Properties.Resources.l_202, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                         ShowReport(report);
