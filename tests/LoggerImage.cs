@@ -142,7 +142,7 @@ namespace Tests
             }
             Put(b, 128, Encoding.ASCII.GetBytes(c.Description));
             Put(b, 256, BitConverter.GetBytes((ushort)c.AccelerationSamplingRate));
-            Put(b, 258, (byte)(c.AccelerationMode == 1 ? 0x1A : 0), (byte)(c.IsOpenAccelerationAlarm ? 0x1A : 0));
+            Put(b, 258, (byte)(c.AccelerationMode == AccelerationMode.Trigger ? 0x1A : 0), (byte)(c.IsOpenAccelerationAlarm ? 0x1A : 0));
             Put(b, 260, BitConverter.GetBytes((ushort)(c.HighAcceleration * 100)));
             return b;
         }

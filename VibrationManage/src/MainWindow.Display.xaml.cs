@@ -125,19 +125,19 @@ namespace VibrationManage
 					labDeviceTotalTime.Content = _AppServer.GetTimeSpan(TimeSpan.FromMilliseconds((double)report.TotalTime)).ToString();
 					// -1000.0 marks a reading with no value; it is printed as "--" while the unit
 					// suffix is still appended.
-					labDeviceMAX.Content = ((report.V_Max != -1000.0) ? report.V_Max.ToString("F1") : "--") + "g  " + ((report.T_Max != -1000.0) ? report.GetStringTemperature(report.T_Max).ToString() : "--") + report.GetTemperatureUnit();
-					labDeviceMIN.Content = ((report.V_Min != -1000.0) ? report.V_Min.ToString("F1") : "--") + "g  " + ((report.T_Min != -1000.0) ? report.GetStringTemperature(report.T_Min).ToString() : "--") + report.GetTemperatureUnit();
-					labDeviceAVGT.Content = ((report.V_Average != -1000.0) ? report.V_Average.ToString("F1") : "--") + "g  " + ((report.T_Average != -1000.0) ? report.GetStringTemperature(report.T_Average).ToString() : "--") + report.GetTemperatureUnit();
-					labDeviceMKT.Content = ((report.MKT != -1000.0) ? report.GetStringTemperature(report.MKT).ToString() : "--") + report.GetTemperatureUnit();
+					labDeviceMAX.Content = ((report.V_Max != DeviceConfig.Temperature_None) ? report.V_Max.ToString("F1") : "--") + "g  " + ((report.T_Max != DeviceConfig.Temperature_None) ? report.GetStringTemperature(report.T_Max).ToString() : "--") + report.GetTemperatureUnit();
+					labDeviceMIN.Content = ((report.V_Min != DeviceConfig.Temperature_None) ? report.V_Min.ToString("F1") : "--") + "g  " + ((report.T_Min != DeviceConfig.Temperature_None) ? report.GetStringTemperature(report.T_Min).ToString() : "--") + report.GetTemperatureUnit();
+					labDeviceAVGT.Content = ((report.V_Average != DeviceConfig.Temperature_None) ? report.V_Average.ToString("F1") : "--") + "g  " + ((report.T_Average != DeviceConfig.Temperature_None) ? report.GetStringTemperature(report.T_Average).ToString() : "--") + report.GetTemperatureUnit();
+					labDeviceMKT.Content = ((report.MKT != DeviceConfig.Temperature_None) ? report.GetStringTemperature(report.MKT).ToString() : "--") + report.GetTemperatureUnit();
 					labDeviceStartDelay.Content = _AppServer.GetTimeSpan(TimeSpan.FromSeconds((double)report.StartDelay)).ToString();
 					labDeviceLogInterval.Content = _AppServer.GetTimeSpan(TimeSpan.FromSeconds((double)report.LogInterval)).ToString();
 					string text = Properties.Resources.l_151;
 					// StartMode values other than 1 and 2 fall back to the l_151 text.
-					if (report.StartMode == 1)
+					if (report.StartMode == StartMode.Immediately)
 					{
 						text = Properties.Resources.l_152;
 					}
-					else if (report.StartMode == 2)
+					else if (report.StartMode == StartMode.NFC)
 					{
 						text = Properties.Resources.l_433;
 					}
@@ -145,35 +145,35 @@ namespace VibrationManage
 					string text2 = Properties.Resources.l_153;
 					// StopMode codes 3, 8 and 9 and any unlisted value fall back to the l_153
 					// text.
-					if (report.StopMode == 1)
+					if (report.StopMode == StopMode.LowTemp)
 					{
 						text2 = Properties.Resources.l_154;
 					}
-					else if (report.StopMode == 2)
+					else if (report.StopMode == StopMode.FullMemory)
 					{
 						text2 = Properties.Resources.l_155;
 					}
-					else if (report.StopMode == 4)
+					else if (report.StopMode == StopMode.ButtonStop)
 					{
 						text2 = Properties.Resources.l_156;
 					}
-					else if (report.StopMode == 5)
+					else if (report.StopMode == StopMode.ShockAlarm)
 					{
 						text2 = Properties.Resources.l_434;
 					}
-					else if (report.StopMode == 6)
+					else if (report.StopMode == StopMode.Internal)
 					{
 						text2 = Properties.Resources.l_457;
 					}
-					else if (report.StopMode == 7)
+					else if (report.StopMode == StopMode.Shaking)
 					{
 						text2 = Properties.Resources.l_458;
 					}
-					else if (report.StopMode == 10)
+					else if (report.StopMode == StopMode.ForceStop)
 					{
 						text2 = Properties.Resources.l_435;
 					}
-					else if (report.StopMode == 11)
+					else if (report.StopMode == StopMode.NFC)
 					{
 						text2 = Properties.Resources.l_459;
 					}
@@ -265,12 +265,12 @@ namespace VibrationManage
 					AlarmSetting alarmSetting = config.TemperatureAlarmList[0];
 					// An enabled limit still stays blank and disabled when its value is the
 					// -1000.0 no-value marker.
-					if (alarmSetting.H_Enable && alarmSetting.H != -1000.0)
+					if (alarmSetting.H_Enable && alarmSetting.H != DeviceConfig.Temperature_None)
 					{
 						txtHT.IsEnabled = true;
 						txtHT.Text = alarmSetting.H.ToString();
 					}
-					if (alarmSetting.L_Enable && alarmSetting.L != -1000.0)
+					if (alarmSetting.L_Enable && alarmSetting.L != DeviceConfig.Temperature_None)
 					{
 						txtLT.IsEnabled = true;
 						txtLT.Text = alarmSetting.L.ToString();
@@ -303,7 +303,7 @@ namespace VibrationManage
 				{
 					if (cbbTimeFormat.Items.Count > 1)
 					{
-						if (config.TimeFormat == 1)
+						if (config.TimeFormat == (int)TimeFormatType.DMY_M)
 						{
 							cbbTimeFormat.SelectedIndex = 1;
 						}

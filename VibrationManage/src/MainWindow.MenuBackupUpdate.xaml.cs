@@ -413,7 +413,7 @@ namespace VibrationManage
                     // This resets MKT to what appears to be a sentinel, so that Generate
                     // recalculates it from the filtered data instead of keeping the full-range
                     // value.
-                    report.MKT = -1000.0;
+                    report.MKT = DeviceConfig.Temperature_None;
                     foreach (TerminalData data in source.Datas)
                     {
                         if (data.CreateTime >= window.BeginTime && data.CreateTime <= window.EndTime)

@@ -65,7 +65,7 @@ namespace VibrationManage
                 {
                     // The device name is shown only when a report is loaded and its DType is not
                     // zero.
-                    if (this._AppServer._Report != null && this._AppServer._Report.DType != 0)
+                    if (this._AppServer._Report != null && this._AppServer._Report.DType != DeviceType.Unknown)
                         this.SetStatus(this._AppServer._Report.GetDeviceTypeName() + " " + Properties.Resources.l_136);
                 }
                 else if (!this._AppServer.IsUseRemoveDevice)

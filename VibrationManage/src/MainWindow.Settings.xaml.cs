@@ -209,7 +209,7 @@ namespace VibrationManage
 
                 // -1000 is the value meaning "not set". It is sent when the calibration box is
                 // disabled, and the same marker is used for disabled alarm limits below.
-                double tempcalib = -1000;
+                double tempcalib = DeviceConfig.Temperature_None;
                 if (txtTemperatureCalibration.IsEnabled)
                 {
                     tempcalib = Convert.ToDouble(txtTemperatureCalibration.Text);
@@ -297,11 +297,11 @@ namespace VibrationManage
                 // in the unit-switch handlers.
                 config.TemperatureUnit = rbtTemperatureUnit2.IsChecked == true ? (byte)1 : (byte)0;
 
-                double high = -1000, low = -1000;
+                double high = DeviceConfig.Temperature_None, low = DeviceConfig.Temperature_None;
                 if (layoutTempAlarmSetting.Visibility == Visibility.Visible)
                 {
-                    high = txtHT.IsEnabled? Convert.ToDouble(txtHT.Text):-1000;
-                    low = txtLT.IsEnabled? Convert.ToDouble(txtLT.Text):-1000;
+                    high = txtHT.IsEnabled? Convert.ToDouble(txtHT.Text):DeviceConfig.Temperature_None;
+                    low = txtLT.IsEnabled? Convert.ToDouble(txtLT.Text):DeviceConfig.Temperature_None;
                     // The primary limits from the text boxes overwrite slot 0 of the shared list
                     // before copying. The config then receives clones, so later edits to the
                     // window's list do not change this config. This step assumes
@@ -352,7 +352,7 @@ namespace VibrationManage
                 }
                 else if (cbbTimeFormat.SelectedIndex == 1)
                 {
-                    config.TimeFormat = 1;
+                    config.TimeFormat = (int)TimeFormatType.DMY_M;
                 }
                 else
                 {
@@ -430,7 +430,7 @@ namespace VibrationManage
                 // The selected rate text such as "100Hz" is stripped of its unit and parsed as an
                 // integer. A null selection throws into the outer catch.
                 config.AccelerationSamplingRate = Convert.ToInt32(ccbAccelerationSamplingRate.SelectedValue.ToString().Replace("Hz",""));
-                config.AccelerationMode = ccbAccelerationMode.SelectedIndex == 1 ? 1 : 0;
+                config.AccelerationMode = ccbAccelerationMode.SelectedIndex == 1 ? AccelerationMode.Trigger : AccelerationMode.Interval;
                 config.IsOpenAccelerationAlarm = ccbHA.IsChecked == true ? true : false;
                 if (ccbHA.IsChecked == true)
                 {                    
@@ -799,7 +799,7 @@ namespace VibrationManage
                 {
                     // -1000 is treated as an unset limit. That limit's box is cleared and
                     // disabled, and GetConfig then skips the range checks and sends -1000.
-                    if (TemperatureAlarmList[0].L_Enable && TemperatureAlarmList[0].L != -1000)
+                    if (TemperatureAlarmList[0].L_Enable && TemperatureAlarmList[0].L != DeviceConfig.Temperature_None)
                     {
                         txtLT.Text = (TemperatureAlarmList[0].L.ToString()??"");
                         txtLT.IsEnabled = true;
@@ -809,7 +809,7 @@ namespace VibrationManage
                         txtLT.Text = "";
                         txtLT.IsEnabled = false;
                     }
-                    if (TemperatureAlarmList[0].H_Enable && TemperatureAlarmList[0].H != -1000)
+                    if (TemperatureAlarmList[0].H_Enable && TemperatureAlarmList[0].H != DeviceConfig.Temperature_None)
                     {
                         txtHT.Text = (TemperatureAlarmList[0].H.ToString()??"");
                         txtHT.IsEnabled = true;

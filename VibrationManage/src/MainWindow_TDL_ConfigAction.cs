@@ -215,7 +215,7 @@ namespace VibrationManage
             {
                 // When the loaded report has StopMode 6, the user must confirm before new settings
                 // are written. Answering No leaves the device untouched.
-                if (_Report != null && _Report.StopMode == 6)
+                if (_Report != null && _Report.StopMode == StopMode.Internal)
                 {
                     var result1 = System.Windows.MessageBox.Show(Properties.Resources.l_460, Properties.Resources.l_146,
                                                                  MessageBoxButton.YesNo, MessageBoxImage.Question);
@@ -295,7 +295,7 @@ namespace VibrationManage
             config.TemperatureAlarmList = new List<AlarmSetting>();
             // The defaults hold exactly one temperature alarm, replacing any list the constructor
             // produced.
-            config.TemperatureAlarmList.Add(new AlarmSetting(true, 2, true, 8, 0, 600, 0, 600));
+            config.TemperatureAlarmList.Add(new AlarmSetting(true, 2, true, 8, (int)TemperatureAlarmType.Persistent, 600, (int)TemperatureAlarmType.Persistent, 600));
             // TDL06 keeps RepeateStart as constructed. Every other type gets 1, and the two get
             // different default descriptions.
             if (_Device.DType == DeviceType.TDL06)

@@ -85,7 +85,7 @@ namespace VibrationManage
                 // In AccelerationMode 1, the first grid lists trigger events with their vibration
                 // and the second lists readings. In every other mode both grids get the same
                 // reading rows.
-                if (_Report.AccelerationMode == 1)
+                if (_Report.AccelerationMode == AccelerationMode.Trigger)
                 {
                     // Select is lazy. Rows are built when a grid enumerates them and read _Report
                     // at that moment, not when this line runs.
@@ -176,11 +176,11 @@ namespace VibrationManage
                 labReportStartDelay.Content = TimeSpan.FromSeconds(_Report.StartDelay).TotalMinutes + " " + Properties.Resources.l_041;
                 labReportLogInterval.Content = TimeSpan.FromSeconds(_Report.LogInterval).TotalSeconds + " " + Properties.Resources.l_042;
                 string startMode = Properties.Resources.l_151;
-                if (_Report.StartMode == 1)
+                if (_Report.StartMode == StartMode.Immediately)
                 {
                     startMode = Properties.Resources.l_152;
                 }
-                else if (_Report.StartMode == 2)
+                else if (_Report.StartMode == StartMode.NFC)
                 {
                     startMode = Properties.Resources.l_433;
                 }
@@ -188,35 +188,35 @@ namespace VibrationManage
                 // Any stop mode not listed below keeps this default text, and start modes other
                 // than 1 and 2 likewise keep theirs.
                 string stopMode = Properties.Resources.l_153;
-                if (_Report.StopMode == 1)
+                if (_Report.StopMode == StopMode.LowTemp)
                 {
                     stopMode = Properties.Resources.l_154;
                 }
-                else if (_Report.StopMode == 2)
+                else if (_Report.StopMode == StopMode.FullMemory)
                 {
                     stopMode = Properties.Resources.l_155;
                 }
-                else if (_Report.StopMode == 4)
+                else if (_Report.StopMode == StopMode.ButtonStop)
                 {
                     stopMode = Properties.Resources.l_156;
                 }
-                else if (_Report.StopMode == 5)
+                else if (_Report.StopMode == StopMode.ShockAlarm)
                 {
                     stopMode = Properties.Resources.l_434;
                 }
-                else if (_Report.StopMode == 6)
+                else if (_Report.StopMode == StopMode.Internal)
                 {
                     stopMode = Properties.Resources.l_457;
                 }
-                else if (_Report.StopMode == 7)
+                else if (_Report.StopMode == StopMode.Shaking)
                 {
                     stopMode = Properties.Resources.l_458;
                 }
-                else if (_Report.StopMode == 10)
+                else if (_Report.StopMode == StopMode.ForceStop)
                 {
                     stopMode = Properties.Resources.l_435;
                 }
-                else if (_Report.StopMode == 11)
+                else if (_Report.StopMode == StopMode.NFC)
                 {
                     stopMode = Properties.Resources.l_459;
                 }
@@ -229,18 +229,18 @@ namespace VibrationManage
                 labReportTotalTime.Content = _AppServer.GetTimeSpan(TimeSpan.FromMilliseconds(_Report.TotalTime)).ToString();
                 // -1000 marks a missing value and is shown as "--". The unit suffix is still
                 // appended.
-                labReportMAX.Content = (_Report.V_Max != -1000 ? _Report.V_Max.ToString("F1") : "--") +
+                labReportMAX.Content = (_Report.V_Max != DeviceConfig.Temperature_None ? _Report.V_Max.ToString("F1") : "--") +
                                        "g  " +
-                                       (_Report.T_Max != -1000 ? _Report.GetStringTemperature(_Report.T_Max) : "--") +
+                                       (_Report.T_Max != DeviceConfig.Temperature_None ? _Report.GetStringTemperature(_Report.T_Max) : "--") +
                                        _Report.GetTemperatureUnit();
-                labReportMIN.Content = (_Report.V_Min != -1000 ? _Report.V_Min.ToString("F1") : "--") +
+                labReportMIN.Content = (_Report.V_Min != DeviceConfig.Temperature_None ? _Report.V_Min.ToString("F1") : "--") +
                                        "g  " +
-                                       (_Report.T_Min != -1000 ? _Report.GetStringTemperature(_Report.T_Min) : "--") +
+                                       (_Report.T_Min != DeviceConfig.Temperature_None ? _Report.GetStringTemperature(_Report.T_Min) : "--") +
                                        _Report.GetTemperatureUnit();
-                labReportAVG.Content = (_Report.V_Average != -1000 ? _Report.V_Average.ToString("F1") : "--") +
-                                       "g  " + (_Report.T_Average != -1000 ? _Report.GetStringTemperature(_Report.T_Average) : "--") +
+                labReportAVG.Content = (_Report.V_Average != DeviceConfig.Temperature_None ? _Report.V_Average.ToString("F1") : "--") +
+                                       "g  " + (_Report.T_Average != DeviceConfig.Temperature_None ? _Report.GetStringTemperature(_Report.T_Average) : "--") +
                                        _Report.GetTemperatureUnit();
-                labReportMKT.Content = (_Report.MKT != -1000 ? _Report.GetStringTemperature(_Report.MKT) : "--") +
+                labReportMKT.Content = (_Report.MKT != DeviceConfig.Temperature_None ? _Report.GetStringTemperature(_Report.MKT) : "--") +
                                        _Report.GetTemperatureUnit();
                 // Temperature alarm rows 0 to 3 use labels named labReportAlarm<row><column>, such
                 // as labReportAlarm01. Each row is cleared first, so a report with fewer alarms
@@ -346,7 +346,7 @@ namespace VibrationManage
             {
                 return false;
             }
-            if (data.Temperature != -1000)
+            if (data.Temperature != DeviceConfig.Temperature_None)
             {
                 if (data.Temperature > report.HT)
                 {
@@ -357,7 +357,7 @@ namespace VibrationManage
                     return true;
                 }
             }
-            if (data.Vibration != -1000)
+            if (data.Vibration != DeviceConfig.Temperature_None)
             {
                 if (data.Vibration > report.HV)
                 {
@@ -408,11 +408,11 @@ namespace VibrationManage
                     DID = a.DeviceID + "-" + a.SerialID,
                     DType = "SYBEZO-" + a.GetDeviceTypeName(),
                     Count = a.DataCount,
-                    HighLow = (a.V_Max != -1000 ? a.V_Max.ToString("F1") + "g" : "--g") + "\n" + a.GetStringTemperature(a.T_Max) + a.GetTemperatureUnit(),
-                    HighLow1 = (a.V_Min != -1000 ? a.V_Min.ToString("F1") + "g" : "--g") + "\n" + a.GetStringTemperature(a.T_Min) + a.GetTemperatureUnit(),
+                    HighLow = (a.V_Max != DeviceConfig.Temperature_None ? a.V_Max.ToString("F1") + "g" : "--g") + "\n" + a.GetStringTemperature(a.T_Max) + a.GetTemperatureUnit(),
+                    HighLow1 = (a.V_Min != DeviceConfig.Temperature_None ? a.V_Min.ToString("F1") + "g" : "--g") + "\n" + a.GetStringTemperature(a.T_Min) + a.GetTemperatureUnit(),
                     BT = _AppServer.GetDateTime(a.BeginTime),
                     ET = _AppServer.GetDateTime(a.EndTime),
-                    Status = a.Status == 1 ? Properties.Resources.l_087 : Properties.Resources.l_179,
+                    Status = a.Status == ReportStatus.Alarm ? Properties.Resources.l_087 : Properties.Resources.l_179,
                 });
                 dgData.Items.Refresh();
                 pagerData.CurrentPage = PageIndex.ToString();

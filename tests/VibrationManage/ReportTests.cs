@@ -33,7 +33,7 @@ namespace Tests
 
             var datas = Readings(temperatures);
             var cumulative = Generate(new List<AlarmSetting> { new AlarmSetting { H_Enable = true, H = 8, H_DelayTime = 120, H_AlarmType = 1 } }, datas);
-            Assert.Equal(1, cumulative.Status);
+            Assert.Equal(ReportStatus.Alarm, cumulative.Status);
             string[] row = cumulative.TempAlarmInfo[1];
             Assert.Equal("1", row[6]);
             Assert.Equal(datas[3].CreateTime.ToString(), row[3]);
@@ -52,7 +52,7 @@ namespace Tests
                 new AlarmSetting { L_Enable = true, L = 1.5, L_DelayTime = 60, H_Enable = true, H = 30 },
             }, datas);
 
-            Assert.Equal(1, report.Status);
+            Assert.Equal(ReportStatus.Alarm, report.Status);
             Assert.Equal("0", report.TempAlarmInfo[2][6]);
             Assert.Equal("1", report.TempAlarmInfo[3][6]);
             Assert.Equal("0", report.TempAlarmInfo[0][6]);
@@ -71,13 +71,13 @@ namespace Tests
                 new AccelerationTriggerEventData { Vibration = 6.5, CreateTime = 2000 },
                 new AccelerationTriggerEventData { Vibration = 7, CreateTime = 3000 },
             };
-            var report = Generate(new List<AlarmSetting>(), Readings(5, 5), 1, events);
+            var report = Generate(new List<AlarmSetting>(), Readings(5, 5), AccelerationMode.Trigger, events);
 
             Assert.Equal(7, report.V_Max);
             Assert.Equal(2, report.V_Min);
             Assert.Equal(5.1, report.V_Average);
             Assert.Equal(new[] { "2000", "2", "1" }, new[] { report.VAlarmInfo[1][3], report.VAlarmInfo[1][5], report.VAlarmInfo[1][6] });
-            Assert.Equal(1, report.Status);
+            Assert.Equal(ReportStatus.Alarm, report.Status);
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using VibrationManage.Model;
 using VibrationManage.Utils;
 
 namespace VibrationManage.Builder
@@ -129,27 +130,27 @@ namespace VibrationManage.Builder
                 // Any start mode other than 1 or 2 falls back to the first label; stop modes
                 // without a match fall back the same way.
                 var startModeStr = Properties.Resources.l_151;
-                if (_Report.StartMode == 1)
+                if (_Report.StartMode == StartMode.Immediately)
                     startModeStr = Properties.Resources.l_152;
-                else if (_Report.StartMode == 2) startModeStr = Properties.Resources.l_433;
+                else if (_Report.StartMode == StartMode.NFC) startModeStr = Properties.Resources.l_433;
                 sw.AppendLine(Properties.Resources.l_029 + ":      " + startModeStr);
 
                 var stopModeStr = Properties.Resources.l_153;
-                if (_Report.StopMode == 1)
+                if (_Report.StopMode == StopMode.LowTemp)
                     stopModeStr = Properties.Resources.l_154;
-                else if (_Report.StopMode == 2)
+                else if (_Report.StopMode == StopMode.FullMemory)
                     stopModeStr = Properties.Resources.l_155;
-                else if (_Report.StopMode == 4)
+                else if (_Report.StopMode == StopMode.ButtonStop)
                     stopModeStr = Properties.Resources.l_156;
-                else if (_Report.StopMode == 5)
+                else if (_Report.StopMode == StopMode.ShockAlarm)
                     stopModeStr = Properties.Resources.l_434;
-                else if (_Report.StopMode == 6)
+                else if (_Report.StopMode == StopMode.Internal)
                     stopModeStr = Properties.Resources.l_457;
-                else if (_Report.StopMode == 7)
+                else if (_Report.StopMode == StopMode.Shaking)
                     stopModeStr = Properties.Resources.l_458;
-                else if (_Report.StopMode == 10)
+                else if (_Report.StopMode == StopMode.ForceStop)
                     stopModeStr = Properties.Resources.l_435;
-                else if (_Report.StopMode == 11)
+                else if (_Report.StopMode == StopMode.NFC)
                     stopModeStr = Properties.Resources.l_459;
                 sw.AppendLine(Properties.Resources.l_030 + ":      " + stopModeStr);
 
@@ -274,7 +275,7 @@ namespace VibrationManage.Builder
                 {
                     // In mode 1, vibration comes from trigger events and temperature from the
                     // regular readings, so two separate tables are written.
-                    if (_Report.AccelerationMode == 1)
+                    if (_Report.AccelerationMode == AccelerationMode.Trigger)
                     {
                         sw.AppendLine(Properties.Resources.l_471);
                         sw.AppendLine(Properties.Resources.l_265 + "," + Properties.Resources.l_077 + "," +

@@ -139,9 +139,9 @@ namespace VibrationManage.Builder
                     }
                 }
 
-                // Trigger-event pages exist only in IntervalUnlock mode. In every other mode
+                // Trigger-event pages exist only in trigger-event mode. In every other mode
                 // Pdf_DataByV stays 0, and numbering and the page total leave them out.
-                if (report.AccelerationMode == AccelerationMode.IntervalUnlock)
+                if (report.AccelerationMode == AccelerationMode.Trigger)
                 {
                     var eventDatas = report.AccelerationTriggerEventDatas;
                     if (eventDatas.Count > 0)
@@ -200,12 +200,12 @@ namespace VibrationManage.Builder
                 MemoryStream[] ms_dataByV = null;
                 MemoryStream[] ms_dataByTemp = null;
 
-                // In IntervalUnlock mode, vibration events and temperature records go on separate
+                // In trigger-event mode, vibration events and temperature records go on separate
                 // page sets, with the vibration pages first. In other modes, one combined table
                 // carries both values per row.
                 if (Options.IsShowDataList)
                 {
-                    if (report.AccelerationMode == AccelerationMode.IntervalUnlock)
+                    if (report.AccelerationMode == AccelerationMode.Trigger)
                     {
                         ms_dataByV = GeneratePDF_DataV();
                         ms_dataByTemp = GeneratePDF_DataTemp();
@@ -764,7 +764,7 @@ namespace VibrationManage.Builder
         }
 
         /// <summary>
-        /// Temperature-only pages used in IntervalUnlock mode. Numbering continues after the
+        /// Temperature-only pages used in trigger-event mode. Numbering continues after the
         /// vibration pages, starting at 3 + Pdf_DataByV.
         /// </summary>
         private MemoryStream[] GeneratePDF_DataTemp()
@@ -845,7 +845,7 @@ namespace VibrationManage.Builder
         }
 
         /// <summary>
-        /// Combined pages used outside IntervalUnlock mode. Each row shows time, vibration and
+        /// Combined pages used outside trigger-event mode. Each row shows time, vibration and
         /// temperature. Numbering starts at page 3, because no vibration pages exist in these
         /// modes.
         /// </summary>
@@ -1025,29 +1025,29 @@ namespace VibrationManage.Builder
                     {
                         // -1000 means no value or no limit. A reading or limit equal to it is
                         // never coloured.
-                        if (item.Temperature != -1000)
+                        if (item.Temperature != DeviceConfig.Temperature_None)
                         {
-                            if (_Report.HT != -1000 && item.Temperature > _Report.HT)
+                            if (_Report.HT != DeviceConfig.Temperature_None && item.Temperature > _Report.HT)
                             {
                                 temperatureText = new PdfPCell(new Paragraph(_Report.GetStringTemperature(item.Temperature), font1_5_5_Red));
                             }
 
                             // This is checked after the high limit, so if the limits overlap, blue
                             // wins.
-                            if (_Report.LT != -1000 && item.Temperature < _Report.LT)
+                            if (_Report.LT != DeviceConfig.Temperature_None && item.Temperature < _Report.LT)
                             {
                                 temperatureText = new PdfPCell(new Paragraph(_Report.GetStringTemperature(item.Temperature), font1_5_5_Blue));
                             }
                         }
 
-                        if (item.Vibration != -1000)
+                        if (item.Vibration != DeviceConfig.Temperature_None)
                         {
-                            if (_Report.HV != -1000 && item.Vibration > _Report.HV)
+                            if (_Report.HV != DeviceConfig.Temperature_None && item.Vibration > _Report.HV)
                             {
                                 vibrationText = new PdfPCell(new Paragraph(_Report.GetStringVibration(item.Vibration), font1_5_5_Red));
                             }
 
-                            if (_Report.LV != -1000 && item.Vibration < _Report.LV)
+                            if (_Report.LV != DeviceConfig.Temperature_None && item.Vibration < _Report.LV)
                             {
                                 vibrationText = new PdfPCell(new Paragraph(_Report.GetStringVibration(item.Vibration), font1_5_5_Blue));
                             }
@@ -1154,14 +1154,14 @@ namespace VibrationManage.Builder
                     var createTimeText = new PdfPCell(new Paragraph(_AppServer.GetDateTime(item.CreateTime), font1_6_Black));
                     var temperatureText = new PdfPCell(new Paragraph(_Report.GetStringVibration(item.Vibration), font1_6_Black));
 
-                    if (item.Vibration != -1000)
+                    if (item.Vibration != DeviceConfig.Temperature_None)
                     {
-                        if (_Report.HV != -1000 && item.Vibration > _Report.HV)
+                        if (_Report.HV != DeviceConfig.Temperature_None && item.Vibration > _Report.HV)
                         {
                             temperatureText = new PdfPCell(new Paragraph(_Report.GetStringVibration(item.Vibration), font1_6_Red));
                         }
 
-                        if (_Report.LV != -1000 && item.Vibration < _Report.LV)
+                        if (_Report.LV != DeviceConfig.Temperature_None && item.Vibration < _Report.LV)
                         {
                             temperatureText = new PdfPCell(new Paragraph(_Report.GetStringVibration(item.Vibration), font1_6_Blue));
                         }

@@ -114,7 +114,7 @@ namespace VibrationManage.Builder
             // A value of -1000 is treated as "no reading". Rows with it are dropped before
             // plotting, so the NaN branch below never fires for temperature. Mark rows are
             // collected only from the rows that survive this filter.
-            List<TerminalData> datas = _Report.Datas.Where(a => a.Temperature != -1000).ToList();
+            List<TerminalData> datas = _Report.Datas.Where(a => a.Temperature != DeviceConfig.Temperature_None).ToList();
             if (datas.Count > 0)
             {
                 List<DataPoint> points = new List<DataPoint>();
@@ -123,7 +123,7 @@ namespace VibrationManage.Builder
                     TerminalData item = datas[i];
                     // Temperatures pass through the report's conversion so the plotted values
                     // match the unit in the axis title.
-                    points.Add(OxyPlot.Axes.DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(item.CreateTime), item.Temperature != -1000 ? _Report.GetTemperature(item.Temperature) : double.NaN));
+                    points.Add(OxyPlot.Axes.DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(item.CreateTime), item.Temperature != DeviceConfig.Temperature_None ? _Report.GetTemperature(item.Temperature) : double.NaN));
                     if (item.DataTypeID == DataType.Mark || item.DataTypeID == DataType.MarkAlarm)
                     {
                         // Only the timestamps of Mark and MarkAlarm rows are kept, in data order.
@@ -140,7 +140,7 @@ namespace VibrationManage.Builder
                     // A limit is drawn only when it is enabled and not the -1000 "unset" value.
                     // Low and high limits are handled independently, so either one can appear
                     // alone.
-                    if (item.L_Enable && item.L != -1000)
+                    if (item.L_Enable && item.L != DeviceConfig.Temperature_None)
                     {
                         LineAnnotation line = new LineAnnotation();
                         line.Text = Properties.Resources.l_062 + " : " + _Report.GetStringTemperature(item.L) + _Report.GetTemperatureUnit();
@@ -160,7 +160,7 @@ namespace VibrationManage.Builder
                             line.TextMargin = 440;
                         }
                     }
-                    if (item.H_Enable && item.H != -1000)
+                    if (item.H_Enable && item.H != DeviceConfig.Temperature_None)
                     {
                         LineAnnotation line = new LineAnnotation();
                         line.Text = Properties.Resources.l_063 + " : " + _Report.GetStringTemperature(item.H) + _Report.GetTemperatureUnit();
@@ -274,11 +274,11 @@ namespace VibrationManage.Builder
             {
                 foreach (var item in _Report.TemperatureAlarmList)
                 {
-                    if (item.L_Enable && item.L != -1000 && item.L < Pic_min)
+                    if (item.L_Enable && item.L != DeviceConfig.Temperature_None && item.L < Pic_min)
                     {
                         Pic_min = item.L;
                     }
-                    if (item.H_Enable && item.H != -1000 && item.H > Pic_max)
+                    if (item.H_Enable && item.H != DeviceConfig.Temperature_None && item.H > Pic_max)
                     {
                         Pic_max = item.H;
                     }
@@ -286,8 +286,8 @@ namespace VibrationManage.Builder
             }
             // If either end is still -1000 after widening, there was no data and no limit on that
             // side. NaN then skips the manual range and leaves OxyPlot to auto-scale.
-            if (Pic_min == -1000) Pic_min = double.NaN;
-            if (Pic_max == -1000) Pic_max = double.NaN;
+            if (Pic_min == DeviceConfig.Temperature_None) Pic_min = double.NaN;
+            if (Pic_max == DeviceConfig.Temperature_None) Pic_max = double.NaN;
 
             if (!double.IsNaN(Pic_max) && !double.IsNaN(Pic_min))
             {
@@ -363,20 +363,20 @@ namespace VibrationManage.Builder
             // Nothing is added to this list in this method, so the mark blocks below do not add
             // any lines here.
             List<DateTime> markList = new List<DateTime>();
-            if (_Report.AccelerationMode == 1)
+            if (_Report.AccelerationMode == AccelerationMode.Trigger)
             {
                 #region 加速度
                 {
                     // Rows whose vibration is -1000 are removed first, so the NaN branch in the
                     // point creation does not fire.
-                    List<AccelerationTriggerEventData> datas = _Report.AccelerationTriggerEventDatas.Where(a => a.Vibration != -1000).ToList();
+                    List<AccelerationTriggerEventData> datas = _Report.AccelerationTriggerEventDatas.Where(a => a.Vibration != DeviceConfig.Temperature_None).ToList();
                     if (datas.Count > 0)
                     {
                         List<DataPoint> points = new List<DataPoint>();
                         for (int i = 0; i < datas.Count; i++)
                         {
                             AccelerationTriggerEventData item = datas[i];
-                            points.Add(OxyPlot.Axes.DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(item.CreateTime), item.Vibration != -1000 ? item.Vibration : double.NaN));
+                            points.Add(OxyPlot.Axes.DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(item.CreateTime), item.Vibration != DeviceConfig.Temperature_None ? item.Vibration : double.NaN));
                         }
                         seriesAccelerat.ItemsSource = points;
                     }
@@ -387,14 +387,14 @@ namespace VibrationManage.Builder
             {
                 #region 统计
                 {
-                    List<TerminalData> datas = _Report.Datas.Where(a => a.Vibration != -1000).ToList();
+                    List<TerminalData> datas = _Report.Datas.Where(a => a.Vibration != DeviceConfig.Temperature_None).ToList();
                     if (datas.Count > 0)
                     {
                         List<DataPoint> points = new List<DataPoint>();
                         for (int i = 0; i < datas.Count; i++)
                         {
                             TerminalData item = datas[i];
-                            points.Add(OxyPlot.Axes.DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(item.CreateTime), item.Vibration != -1000 ? item.Vibration : double.NaN));
+                            points.Add(OxyPlot.Axes.DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(item.CreateTime), item.Vibration != DeviceConfig.Temperature_None ? item.Vibration : double.NaN));
                         }
                         seriesAccelerat.ItemsSource = points;
                     }
@@ -407,7 +407,7 @@ namespace VibrationManage.Builder
             {
                 foreach (var item in _Report.VibrationAlarmList)
                 {
-                    if (item.L_Enable && item.L != -1000)
+                    if (item.L_Enable && item.L != DeviceConfig.Temperature_None)
                     {
                         LineAnnotation line = new LineAnnotation();
                         // The raw double is printed with the current culture's ToString. Its
@@ -422,7 +422,7 @@ namespace VibrationManage.Builder
                         line.TextVerticalAlignment = OxyPlot.VerticalAlignment.Bottom;
                         plotModel.Annotations.Add(line);
                     }
-                    if (item.H_Enable && item.H != -1000)
+                    if (item.H_Enable && item.H != DeviceConfig.Temperature_None)
                     {
                         LineAnnotation line = new LineAnnotation();
                         line.Text = Properties.Resources.l_065 + " : " + item.H.ToString() + "g";
@@ -529,18 +529,18 @@ namespace VibrationManage.Builder
             {
                 foreach (var item in _Report.VibrationAlarmList)
                 {
-                    if (item.L_Enable && item.L != -1000 && item.L < Pic_min)
+                    if (item.L_Enable && item.L != DeviceConfig.Temperature_None && item.L < Pic_min)
                     {
                         Pic_min = item.L;
                     }
-                    if (item.H_Enable && item.H != -1000 && item.H > Pic_max)
+                    if (item.H_Enable && item.H != DeviceConfig.Temperature_None && item.H > Pic_max)
                     {
                         Pic_max = item.H;
                     }
                 }
             }
-            if (Pic_min == -1000) Pic_min = double.NaN;
-            if (Pic_max == -1000) Pic_max = double.NaN;
+            if (Pic_min == DeviceConfig.Temperature_None) Pic_min = double.NaN;
+            if (Pic_max == DeviceConfig.Temperature_None) Pic_max = double.NaN;
 
             if (!double.IsNaN(Pic_max) && !double.IsNaN(Pic_min))
             {
@@ -622,7 +622,7 @@ namespace VibrationManage.Builder
             // Rows are filtered on temperature only. A row with temperature but no vibration
             // reading becomes a NaN vibration point, which OxyPlot draws as a gap in the line. A
             // row with vibration but no temperature is left out of both series.
-            List<TerminalData> datas = _Report.Datas.Where(a => a.Temperature != -1000).ToList();
+            List<TerminalData> datas = _Report.Datas.Where(a => a.Temperature != DeviceConfig.Temperature_None).ToList();
             if (datas.Count > 0)
             {
                 List<DataPoint> points = new List<DataPoint>();
@@ -630,10 +630,10 @@ namespace VibrationManage.Builder
                 for (int i = 0; i < datas.Count; i++)
                 {
                     TerminalData item = datas[i];
-                    points.Add(OxyPlot.Axes.DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(item.CreateTime), item.Temperature != -1000 ? _Report.GetTemperature(item.Temperature) : double.NaN));
+                    points.Add(OxyPlot.Axes.DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(item.CreateTime), item.Temperature != DeviceConfig.Temperature_None ? _Report.GetTemperature(item.Temperature) : double.NaN));
                     // Both series share the same timestamps, so the two lines stay aligned in
                     // time.
-                    pointsV.Add(OxyPlot.Axes.DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(item.CreateTime), item.Vibration != -1000 ? item.Vibration : double.NaN));
+                    pointsV.Add(OxyPlot.Axes.DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(item.CreateTime), item.Vibration != DeviceConfig.Temperature_None ? item.Vibration : double.NaN));
                     if (item.DataTypeID == DataType.Mark || item.DataTypeID == DataType.MarkAlarm)
                     {
                         markList.Add(DateTimeUtil.GetDateTime(item.CreateTime));
@@ -646,7 +646,7 @@ namespace VibrationManage.Builder
             {
                 foreach (var item in _Report.TemperatureAlarmList)
                 {
-                    if (item.L_Enable && item.L != -1000)
+                    if (item.L_Enable && item.L != DeviceConfig.Temperature_None)
                     {
                         LineAnnotation line = new LineAnnotation();
                         line.Text = Properties.Resources.l_062 + " : " + _Report.GetStringTemperature(item.L) + _Report.GetTemperatureUnit();
@@ -662,7 +662,7 @@ namespace VibrationManage.Builder
                             line.TextMargin = 440;
                         }
                     }
-                    if (item.H_Enable && item.H != -1000)
+                    if (item.H_Enable && item.H != DeviceConfig.Temperature_None)
                     {
                         LineAnnotation line = new LineAnnotation();
                         line.Text = Properties.Resources.l_063 + " : " + _Report.GetStringTemperature(item.H) + _Report.GetTemperatureUnit();
@@ -684,7 +684,7 @@ namespace VibrationManage.Builder
             {
                 foreach (var item in _Report.VibrationAlarmList)
                 {
-                    if (item.L_Enable && item.L != -1000)
+                    if (item.L_Enable && item.L != DeviceConfig.Temperature_None)
                     {
                         LineAnnotation line = new LineAnnotation();
                         line.Text = Properties.Resources.l_064 + " : " + item.L.ToString() + "g";
@@ -696,7 +696,7 @@ namespace VibrationManage.Builder
                         line.TextVerticalAlignment = OxyPlot.VerticalAlignment.Bottom;
                         plotModel.Annotations.Add(line);
                     }
-                    if (item.H_Enable && item.H != -1000)
+                    if (item.H_Enable && item.H != DeviceConfig.Temperature_None)
                     {
                         LineAnnotation line = new LineAnnotation();
                         line.Text = Properties.Resources.l_065 + " : " + item.H.ToString() + "g";
@@ -805,18 +805,18 @@ namespace VibrationManage.Builder
             {
                 foreach (var item in _Report.TemperatureAlarmList)
                 {
-                    if (item.L_Enable && item.L != -1000 && item.L < Pic_min)
+                    if (item.L_Enable && item.L != DeviceConfig.Temperature_None && item.L < Pic_min)
                     {
                         Pic_min = item.L;
                     }
-                    if (item.H_Enable && item.H != -1000 && item.H > Pic_max)
+                    if (item.H_Enable && item.H != DeviceConfig.Temperature_None && item.H > Pic_max)
                     {
                         Pic_max = item.H;
                     }
                 }
             }
-            if (Pic_min == -1000) Pic_min = double.NaN;
-            if (Pic_max == -1000) Pic_max = double.NaN;
+            if (Pic_min == DeviceConfig.Temperature_None) Pic_min = double.NaN;
+            if (Pic_max == DeviceConfig.Temperature_None) Pic_max = double.NaN;
 
             if (!double.IsNaN(Pic_max) && !double.IsNaN(Pic_min))
             {

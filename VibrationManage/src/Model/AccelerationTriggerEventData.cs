@@ -16,7 +16,7 @@ namespace VibrationManage.Model
         public AccelerationTriggerEventData()
         {
             ID = 0;
-            Vibration = -1000;
+            Vibration = DeviceConfig.Temperature_None;
             CreateTime = 0;
             IsDelete = 0;
         }

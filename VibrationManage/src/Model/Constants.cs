@@ -21,11 +21,6 @@ namespace VibrationManage.Model
         Persistent = 0,
     }
 
-    public enum StartModel
-    {
-        Immediately = 0,
-    }
-
     /// <summary>
     /// The stop-reason codes the logger reports.
     /// </summary>
@@ -53,7 +48,6 @@ namespace VibrationManage.Model
     public static class AccelerationMode
     {
         public const int Interval = 0;
-        public const int IntervalUnlock = 1;
         public const int Trigger = 1;
     }
 

@@ -104,7 +104,7 @@ namespace VibrationManage.Model
                     H_AlarmType=(int)TemperatureAlarmType.Persistent
                 }
             };
-            AccelerationMode = (int)StartModel.Immediately;
+            AccelerationMode = Model.AccelerationMode.Interval;
             AccelerationSamplingRate = 1344;
             IsOpenAccelerationAlarm = true;
             HighAcceleration = 5;

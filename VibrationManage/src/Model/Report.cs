@@ -86,7 +86,7 @@ namespace VibrationManage.Model
                     {
                         H = deviceConfig.HighAcceleration,
                         H_Enable = true,
-                        H_AlarmType = 0,
+                        H_AlarmType = (int)TemperatureAlarmType.Persistent,
                         H_DelayTime = 0,
                     });
                 }
@@ -167,7 +167,7 @@ namespace VibrationManage.Model
             }
 
             // 计算加速度值
-            if (AccelerationMode == 1)
+            if (AccelerationMode == Model.AccelerationMode.Trigger)
             {
                 // In trigger-event mode, statistics come only from the event list. If that list is
                 // null or empty, the V_ fields keep their previous values.
@@ -410,7 +410,7 @@ namespace VibrationManage.Model
             if (isAlarm)
             {
                 // Status is only ever raised to 1 here, never reset to 0.
-                this.Status = 1;
+                this.Status = ReportStatus.Alarm;
             }
 
             TempAlarmInfo = new string[2][];
@@ -566,7 +566,7 @@ namespace VibrationManage.Model
                             }
                             list_Alarm.Add(data);
 
-                            if (alarm.H_AlarmType == 0)
+                            if (alarm.H_AlarmType == (int)TemperatureAlarmType.Persistent)
                             {
                                 // 持续时间外插方式
                                 if (list_Alarm.Count * LogInterval > alarm.H_DelayTime)
@@ -622,7 +622,7 @@ namespace VibrationManage.Model
 
                 if (isAlarm)
                 {
-                    this.Status = 1;
+                    this.Status = ReportStatus.Alarm;
                 }
 
                 TempAlarmInfo[index_H - 1] = new string[] {
@@ -658,7 +658,7 @@ namespace VibrationManage.Model
                             }
                             list_Alarm.Add(data);
 
-                            if (alarm.L_AlarmType == 0)
+                            if (alarm.L_AlarmType == (int)TemperatureAlarmType.Persistent)
                             {
                                 // 持续时间外插方式
                                 if (list_Alarm.Count * LogInterval > alarm.L_DelayTime)
@@ -713,7 +713,7 @@ namespace VibrationManage.Model
 
                 if (isAlarm)
                 {
-                    this.Status = 1;
+                    this.Status = ReportStatus.Alarm;
                 }
 
                 TempAlarmInfo[index_L - 1] = new string[] {
@@ -739,7 +739,7 @@ namespace VibrationManage.Model
             // Mode 1 reads trigger events. Those events are not TerminalData, so no reading is
             // marked here. The delay and alarm type are shown but not applied, and the duration is
             // always zero.
-            if (AccelerationMode == 1)
+            if (AccelerationMode == Model.AccelerationMode.Trigger)
             {
                 // 报警时间
                 long HV_CreateTime = 0;
@@ -771,7 +771,7 @@ namespace VibrationManage.Model
 
                     if (isAlarm)
                     {
-                        this.Status = 1;
+                        this.Status = ReportStatus.Alarm;
                     }
 
                     VAlarmInfo[index_H - 1] = new string[] {
@@ -811,7 +811,7 @@ namespace VibrationManage.Model
 
                     if (isAlarm)
                     {
-                        this.Status = 1;
+                        this.Status = ReportStatus.Alarm;
                     }
 
                     VAlarmInfo[index_L - 1] = new string[] {
@@ -867,7 +867,7 @@ namespace VibrationManage.Model
 
                     if (isAlarm)
                     {
-                        this.Status = 1;
+                        this.Status = ReportStatus.Alarm;
                     }
 
                     VAlarmInfo[index_H - 1] = new string[] {
@@ -916,7 +916,7 @@ namespace VibrationManage.Model
 
                     if (isAlarm)
                     {
-                        this.Status = 1;
+                        this.Status = ReportStatus.Alarm;
                     }
 
                     VAlarmInfo[index_L - 1] = new string[] {

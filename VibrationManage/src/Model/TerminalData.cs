@@ -21,7 +21,7 @@ namespace VibrationManage.Model
                 // kept in the field.
                 if (_Vibration < 0 || Convert.ToDouble(_Vibration) > 28)
                 {
-                    return -1000;//无效数据
+                    return DeviceConfig.Temperature_None;//无效数据
                 }
 
                 return _Vibration;
@@ -41,8 +41,8 @@ namespace VibrationManage.Model
         public TerminalData()
         {
             ID = 0;
-            Temperature = -1000;
-            Vibration = -1000;
+            Temperature = DeviceConfig.Temperature_None;
+            Vibration = DeviceConfig.Temperature_None;
             DataTypeID = DataType.Normal;
             CreateTime = 0;
             IsDelete = 0;

@@ -472,7 +472,7 @@ namespace VibrationManage.Services
                 config.TimeFormat = 0;
                 if (bytes[23] == 0x1A)
                 {
-                    config.TimeFormat = 1;
+                    config.TimeFormat = (int)TimeFormatType.DMY_M;
                 }
                 else if (bytes[23] == 0x01)
                 {
@@ -516,7 +516,7 @@ namespace VibrationManage.Services
                 }
 
                 // PDF曲线图纵坐标刻度方式(0:温度 1:平均温度)
-                config.ChartSet = 0;
+                config.ChartSet = (int)ChartSetType.HighChart;
                 if (bytes[36] == 0x1A)
                 {
                     config.ChartSet = 1;
@@ -620,7 +620,7 @@ namespace VibrationManage.Services
                 // 加速度测量信息
                 int address2 = 256;
                 config.AccelerationSamplingRate = Convert.ToInt32(BitConverter.ToUInt16(BytesUtil.CloneRange(bytes, address2, 2), 0));
-                config.AccelerationMode = bytes[address2 + 2] == 0x1A ? 1 : 0;
+                config.AccelerationMode = bytes[address2 + 2] == 0x1A ? AccelerationMode.Trigger : AccelerationMode.Interval;
                 config.IsOpenAccelerationAlarm = bytes[address2 + 3] == 0x1A ? true : false;
                 // The device stores hundredths; integer division drops the fraction. Example: 350
                 // gives 3.
@@ -756,7 +756,7 @@ namespace VibrationManage.Services
 
                 // 0:24小时制 1:12小时制(上午) 2:12小时制(下午)
                 bytes[23] = 0x00;
-                if (config.TimeFormat == 1)
+                if (config.TimeFormat == (int)TimeFormatType.DMY_M)
                 {
                     bytes[23] = 0x1A;
                 }
@@ -808,7 +808,7 @@ namespace VibrationManage.Services
                 // PDF曲线图纵坐标刻度方式(0:温度 1:平均温度)
                 bytes[36] = 0x00;
                 // Acceleration mode 1 also forces byte 36 on, whatever ChartSet is.
-                if (config.AccelerationMode == 1)
+                if (config.AccelerationMode == AccelerationMode.Trigger)
                 {
                     bytes[36] = 0x1A;
                 }
@@ -969,7 +969,7 @@ namespace VibrationManage.Services
                 bytes[address05] = (byte)(samplingRateBytes);
                 bytes[address05 + 1] = (byte)(samplingRateBytes >> 8);
                 bytes[address05 + 2] = 0x00;
-                if (config.AccelerationMode == 1)
+                if (config.AccelerationMode == AccelerationMode.Trigger)
                 {
                     bytes[address05 + 2] = 0x1A;
                 }
@@ -1191,7 +1191,7 @@ namespace VibrationManage.Services
                         // both bytes 0xFF; either marks an MKT that is not valid, stored as -1000.
                         if (mktBytes[0] == 0xFE || mktBytes[0] == 0xFF && mktBytes[1] == 0xFF)
                         {
-                            report.MKT = -1000;
+                            report.MKT = DeviceConfig.Temperature_None;
                         }
                         else
                         {
@@ -1445,7 +1445,7 @@ namespace VibrationManage.Services
                         // Example: 0x00 0xF5 gives 24.5.
                         if (temCode[0] == 0xFE || temCode[0] == 0xFF && temCode[1] == 0xFF)
                         {
-                            temperatures[i] = -1000;
+                            temperatures[i] = DeviceConfig.Temperature_None;
                         }
                         else
                         {
@@ -1512,7 +1512,7 @@ namespace VibrationManage.Services
                         // In mode 1 each 16-byte record is a timestamped shock event; otherwise
                         // only the 16-bit value per interval is used, and it goes into
                         // vibrations[i].
-                        if (report.AccelerationMode == 1)
+                        if (report.AccelerationMode == AccelerationMode.Trigger)
                         {
                             try
                             {
@@ -1565,7 +1565,7 @@ namespace VibrationManage.Services
                     // -1000 marks a missing value, the same as for temperatures.
                     for (var i = 0; i < DATA_Count; i++)
                     {
-                        vibrations[i] = -1000;
+                        vibrations[i] = DeviceConfig.Temperature_None;
                     }
                 }
 
@@ -1576,7 +1576,7 @@ namespace VibrationManage.Services
                     TerminalData temData = new TerminalData();
                     temData.ID = (int)(i + 1);
                     temData.Temperature = temperatures[i];
-                    if (report.AccelerationMode == 0)
+                    if (report.AccelerationMode == AccelerationMode.Interval)
                     {
                         temData.Vibration = vibrations[i];
                     }

@@ -125,7 +125,7 @@ namespace VibrationManage.WpfControls.Chart
             // Rows without a temperature reading are dropped before plotting, so the line joins
             // across them instead of breaking. This also means the NaN branch below is never taken
             // here.
-            List<TerminalData> list = _Report.Datas.Where(a => a.Temperature != -1000).ToList();
+            List<TerminalData> list = _Report.Datas.Where(a => a.Temperature != DeviceConfig.Temperature_None).ToList();
             if (list.Count > 0)
             {
                 List<DataPoint> dTemp = new List<DataPoint>();
@@ -134,7 +134,7 @@ namespace VibrationManage.WpfControls.Chart
                     var data = list[i];
                     // Readings are converted to the report's temperature unit before plotting, so
                     // they match the axis title and the alarm lines.
-                    dTemp.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Temperature != -1000 ? _Report.GetTemperature(data.Temperature) : double.NaN));
+                    dTemp.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Temperature != DeviceConfig.Temperature_None ? _Report.GetTemperature(data.Temperature) : double.NaN));
                     // Only Mark and MarkAlarm rows become vertical mark lines, in data order.
                     if (data.DataTypeID == DataType.Mark || data.DataTypeID == DataType.MarkAlarm)
                     {
@@ -149,7 +149,7 @@ namespace VibrationManage.WpfControls.Chart
             {
                 foreach (var item in _Report.TemperatureAlarmList)
                 {
-                    if (item.L_Enable && item.L != -1000)
+                    if (item.L_Enable && item.L != DeviceConfig.Temperature_None)
                     {
                         LineAnnotation l = new LineAnnotation();
                         l.Text = Properties.Resources.l_062 + " : " + _Report.GetStringTemperature(item.L) + _Report.GetTemperatureUnit();
@@ -169,7 +169,7 @@ namespace VibrationManage.WpfControls.Chart
                             l.TextMargin = 820;
                         }
                     }
-                    if (item.H_Enable && item.H != -1000)
+                    if (item.H_Enable && item.H != DeviceConfig.Temperature_None)
                     {
                         LineAnnotation l = new LineAnnotation();
                         l.Text = Properties.Resources.l_063 + " : " + _Report.GetStringTemperature(item.H) + _Report.GetTemperatureUnit();
@@ -284,12 +284,12 @@ namespace VibrationManage.WpfControls.Chart
             {
                 foreach (var alarm in _Report.TemperatureAlarmList)
                 {
-                    if (alarm.L_Enable && alarm.L != -1000 && alarm.L < mintemp)
+                    if (alarm.L_Enable && alarm.L != DeviceConfig.Temperature_None && alarm.L < mintemp)
                     {
                         mintemp = alarm.L;
                     }
 
-                    if (alarm.H_Enable && alarm.H != -1000 && alarm.H > maxtemp)
+                    if (alarm.H_Enable && alarm.H != DeviceConfig.Temperature_None && alarm.H > maxtemp)
                     {
                         maxtemp = alarm.H;
                     }
@@ -297,11 +297,11 @@ namespace VibrationManage.WpfControls.Chart
             }
             // A -1000 left after the alarm pass means there is no minimum or maximum. NaN then
             // skips the manual range, and OxyPlot picks the range automatically.
-            if (mintemp == -1000)
+            if (mintemp == DeviceConfig.Temperature_None)
             {
                 mintemp = double.NaN;
             }
-            if (maxtemp == -1000)
+            if (maxtemp == DeviceConfig.Temperature_None)
             {
                 maxtemp = double.NaN;
             }
@@ -387,7 +387,7 @@ namespace VibrationManage.WpfControls.Chart
                         var data = list[i];
                         // A -1000 vibration is plotted as NaN, which OxyPlot draws as a gap in the
                         // line.
-                        dTemp.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Vibration != -1000 ? data.Vibration : double.NaN));
+                        dTemp.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Vibration != DeviceConfig.Temperature_None ? data.Vibration : double.NaN));
                     }
                     vSeries.ItemsSource = dTemp;
 
@@ -403,7 +403,7 @@ namespace VibrationManage.WpfControls.Chart
                     for (int i = 0; i < list.Count; i++)
                     {
                         var data = list[i];
-                        dTemp.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Vibration != -1000 ? data.Vibration : double.NaN));
+                        dTemp.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Vibration != DeviceConfig.Temperature_None ? data.Vibration : double.NaN));
                         if (data.DataTypeID == DataType.Mark || data.DataTypeID == DataType.MarkAlarm)
                         {
                             markList.Add(DateTimeUtil.GetDateTime(data.CreateTime));
@@ -420,7 +420,7 @@ namespace VibrationManage.WpfControls.Chart
             {
                 foreach (var item in _Report.VibrationAlarmList)
                 {
-                    if (item.L_Enable && item.L != -1000)
+                    if (item.L_Enable && item.L != DeviceConfig.Temperature_None)
                     {
                         LineAnnotation l = new LineAnnotation();
                         l.Text = Properties.Resources.l_064 + " : " + item.L + "g";
@@ -432,7 +432,7 @@ namespace VibrationManage.WpfControls.Chart
                        l.TextVerticalAlignment = OxyPlot.VerticalAlignment.Bottom; 
                         model.Annotations.Add(l);
                     }
-                    if (item.H_Enable && item.H != -1000)
+                    if (item.H_Enable && item.H != DeviceConfig.Temperature_None)
                     {
                         LineAnnotation l = new LineAnnotation();
                         l.Text = Properties.Resources.l_065 + " : " + item.H  + "g";
@@ -542,22 +542,22 @@ namespace VibrationManage.WpfControls.Chart
             {
                 foreach (var alarm in _Report.VibrationAlarmList)
                 {
-                    if (alarm.L_Enable && alarm.L != -1000 && alarm.L < minv)
+                    if (alarm.L_Enable && alarm.L != DeviceConfig.Temperature_None && alarm.L < minv)
                     {
                         minv = alarm.L;
                     }
 
-                    if (alarm.H_Enable && alarm.H != -1000 && alarm.H > maxv)
+                    if (alarm.H_Enable && alarm.H != DeviceConfig.Temperature_None && alarm.H > maxv)
                     {
                         maxv = alarm.H;
                     }
                 }
             }
-            if (minv == -1000)
+            if (minv == DeviceConfig.Temperature_None)
             {
                 minv = double.NaN;
             }
-            if (maxv == -1000)
+            if (maxv == DeviceConfig.Temperature_None)
             {
                 maxv = double.NaN;
             }
@@ -645,7 +645,7 @@ namespace VibrationManage.WpfControls.Chart
             List<DateTime> markList = new List<DateTime>();
             // Rows are kept only when they have a temperature. Vibration points therefore appear
             // only at those times, and a -1000 vibration still becomes a gap.
-            List<TerminalData> list = _Report.Datas.Where(a => a.Temperature != -1000).ToList();
+            List<TerminalData> list = _Report.Datas.Where(a => a.Temperature != DeviceConfig.Temperature_None).ToList();
             if (list.Count > 0)
             {
                 List<DataPoint> dTemp = new List<DataPoint>();
@@ -653,10 +653,10 @@ namespace VibrationManage.WpfControls.Chart
                 for (int i = 0; i < list.Count; i++)
                 {
                     var data = list[i];
-                    dTemp.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Temperature != -1000 ? _Report.GetTemperature(data.Temperature) : double.NaN));
+                    dTemp.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Temperature != DeviceConfig.Temperature_None ? _Report.GetTemperature(data.Temperature) : double.NaN));
                     // Both series use the same timestamps, so they line up on the shared time
                     // axis.
-                    dV.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Vibration != -1000 ? data.Vibration : double.NaN));
+                    dV.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Vibration != DeviceConfig.Temperature_None ? data.Vibration : double.NaN));
                     if (data.DataTypeID == DataType.Mark || data.DataTypeID == DataType.MarkAlarm)
                     {
                         markList.Add(DateTimeUtil.GetDateTime(data.CreateTime));
@@ -669,7 +669,7 @@ namespace VibrationManage.WpfControls.Chart
             {
                 foreach (var item in _Report.TemperatureAlarmList)
                 {
-                    if (item.L_Enable && item.L != -1000)
+                    if (item.L_Enable && item.L != DeviceConfig.Temperature_None)
                     {
                         LineAnnotation l = new LineAnnotation();
                         l.Text = Properties.Resources.l_062 + " : " + _Report.GetStringTemperature(item.L) + _Report.GetTemperatureUnit();
@@ -685,7 +685,7 @@ namespace VibrationManage.WpfControls.Chart
                             l.TextMargin = 820;
                         }
                     }
-                    if (item.H_Enable && item.H != -1000)
+                    if (item.H_Enable && item.H != DeviceConfig.Temperature_None)
                     {
                         LineAnnotation l = new LineAnnotation();
                         l.Text = Properties.Resources.l_063 + " : " + _Report.GetStringTemperature(item.H) + _Report.GetTemperatureUnit();
@@ -707,7 +707,7 @@ namespace VibrationManage.WpfControls.Chart
             {
                 foreach (var item in _Report.VibrationAlarmList)
                 {
-                    if (item.L_Enable && item.L != -1000)
+                    if (item.L_Enable && item.L != DeviceConfig.Temperature_None)
                     {
                         LineAnnotation l = new LineAnnotation();
                         l.Text = Properties.Resources.l_064 + " : " + item.L + "g";
@@ -720,7 +720,7 @@ namespace VibrationManage.WpfControls.Chart
  
                         model.Annotations.Add(l);
                     }
-                    if (item.H_Enable && item.H != -1000)
+                    if (item.H_Enable && item.H != DeviceConfig.Temperature_None)
                     {
                         LineAnnotation l = new LineAnnotation();
                         l.Text = Properties.Resources.l_065 + " : " + item.H + "g";
@@ -828,22 +828,22 @@ namespace VibrationManage.WpfControls.Chart
             {
                 foreach (var alarm in _Report.TemperatureAlarmList)
                 {
-                    if (alarm.L_Enable && alarm.L != -1000 && alarm.L < mintemp)
+                    if (alarm.L_Enable && alarm.L != DeviceConfig.Temperature_None && alarm.L < mintemp)
                     {
                         mintemp = alarm.L;
                     }
 
-                    if (alarm.H_Enable && alarm.H != -1000 && alarm.H > maxtemp)
+                    if (alarm.H_Enable && alarm.H != DeviceConfig.Temperature_None && alarm.H > maxtemp)
                     {
                         maxtemp = alarm.H;
                     }
                 }
             }
-            if (mintemp == -1000)
+            if (mintemp == DeviceConfig.Temperature_None)
             {
                 mintemp = double.NaN;
             }
-            if (maxtemp == -1000)
+            if (maxtemp == DeviceConfig.Temperature_None)
             {
                 maxtemp = double.NaN;
             }
