@@ -167,7 +167,7 @@ namespace VibrationManage
             }
             catch (Exception ex)
             {
-                LogHelper.WriteLog(LogFile.Error, this.GetType().ToString() + " USBEventHandler => " + ex.Message.ToString());
+                LogHelper.WriteLog(LogFile.Error, this.GetType().ToString() + " USBEventHandler => " + ex.Message);
             }
         }
 
@@ -247,7 +247,7 @@ namespace VibrationManage
                     if (IsUseRemoveDevice)
                     {
                         //直接移除设备时,先查找一遍,如果在查找时打开了会导致每次移除设备出现异常
-                        IntPtr handle = (IntPtr)_DeviceService.TM_FindDevice();
+                        IntPtr handle = _DeviceService.TM_FindDevice();
                         // Nothing is found, so the logger is already unplugged and polling is
                         // re-enabled for the next insertion.
                         if (handle.ToInt32() == 0)//没找到

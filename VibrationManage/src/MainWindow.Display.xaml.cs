@@ -65,8 +65,7 @@ namespace VibrationManage
 				// restores the button and leaves the connection untouched.
 				if (_AppServer.IsReadWrite)
 				{
-					MessageBoxResult messageBoxResult = MessageBox.Show(Properties.Resources.l_266, Properties.Resources.l_146, MessageBoxButton.YesNo, MessageBoxImage.Question);
-					if (messageBoxResult == MessageBoxResult.No)
+					if (MessageBox.Show(Properties.Resources.l_266, Properties.Resources.l_146, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No)
 					{
 						btnDisConnection.IsEnabled = true;
 						return;
@@ -106,7 +105,7 @@ namespace VibrationManage
 			{
 				labStatus.Content = statusMsg;
 				LastStatusTime = DateTime.Now;
-			}), new object[0]);
+			}));
 		}
 
 		/// <summary>
@@ -122,15 +121,15 @@ namespace VibrationManage
 					labDeviceBeginTime.Content = _AppServer.GetDateTime(report.BeginTime);
 					labDeviceEndTime.Content = _AppServer.GetDateTime(report.EndTime);
 					labDeviceTotalData.Content = report.DataCount;
-					labDeviceTotalTime.Content = _AppServer.GetTimeSpan(TimeSpan.FromMilliseconds((double)report.TotalTime)).ToString();
+					labDeviceTotalTime.Content = _AppServer.GetTimeSpan(TimeSpan.FromMilliseconds(report.TotalTime));
 					// -1000.0 marks a reading with no value; it is printed as "--" while the unit
 					// suffix is still appended.
-					labDeviceMAX.Content = ((report.V_Max != DeviceConfig.Temperature_None) ? report.V_Max.ToString("F1") : "--") + "g  " + ((report.T_Max != DeviceConfig.Temperature_None) ? report.GetStringTemperature(report.T_Max).ToString() : "--") + report.GetTemperatureUnit();
-					labDeviceMIN.Content = ((report.V_Min != DeviceConfig.Temperature_None) ? report.V_Min.ToString("F1") : "--") + "g  " + ((report.T_Min != DeviceConfig.Temperature_None) ? report.GetStringTemperature(report.T_Min).ToString() : "--") + report.GetTemperatureUnit();
-					labDeviceAVGT.Content = ((report.V_Average != DeviceConfig.Temperature_None) ? report.V_Average.ToString("F1") : "--") + "g  " + ((report.T_Average != DeviceConfig.Temperature_None) ? report.GetStringTemperature(report.T_Average).ToString() : "--") + report.GetTemperatureUnit();
-					labDeviceMKT.Content = ((report.MKT != DeviceConfig.Temperature_None) ? report.GetStringTemperature(report.MKT).ToString() : "--") + report.GetTemperatureUnit();
-					labDeviceStartDelay.Content = _AppServer.GetTimeSpan(TimeSpan.FromSeconds((double)report.StartDelay)).ToString();
-					labDeviceLogInterval.Content = _AppServer.GetTimeSpan(TimeSpan.FromSeconds((double)report.LogInterval)).ToString();
+					labDeviceMAX.Content = ((report.V_Max != DeviceConfig.Temperature_None) ? report.V_Max.ToString("F1") : "--") + "g  " + ((report.T_Max != DeviceConfig.Temperature_None) ? report.GetStringTemperature(report.T_Max) : "--") + report.GetTemperatureUnit();
+					labDeviceMIN.Content = ((report.V_Min != DeviceConfig.Temperature_None) ? report.V_Min.ToString("F1") : "--") + "g  " + ((report.T_Min != DeviceConfig.Temperature_None) ? report.GetStringTemperature(report.T_Min) : "--") + report.GetTemperatureUnit();
+					labDeviceAVGT.Content = ((report.V_Average != DeviceConfig.Temperature_None) ? report.V_Average.ToString("F1") : "--") + "g  " + ((report.T_Average != DeviceConfig.Temperature_None) ? report.GetStringTemperature(report.T_Average) : "--") + report.GetTemperatureUnit();
+					labDeviceMKT.Content = ((report.MKT != DeviceConfig.Temperature_None) ? report.GetStringTemperature(report.MKT) : "--") + report.GetTemperatureUnit();
+					labDeviceStartDelay.Content = _AppServer.GetTimeSpan(TimeSpan.FromSeconds(report.StartDelay));
+					labDeviceLogInterval.Content = _AppServer.GetTimeSpan(TimeSpan.FromSeconds(report.LogInterval));
 					string text = Properties.Resources.l_151;
 					// StartMode values other than 1 and 2 fall back to the l_151 text.
 					if (report.StartMode == StartMode.Immediately)
@@ -218,11 +217,11 @@ namespace VibrationManage
 				txtID.Text = config.ID;
 				if (config.TemperatureUnit == 1)
 				{
-					rbtTemperatureUnit2.IsChecked = new bool?(true);
+					rbtTemperatureUnit2.IsChecked = true;
 				}
 				else
 				{
-					rbtTemperatureUnit1.IsChecked = new bool?(true);
+					rbtTemperatureUnit1.IsChecked = true;
 				}
 				cbbInterval_h.IsEnabled = false;
 				cbbInterval_m.IsEnabled = false;
@@ -288,10 +287,10 @@ namespace VibrationManage
 				btnTempAlarmSetting.Visibility = Visibility.Visible;
 				// The checkbox is the inverse of IsButtonStop: checked when the button stop flag
 				// is false.
-				ccbButtonStop.IsChecked = new bool?(true);
+				ccbButtonStop.IsChecked = true;
 				if (config.IsButtonStop)
 				{
-					ccbButtonStop.IsChecked = new bool?(false);
+					ccbButtonStop.IsChecked = false;
 				}
 				if (config.DeviceDateTime > 0L)
 				{
@@ -317,7 +316,7 @@ namespace VibrationManage
 				{
 					cbbTimeFormat.SelectedIndex = 0;
 				}
-				rbtStartup1.IsChecked = new bool?(true);
+				rbtStartup1.IsChecked = true;
 				cbbStartTime_y.IsEnabled = false;
 				cbbStartTime_mm.IsEnabled = false;
 				cbbStartTime_d.IsEnabled = false;
@@ -326,7 +325,7 @@ namespace VibrationManage
 				cbbStartTime_s.IsEnabled = false;
 				if (config.StartTime > -1L)
 				{
-					rbtStartup2.IsChecked = new bool?(true);
+					rbtStartup2.IsChecked = true;
 					cbbStartTime_y.IsEnabled = true;
 					cbbStartTime_mm.IsEnabled = true;
 					cbbStartTime_d.IsEnabled = true;
@@ -341,35 +340,35 @@ namespace VibrationManage
 					int second = DateTimeUtil.GetDateTime(config.StartTime).Second;
 					// The year list starts at 2018, so 2021 selects index 3; earlier years clamp
 					// to index 0.
-					if (Convert.ToInt32(year) > 2018)
+					if (year > 2018)
 					{
-						cbbStartTime_y.SelectedIndex = Convert.ToInt32(year) - 2018;
+						cbbStartTime_y.SelectedIndex = year - 2018;
 					}
 					else
 					{
 						cbbStartTime_y.SelectedIndex = 0;
 					}
-					if (Convert.ToInt32(month) > 0)
+					if (month > 0)
 					{
 						// Month and day are 1-based while the combo indexes are 0-based, so March
 						// selects index 2.
-						cbbStartTime_mm.SelectedIndex = Convert.ToInt32(month) - 1;
+						cbbStartTime_mm.SelectedIndex = month - 1;
 					}
 					else
 					{
 						cbbStartTime_mm.SelectedIndex = 0;
 					}
-					if (Convert.ToInt32(day) > 0)
+					if (day > 0)
 					{
-						cbbStartTime_d.SelectedIndex = Convert.ToInt32(day) - 1;
+						cbbStartTime_d.SelectedIndex = day - 1;
 					}
 					else
 					{
 						cbbStartTime_d.SelectedIndex = 0;
 					}
-					cbbStartTime_h.SelectedIndex = Convert.ToInt32(hour);
-					cbbStartTime_m.SelectedIndex = Convert.ToInt32(minute);
-					cbbStartTime_s.SelectedIndex = Convert.ToInt32(second);
+					cbbStartTime_h.SelectedIndex = hour;
+					cbbStartTime_m.SelectedIndex = minute;
+					cbbStartTime_s.SelectedIndex = second;
 				}
 				else
 				{
@@ -381,7 +380,7 @@ namespace VibrationManage
 					cbbStartTime_s.SelectedIndex = 0;
 				}
 				layoutLCD.Visibility = Visibility.Hidden;
-				rbtLCD1.IsChecked = new bool?(true);
+				rbtLCD1.IsChecked = true;
 				cbbLCD_m.IsEnabled = false;
 				cbbLCD_s.IsEnabled = false;
 				// LCD 0 keeps the first option selected with its minute and second boxes disabled;
@@ -391,7 +390,7 @@ namespace VibrationManage
 					layoutLCD.Visibility = Visibility.Visible;
 					if (config.LCD > 0)
 					{
-						rbtLCD2.IsChecked = new bool?(true);
+						rbtLCD2.IsChecked = true;
 						cbbLCD_m.IsEnabled = true;
 						cbbLCD_s.IsEnabled = true;
 					}
@@ -404,11 +403,11 @@ namespace VibrationManage
 					layoutRepeateStart.Visibility = Visibility.Visible;
 					if (config.RepeateStart == 1)
 					{
-						ccbRepeateStart.IsChecked = new bool?(true);
+						ccbRepeateStart.IsChecked = true;
 					}
 					else
 					{
-						ccbRepeateStart.IsChecked = new bool?(false);
+						ccbRepeateStart.IsChecked = false;
 					}
 				}
 				layoutFullCoverage.Visibility = Visibility.Hidden;
@@ -417,11 +416,11 @@ namespace VibrationManage
 					layoutFullCoverage.Visibility = Visibility.Visible;
 					if (config.FullCoverage == 1)
 					{
-						ccbFullCoverage.IsChecked = new bool?(true);
+						ccbFullCoverage.IsChecked = true;
 					}
 					else
 					{
-						ccbFullCoverage.IsChecked = new bool?(false);
+						ccbFullCoverage.IsChecked = false;
 					}
 				}
 				layoutPdfTempStop.Visibility = Visibility.Hidden;
@@ -430,23 +429,23 @@ namespace VibrationManage
 					layoutPdfTempStop.Visibility = Visibility.Visible;
 					if (config.PdfTempStop == 1)
 					{
-						ccbPdfTempStop.IsChecked = new bool?(true);
+						ccbPdfTempStop.IsChecked = true;
 					}
 					else
 					{
-						ccbPdfTempStop.IsChecked = new bool?(false);
+						ccbPdfTempStop.IsChecked = false;
 					}
 				}
 				// Selected by text, so a rate of 100 matches an item "100Hz"; a rate with no
 				// matching item changes nothing.
 				ccbAccelerationSamplingRate.SelectedValue = config.AccelerationSamplingRate.ToString() + "Hz";
 				ccbAccelerationMode.SelectedIndex = config.AccelerationMode;
-				ccbHA.IsChecked = new bool?(false);
+				ccbHA.IsChecked = false;
 				if (config.IsOpenAccelerationAlarm)
 				{
-					ccbHA.IsChecked = new bool?(true);
+					ccbHA.IsChecked = true;
 				}
-				txtHA.Text = (config.HighAcceleration.ToString() ?? "");
+				txtHA.Text = config.HighAcceleration.ToString();
 				// Mode 0 offers two chart choices; any other mode offers only l_150, so ChartSet
 				// is ignored there.
 				if (ccbAccelerationMode.SelectedIndex == 0)
@@ -456,7 +455,6 @@ namespace VibrationManage
 						Properties.Resources.l_149,
 						Properties.Resources.l_150
 					};
-					cbbChartSet.SelectedIndex = 0;
 					cbbChartSet.SelectedIndex = 0;
 					if (config.ChartSet == 1)
 					{
@@ -469,7 +467,6 @@ namespace VibrationManage
 					{
 						Properties.Resources.l_150
 					};
-					cbbChartSet.SelectedIndex = 0;
 					cbbChartSet.SelectedIndex = 0;
 				}
 				txtDescription.Text = config.Description;

@@ -137,10 +137,9 @@ namespace VibrationManage
                 }
                 var winTmpRH = new SelectTempRHWindow();
                 winTmpRH.Title = Properties.Resources.l_284;
-                bool? res = winTmpRH.ShowDialog();
                 // The chart opens only if the user confirms the selection; the chosen unit comes
                 // from that dialog.
-                if (res.GetValueOrDefault())
+                if (winTmpRH.ShowDialog().GetValueOrDefault())
                 {
                     MultReport multReport = new MultReport(this._AppServer, reports, winTmpRH.unit);
                     multReport.ShowDialog();
@@ -191,10 +190,9 @@ namespace VibrationManage
             }
             if (MessageBox.Show(Properties.Resources.l_391, Properties.Resources.l_146, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
             {
-                int res = this._AppServer.DelReports(ckIds);
                 // The success message reports the number of ids requested, not the count returned
                 // by DelReports.
-                if (res > 0)
+                if (this._AppServer.DelReports(ckIds) > 0)
                 {
                     MessageBox.Show(String.Format(Properties.Resources.l_184, ckIds.Count()), Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                 }
@@ -869,8 +867,7 @@ namespace VibrationManage
         {
             try
             {
-                var setting = new Setting();
-                _AppServer.AppSetting = setting;
+                _AppServer.AppSetting = new Setting();
                 AppConfigUtil.SetAppSettingConfigFile(_AppServer.AppSetting);
                 MessageBox.Show(Properties.Resources.l_204, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                 ShowSetting();

@@ -39,8 +39,7 @@ namespace VibrationManage
                     // looked up.
                     RestoreDirectory = true
                 };
-                bool? dialogResult = dialog.ShowDialog();
-                if (dialogResult.GetValueOrDefault())
+                if (dialog.ShowDialog().GetValueOrDefault())
                 {
                     string sourcePath = dialog.FileName;
                     // A new GUID name means the copy never replaces a logo file that an open
@@ -92,11 +91,10 @@ namespace VibrationManage
                 dialog.RestoreDirectory = true;
                 dialog.CreatePrompt = true;
                 dialog.Title = VibrationManage.Properties.Resources.l_206;
-                bool? dialogResult = dialog.ShowDialog();
-                if (dialogResult.GetValueOrDefault())
+                if (dialog.ShowDialog().GetValueOrDefault())
                 {
                     string dbPath = AppServer.AppDataPath + "DB\\TDL.db";
-                    string backupPath = dialog.FileName.ToString();
+                    string backupPath = dialog.FileName;
                     if (File.Exists(backupPath))
                     {
                         File.Delete(backupPath);
@@ -127,8 +125,7 @@ namespace VibrationManage
             btnRestoreData.IsEnabled = false;
             try
             {
-                MessageBoxResult messageBoxResult = MessageBox.Show(VibrationManage.Properties.Resources.l_209, VibrationManage.Properties.Resources.l_146, MessageBoxButton.YesNo, MessageBoxImage.Question);
-                if (messageBoxResult == MessageBoxResult.No)
+                if (MessageBox.Show(VibrationManage.Properties.Resources.l_209, VibrationManage.Properties.Resources.l_146, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No)
                 {
                     return;
                 }
@@ -137,8 +134,7 @@ namespace VibrationManage
                     Filter = "Database|*.db",
                     RestoreDirectory = true
                 };
-                bool? dialogResult = dialog.ShowDialog();
-                if (dialogResult.GetValueOrDefault())
+                if (dialog.ShowDialog().GetValueOrDefault())
                 {
                     string fileName = dialog.FileName;
                     string tempPath = AppServer.AppDataPath + "DB\\TDL.Temp";
@@ -242,8 +238,7 @@ namespace VibrationManage
                                 // line separators; both become newlines.
                                 tip = tip + "\n" + csInfo[2].Replace("；", "\n").Replace(";", "\n") + "\n";
 
-                                MessageBoxResult result = MessageBox.Show(tip, VibrationManage.Properties.Resources.l_278, MessageBoxButton.YesNo, MessageBoxImage.Question);
-                                if (result == MessageBoxResult.Yes)
+                                if (MessageBox.Show(tip, VibrationManage.Properties.Resources.l_278, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                                 {
                                     try
                                     {
@@ -322,8 +317,8 @@ namespace VibrationManage
             // The time boxes are filled before ShowData, so the data view opens with the current
             // BeginTime/EndTime span.
             ShowMenu(3);
-            ((Xceed.Wpf.Toolkit.Primitives.InputBase)txtDataBeginTime).Text = DateTimeUtil.GetDateTime(BeginTime).ToString("yyyy-MM-dd HH:mm:ss");
-            ((Xceed.Wpf.Toolkit.Primitives.InputBase)txtDataEndTime).Text = DateTimeUtil.GetDateTime(EndTime).ToString("yyyy-MM-dd HH:mm:ss");
+            txtDataBeginTime.Text = DateTimeUtil.GetDateTime(BeginTime).ToString("yyyy-MM-dd HH:mm:ss");
+            txtDataEndTime.Text = DateTimeUtil.GetDateTime(EndTime).ToString("yyyy-MM-dd HH:mm:ss");
             ShowData();
         }
 
@@ -374,8 +369,7 @@ namespace VibrationManage
                     MessageBox.Show(VibrationManage.Properties.Resources.l_271, VibrationManage.Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                     return;
                 }
-                MessageBoxResult messageBoxResult = MessageBox.Show(VibrationManage.Properties.Resources.l_270, VibrationManage.Properties.Resources.l_146, MessageBoxButton.YesNo, MessageBoxImage.Question);
-                if (messageBoxResult == MessageBoxResult.Yes)
+                if (MessageBox.Show(VibrationManage.Properties.Resources.l_270, VibrationManage.Properties.Resources.l_146, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                 {
                     Process.Start(helpPath);
                 }
@@ -404,8 +398,7 @@ namespace VibrationManage
             try
             {
                 SelectDateTimeSpanWindow window = new SelectDateTimeSpanWindow(_Report.BeginTime, _Report.EndTime);
-                bool? dialogResult = window.ShowDialog();
-                if (dialogResult.GetValueOrDefault())
+                if (window.ShowDialog().GetValueOrDefault())
                 {
                     Report source = _AppServer.GetReport(_Report.ID);
                     Report report = (Report)source.Clone();
@@ -554,7 +547,7 @@ namespace VibrationManage
             LASTINPUTINFO plii = default(LASTINPUTINFO);
             // GetLastInputInfo requires cbSize to hold the struct size before the call; it fails
             // without it.
-            plii.cbSize = Marshal.SizeOf((object)plii);
+            plii.cbSize = Marshal.SizeOf(plii);
             if (!GetLastInputInfo(ref plii))
             {
                 return 0L;

@@ -52,7 +52,7 @@ namespace VibrationManage
                     // _TimeZone 5 and _TimeZone_Min 30 give UTC+5:30.
                     DateTime localTime = DateTime.UtcNow;
                     localTime = localTime.AddHours(this._TimeZone);
-                    localTime = localTime.AddMinutes((double)this._TimeZone_Min);
+                    localTime = localTime.AddMinutes(this._TimeZone_Min);
                     this.txtDateTime.Text = localTime.ToString(this.TimeFormat);
                 }));
                 // Status is refreshed only once more than 5 seconds have passed since
@@ -104,11 +104,6 @@ namespace VibrationManage
             public string subject;
             public string contents;
             public MainWindow owner;
-            public Action onSent;
-
-            public SendMailContext()
-            {
-            }
 
             internal void ShowSent()
             {
@@ -122,10 +117,6 @@ namespace VibrationManage
             public string chartPngPathByTemp;
             public string chartPngPathByV;
             public SendMailContext context;
-
-            public SendMailJob()
-            {
-            }
 
             /// <summary>
             /// Runs off the UI thread, so every change to the window goes through the owner's
@@ -161,14 +152,11 @@ namespace VibrationManage
                     }
 
                     context.receiveEmail = context.sendMailWindow.ReceiveEmail;
-                    String strError = "";
                     // Only a positive return counts as sent; zero or below shows the failure
-                    // message, and strError is not shown.
-                    if (EmailHelper.ToSendEmail(context.subject, context.contents, context.filesUrl, context.owner._AppServer.AppSetting.MailName, context.owner._AppServer.AppSetting.MailPassword, context.owner._AppServer.AppSetting.MailSMTP, context.owner._AppServer.AppSetting.MailPort, context.owner._AppServer.AppSetting.MailSSL, context.receiveEmail, out strError) > 0)
+                    // message, and the error text is not shown.
+                    if (EmailHelper.ToSendEmail(context.subject, context.contents, context.filesUrl, context.owner._AppServer.AppSetting.MailName, context.owner._AppServer.AppSetting.MailPassword, context.owner._AppServer.AppSetting.MailSMTP, context.owner._AppServer.AppSetting.MailPort, context.owner._AppServer.AppSetting.MailSSL, context.receiveEmail, out _) > 0)
                     {
-                        // The success callback is built once from ShowSent and kept in onSent, so
-                        // later sends through the same context reuse it.
-                        context.owner.Dispatcher.BeginInvoke(context.onSent ?? (context.onSent = context.ShowSent));
+                        context.owner.Dispatcher.BeginInvoke(new Action(context.ShowSent));
                     }
                     else
                     {

@@ -153,7 +153,7 @@ namespace VibrationManage
                                         // level's low limit. With a level-two low of -20, a
                                         // primary low of -19.6 fails because the gap is under 0.5,
                                         // while -19.4 passes.
-                                        if (Convert.ToDouble(txtLT.Text) <= Convert.ToDouble(tempSetting.L) || Math.Abs(Convert.ToDouble(txtLT.Text) - tempSetting.L) < 0.5)
+                                        if (Convert.ToDouble(txtLT.Text) <= tempSetting.L || Math.Abs(Convert.ToDouble(txtLT.Text) - tempSetting.L) < 0.5)
                                         {
                                             MessageBox.Show(Properties.Resources.l_444, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Exclamation);
                                             return null;
@@ -164,7 +164,7 @@ namespace VibrationManage
                                         // Mirror of the low check: the primary high limit must be
                                         // more than 0.5 below the level-two high limit, so both
                                         // limits stay strictly inside the outer alarm band.
-                                        if (Convert.ToDouble(txtHT.Text) >= Convert.ToDouble(tempSetting.H) || Math.Abs(Convert.ToDouble(txtHT.Text) - tempSetting.H) < 0.5)
+                                        if (Convert.ToDouble(txtHT.Text) >= tempSetting.H || Math.Abs(Convert.ToDouble(txtHT.Text) - tempSetting.H) < 0.5)
                                         {
                                             MessageBox.Show(Properties.Resources.l_445, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Exclamation);
                                             return null;
@@ -239,7 +239,7 @@ namespace VibrationManage
                 // alarm is on.
                 if (ccbAccelerationMode.SelectedIndex == 1)
                 {
-                    if (ccbHA.IsChecked !=true||Convert.ToInt32(txtHA.Text.ToString()) <= 0)
+                    if (ccbHA.IsChecked !=true||Convert.ToInt32(txtHA.Text) <= 0)
                     {
                         MessageBox.Show(Properties.Resources.l_472, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                         return null;
@@ -247,7 +247,7 @@ namespace VibrationManage
                 }
                 if (ccbHA.IsChecked==true)
                 {
-                    int ha = Convert.ToInt32(txtHA.Text.ToString());
+                    int ha = Convert.ToInt32(txtHA.Text);
                     if (ha < 0 ||  ha > 16)
                     {
                         MessageBox.Show(Properties.Resources.l_473, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
@@ -295,7 +295,7 @@ namespace VibrationManage
                 DeviceConfig config = new DeviceConfig(_Device);
                 // 1 means Fahrenheit and 0 means Celsius, the same encoding TemperatureUnit uses
                 // in the unit-switch handlers.
-                config.TemperatureUnit = rbtTemperatureUnit2.IsChecked == true ? (byte)1 : (byte)0;
+                config.TemperatureUnit = rbtTemperatureUnit2.IsChecked == true ? 1 : 0;
 
                 double high = DeviceConfig.Temperature_None, low = DeviceConfig.Temperature_None;
                 if (layoutTempAlarmSetting.Visibility == Visibility.Visible)
@@ -431,10 +431,10 @@ namespace VibrationManage
                 // integer. A null selection throws into the outer catch.
                 config.AccelerationSamplingRate = Convert.ToInt32(ccbAccelerationSamplingRate.SelectedValue.ToString().Replace("Hz",""));
                 config.AccelerationMode = ccbAccelerationMode.SelectedIndex == 1 ? AccelerationMode.Trigger : AccelerationMode.Interval;
-                config.IsOpenAccelerationAlarm = ccbHA.IsChecked == true ? true : false;
+                config.IsOpenAccelerationAlarm = ccbHA.IsChecked == true;
                 if (ccbHA.IsChecked == true)
                 {                    
-                    config.HighAcceleration = Convert.ToInt32(txtHA.Text.ToString());
+                    config.HighAcceleration = Convert.ToInt32(txtHA.Text);
                 }
                 
               
@@ -552,11 +552,11 @@ namespace VibrationManage
                 // - 32) / 1.8 = 100.0 ℃. Repeated switching can drift by the rounding error.
                 if (double.TryParse(txtLT.Text, out lowtemp))
                 {
-                    txtLT.Text = Convert.ToDouble(Math.Round((lowtemp - 32) / 1.8, 1)) + "";
+                    txtLT.Text = Math.Round((lowtemp - 32) / 1.8, 1) + "";
                 }
                 if (double.TryParse(txtHT.Text, out hightemp))
                 {
-                    txtHT.Text = Convert.ToDouble(Math.Round((hightemp - 32) / 1.8, 1)) + "";
+                    txtHT.Text = Math.Round((hightemp - 32) / 1.8, 1) + "";
                 }
                 labTemperatureCalibration.Content = "[-5,5]℃";
                 labHT.Content = "[-30,60]℃";
@@ -572,8 +572,8 @@ namespace VibrationManage
                     {
                         // Alarm list entries are converted in place. -1000 markers for unset
                         // limits are also converted, which turns them into other values.
-                        item.H = Convert.ToDouble(Math.Round((item.H - 32) / 1.8, 1));
-                        item.L = Convert.ToDouble(Math.Round((item.L - 32) / 1.8, 1));
+                        item.H = Math.Round((item.H - 32) / 1.8, 1);
+                        item.L = Math.Round((item.L - 32) / 1.8, 1);
                     }
                 }
                 #endregion
@@ -594,11 +594,11 @@ namespace VibrationManage
                 // empty limit box is left as it is; the labels and alarm list are still converted.
                 if (double.TryParse(txtLT.Text, out lowtemp))
                 {
-                    txtLT.Text = Convert.ToDouble(Math.Round(lowtemp * 1.8 + 32, 1)) + "";
+                    txtLT.Text = Math.Round(lowtemp * 1.8 + 32, 1) + "";
                 }
                 if (double.TryParse(txtHT.Text, out hightemp))
                 {
-                    txtHT.Text = Convert.ToDouble(Math.Round(hightemp * 1.8 + 32, 1)) + "";
+                    txtHT.Text = Math.Round(hightemp * 1.8 + 32, 1) + "";
                 }
                 labTemperatureCalibration.Content = "[-9,9]℉";
                 labHT.Content = "[-22,140]℉";
@@ -612,8 +612,8 @@ namespace VibrationManage
                 {
                     foreach (var item in TemperatureAlarmList)
                     {
-                        item.H = Convert.ToDouble(Math.Round(item.H * 1.8 + 32, 1));
-                        item.L = Convert.ToDouble(Math.Round(item.L * 1.8 + 32, 1));
+                        item.H = Math.Round(item.H * 1.8 + 32, 1);
+                        item.L = Math.Round(item.L * 1.8 + 32, 1);
                     }
                 }
                 #endregion
@@ -715,8 +715,7 @@ namespace VibrationManage
                 // Index 0 offers both chart options. Any other mode offers only the second option,
                 // which then becomes index 0. Because of this, GetConfig's ChartSet = 1 check
                 // applies only in mode 0.
-                bool stop = ccbAccelerationMode.SelectedIndex == 0 ? true: false;
-                if (stop)
+                if (ccbAccelerationMode.SelectedIndex == 0)
                 {
                     cbbChartSet.ItemsSource = new string[] { Properties.Resources.l_149, Properties.Resources.l_150 };
                     cbbChartSet.SelectedIndex = 0;
@@ -801,7 +800,7 @@ namespace VibrationManage
                     // disabled, and GetConfig then skips the range checks and sends -1000.
                     if (TemperatureAlarmList[0].L_Enable && TemperatureAlarmList[0].L != DeviceConfig.Temperature_None)
                     {
-                        txtLT.Text = (TemperatureAlarmList[0].L.ToString()??"");
+                        txtLT.Text = TemperatureAlarmList[0].L.ToString();
                         txtLT.IsEnabled = true;
                     }
                     else
@@ -811,7 +810,7 @@ namespace VibrationManage
                     }
                     if (TemperatureAlarmList[0].H_Enable && TemperatureAlarmList[0].H != DeviceConfig.Temperature_None)
                     {
-                        txtHT.Text = (TemperatureAlarmList[0].H.ToString()??"");
+                        txtHT.Text = TemperatureAlarmList[0].H.ToString();
                         txtHT.IsEnabled = true;
                     }
                     else

@@ -395,17 +395,15 @@ namespace VibrationManage
             cbbTimeFormat.SelectedIndex = 0;
 
             //图表设置
-            string[] ArrayChartSet = new string[] { Properties.Resources.l_149, Properties.Resources.l_150 };
-            
-            cbbChartSet.ItemsSource = ArrayChartSet;
+            cbbChartSet.ItemsSource = new string[] { Properties.Resources.l_149, Properties.Resources.l_150 };
             cbbChartSet.SelectedIndex = 0;
 
             ccbAccelerationSamplingRate.ItemsSource = new string[] { "50Hz", "100Hz", "200Hz", "400Hz", "1344Hz" };
             // Index 1 is "100Hz".
-            ccbAccelerationSamplingRate.SelectedIndex = (1);
+            ccbAccelerationSamplingRate.SelectedIndex = 1;
 
             ccbAccelerationMode.ItemsSource = new string[] { Properties.Resources.l_466, Properties.Resources.l_467 };
-            ccbAccelerationMode.SelectedIndex = (0);
+            ccbAccelerationMode.SelectedIndex = 0;
 
             //设置显示的当前时间 时区变更也改变
 

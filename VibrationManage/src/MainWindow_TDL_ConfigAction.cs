@@ -53,8 +53,7 @@ namespace VibrationManage
                     // Only the settings come from the template. The device ID in the form and the
                     // current clock time replace whatever the file held, so loading a template
                     // never changes which device is addressed.
-                    string id = txtID.Text;
-                    config.ID = id;
+                    config.ID = txtID.Text;
                     config.DeviceDateTime = DateTimeUtil.GetTimestamp(DateTime.Now);
                     // Loaded values are only shown in the form. Nothing is sent to the device
                     // until save config is clicked.
@@ -162,11 +161,10 @@ namespace VibrationManage
                     return;
                 }
                 // Deletion asks for confirmation, with the template name filled into the message.
-                MessageBoxResult result = System.Windows.MessageBox.Show(string.Format(Properties.Resources.l_260, fileName),
-                                                                         Properties.Resources.l_146,
-                                                                         MessageBoxButton.YesNo,
-                                                                         MessageBoxImage.Question);
-                if (result == MessageBoxResult.No)
+                if (System.Windows.MessageBox.Show(string.Format(Properties.Resources.l_260, fileName),
+                                                   Properties.Resources.l_146,
+                                                   MessageBoxButton.YesNo,
+                                                   MessageBoxImage.Question) == MessageBoxResult.No)
                 {
                     btnConfigTempDelete.IsEnabled = true;
                     return;
@@ -217,9 +215,8 @@ namespace VibrationManage
                 // are written. Answering No leaves the device untouched.
                 if (_Report != null && _Report.StopMode == StopMode.Internal)
                 {
-                    var result1 = System.Windows.MessageBox.Show(Properties.Resources.l_460, Properties.Resources.l_146,
-                                                                 MessageBoxButton.YesNo, MessageBoxImage.Question);
-                    if (result1 == MessageBoxResult.No)
+                    if (System.Windows.MessageBox.Show(Properties.Resources.l_460, Properties.Resources.l_146,
+                                                       MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No)
                     {
                         btnSaveConfig.IsEnabled = true;
                         btnReadConfig.IsEnabled = true;
@@ -289,9 +286,8 @@ namespace VibrationManage
                 return;
             }
             // Factory defaults are built in the form only. They reach the device only when saved.
-            string id = txtID.Text;
             DeviceConfig config = new DeviceConfig(_Device);
-            config.ID = id;
+            config.ID = txtID.Text;
             config.TemperatureAlarmList = new List<AlarmSetting>();
             // The defaults hold exactly one temperature alarm, replacing any list the constructor
             // produced.

@@ -54,7 +54,7 @@ namespace VibrationManage
             string[] year = new string[max + 1];
             for (int i = 0; i <= max; i++)
             {
-                year[i] = (i).ToString().PadLeft(2, '0');
+                year[i] = i.ToString().PadLeft(2, '0');
             }
             cbb.ItemsSource = year;
             cbb.SelectedIndex = 0;

@@ -248,19 +248,19 @@ namespace VibrationManage
                 for (int i = 0; i < 4; i++)
                 {
                     Label content1 =
-                        GetControlObject<Label>("labReportAlarm" + i.ToString() + ((int)1).ToString());
+                        GetControlObject<Label>("labReportAlarm" + i.ToString() + "1");
                     if (content1 != null)
                     {
                         content1.Content = "";
                     }
                     Label content2 =
-                        GetControlObject<Label>("labReportAlarm" + i.ToString() + ((int)2).ToString());
+                        GetControlObject<Label>("labReportAlarm" + i.ToString() + "2");
                     if (content2 != null)
                     {
                         content2.Content = "";
                     }
                     Label content3 =
-                        GetControlObject<Label>("labReportAlarm" + i.ToString() + ((int)3).ToString());
+                        GetControlObject<Label>("labReportAlarm" + i.ToString() + "3");
                     if (content3 != null)
                     {
                         content3.Content = "";
@@ -293,19 +293,19 @@ namespace VibrationManage
                 {
                     int index = i + 4;
                     Label content1 =
-                        GetControlObject<Label>("labReportAlarm" + index.ToString() + ((int)1).ToString());
+                        GetControlObject<Label>("labReportAlarm" + index.ToString() + "1");
                     if (content1 != null)
                     {
                         content1.Content = "";
                     }
                     Label content2 =
-                        GetControlObject<Label>("labReportAlarm" + index.ToString() + ((int)2).ToString());
+                        GetControlObject<Label>("labReportAlarm" + index.ToString() + "2");
                     if (content2 != null)
                     {
                         content2.Content = "";
                     }
                     Label content3 =
-                        GetControlObject<Label>("labReportAlarm" + index.ToString() + ((int)3).ToString());
+                        GetControlObject<Label>("labReportAlarm" + index.ToString() + "3");
                     if (content3 != null)
                     {
                         content3.Content = "";

@@ -44,11 +44,7 @@ namespace VibrationManage
 
         public void Initialize()
         {
-            var settingFile = AppConfigUtil.GetAppSettingConfigFile();
-            if (settingFile == null)
-            {
-                var s = new Setting();
-            }
+            AppConfigUtil.GetAppSettingConfigFile();
         }
 
         /// <summary>

@@ -136,13 +136,11 @@ namespace VibrationManage.Database
                 return null;
             }
 
-            int totalCount=0;
-
             List<AccelerationTriggerEventData> list = new List<AccelerationTriggerEventData>();
                       
             // Paging is off, so all rows with IsDelete = 0 strictly between the two times come
             // back in CreateTime order. Rows exactly at beginTime or endTime are left out.
-            DataTable dt = GetTable(TableName,false,1,0,beginTime,endTime, "IsDelete = 0", out totalCount);
+            DataTable dt = GetTable(TableName,false,1,0,beginTime,endTime, "IsDelete = 0", out _);
 
             if (dt.Rows.Count > 0)
             {

@@ -102,11 +102,10 @@ namespace VibrationManage.Database
         {
             if (string.IsNullOrEmpty(TableName))
                 return null;
-            int count;
             List<TerminalData> datas = new List<TerminalData>();
             // Only rows with IsDelete = 0 in the given CreateTime range are read; the meaning of
             // the other arguments depends on GetTable.
-            DataTable dt = GetTable(TableName, false, 1, 0, beginTime, endTime, "IsDelete = 0",out count);
+            DataTable dt = GetTable(TableName, false, 1, 0, beginTime, endTime, "IsDelete = 0",out _);
             if (dt.Rows.Count > 0)
             {
                 foreach (DataRow row in dt.Rows)

@@ -746,7 +746,6 @@ namespace VibrationManage.Model
                 long LV_CreateTime = 0;
                 if (alarm.H_Enable && alarm.H != DeviceConfig.Temperature_None)
                 {
-                    int count = 0;
                     int HV_Count = 0;
 
                     bool isAlarm = false;
@@ -757,7 +756,6 @@ namespace VibrationManage.Model
                         AccelerationTriggerEventData data = AccelerationTriggerEventDatas[i];
                         if (data.Vibration != DeviceConfig.Temperature_None && data.Vibration > alarm.H)
                         {
-                            count++;
                             HV_Count++;
 
                             if (HV_CreateTime == 0)
@@ -788,7 +786,6 @@ namespace VibrationManage.Model
 
                 if (alarm.L_Enable && alarm.L != DeviceConfig.Temperature_None)
                 {
-                    int count = 0;
                     int LV_Count = 0;
 
                     bool isAlarm = false;
@@ -797,7 +794,6 @@ namespace VibrationManage.Model
                         AccelerationTriggerEventData data = AccelerationTriggerEventDatas[i];
                         if (data.Vibration != DeviceConfig.Temperature_None && data.Vibration < alarm.L)
                         {
-                            count++;
                             LV_Count++;
 
                             if (LV_CreateTime == 0)
@@ -835,7 +831,6 @@ namespace VibrationManage.Model
                 // configured delay is only displayed.
                 if (alarm.H_Enable && alarm.H != DeviceConfig.Temperature_None)
                 {
-                    int count = 0;
                     int V_HCount = 0;
 
                     bool isAlarm = false;
@@ -844,7 +839,6 @@ namespace VibrationManage.Model
                         TerminalData data = Datas[i];
                         if (data.Vibration != DeviceConfig.Temperature_None && data.Vibration > alarm.H)
                         {
-                            count++;
                             V_HCount++;
 
                             if (V_HCreateTime == 0)
@@ -886,14 +880,12 @@ namespace VibrationManage.Model
                 {
                     int V_LCount = 0;
 
-                    int count = 0;
                     bool isAlarm = false;
                     for (int i = 0; i < Datas.Count; i++)
                     {
                         TerminalData data = Datas[i];
                         if (data.Vibration != DeviceConfig.Temperature_None && data.Vibration < alarm.L)
                         {
-                            count++;
                             V_LCount++;
 
                             if (V_LCreateTime == 0)
@@ -1013,7 +1005,7 @@ namespace VibrationManage.Model
             {
                 foreach (TerminalData terminalData in list.Where(a => a.Temperature != DeviceConfig.Temperature_None).ToList())
                 {
-                    tempTotal += Math.Exp(-1 * deltRH / ((1 * ((double)(terminalData.Temperature + 27310) / 100))));
+                    tempTotal += Math.Exp(-deltRH / ((terminalData.Temperature + 27310) / 100));
                     count++;
                 }
                 double avgLn = Math.Log((tempTotal / count));

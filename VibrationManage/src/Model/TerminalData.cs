@@ -19,7 +19,7 @@ namespace VibrationManage.Model
             {
                 // Readings outside 0 to 28 are reported as -1000, while the raw value is still
                 // kept in the field.
-                if (_Vibration < 0 || Convert.ToDouble(_Vibration) > 28)
+                if (_Vibration < 0 || _Vibration > 28)
                 {
                     return DeviceConfig.Temperature_None;//无效数据
                 }

@@ -105,7 +105,7 @@ namespace VibrationManage.Services
             }
 
             // Zero means no device; callers test hSCSI > 0.
-            return new IntPtr(0);
+            return IntPtr.Zero;
         }
 
         /// <summary>
@@ -370,8 +370,7 @@ namespace VibrationManage.Services
 
             try
             {
-                byte[] bytes = null;
-                bytes = new byte[304];
+                byte[] bytes = new byte[304];
                 // The 304-byte area at 0x00018000 holds all settings; SetDeviceConfig_TDL06
                 // rewrites the same block.
                 if (TM_ReadDeviceData(0xEC, 0x00018000, ref bytes) == false)
@@ -417,7 +416,7 @@ namespace VibrationManage.Services
                 config.Interval = Convert.ToInt32(BitConverter.ToUInt32(BytesUtil.CloneRange(bytes, 8, 4), 0));
 
                 // 延时启动时间 单位(s秒)
-                config.DelayTime = Convert.ToInt32(BitConverter.ToUInt16(BytesUtil.CloneRange(bytes, 12, 2), 0)) * 60;
+                config.DelayTime = BitConverter.ToUInt16(BytesUtil.CloneRange(bytes, 12, 2), 0) * 60;
 
                 // 记录开始时间
                 try
@@ -427,11 +426,11 @@ namespace VibrationManage.Services
                         // A year byte of 0 is shown as 2018; otherwise it is the count of years
                         // since 1980.
                         string sYear = bytes[14] == 0 ? "2018" : Convert.ToString(bytes[14] + 1980);
-                        string sMonth = Convert.ToString((int)bytes[15]).PadLeft(2, '0');
-                        string sDay = Convert.ToString((int)bytes[16]).PadLeft(2, '0');
-                        string sHour = Convert.ToString((int)bytes[17]).PadLeft(2, '0');
-                        string sMinute = Convert.ToString((int)bytes[18]).PadLeft(2, '0');
-                        string sSecond = Convert.ToString((int)bytes[19]).PadLeft(2, '0');
+                        string sMonth = Convert.ToString(bytes[15]).PadLeft(2, '0');
+                        string sDay = Convert.ToString(bytes[16]).PadLeft(2, '0');
+                        string sHour = Convert.ToString(bytes[17]).PadLeft(2, '0');
+                        string sMinute = Convert.ToString(bytes[18]).PadLeft(2, '0');
+                        string sSecond = Convert.ToString(bytes[19]).PadLeft(2, '0');
                         config.StartTime = DateTimeUtil.GetTimestamp(Convert.ToDateTime(Convert.ToInt32(sYear) + "/" + Convert.ToInt32(sMonth) + "/" + Convert.ToInt32(sDay) + " " + Convert.ToInt32(sHour) + ":" + Convert.ToInt32(sMinute) + ":" + Convert.ToInt32(sSecond)));
                     }
                 }
@@ -458,7 +457,7 @@ namespace VibrationManage.Services
                 config.Timezone[0] = nHour;
 
                 // 时区分钟
-                var nMinute = Convert.ToInt32(bytes[21]);
+                int nMinute = bytes[21];
                 if (nMinute < 0 || nMinute > 60)
                 {
                     nMinute = 0;
@@ -482,12 +481,12 @@ namespace VibrationManage.Services
                 // 设备时间
                 try
                 {
-                    string sYear = System.Convert.ToString(bytes[24] + 1980);
-                    string sMonth = System.Convert.ToString((int)bytes[25]);
-                    string sDay = System.Convert.ToString((int)bytes[26]);
-                    string sHour = System.Convert.ToString((int)bytes[27]);
-                    string sMinute = System.Convert.ToString((int)bytes[28]);
-                    string sSecond = System.Convert.ToString((int)bytes[29]);
+                    string sYear = Convert.ToString(bytes[24] + 1980);
+                    string sMonth = Convert.ToString(bytes[25]);
+                    string sDay = Convert.ToString(bytes[26]);
+                    string sHour = Convert.ToString(bytes[27]);
+                    string sMinute = Convert.ToString(bytes[28]);
+                    string sSecond = Convert.ToString(bytes[29]);
                     config.DeviceDateTime = DateTimeUtil.GetTimestamp(Convert.ToDateTime(sYear + "/" + sMonth + "/" + sDay + " " + sHour + ":" + sMinute + ":" + sSecond));
                 }
                 catch (Exception ex)
@@ -496,10 +495,10 @@ namespace VibrationManage.Services
 
                 // 温度校正值
                 Int16 nTemperatureCalibration = Convert.ToInt16(BitConverter.ToString(bytes, 31, 1).PadLeft(2, '0') + BitConverter.ToString(bytes, 30, 1).PadLeft(2, '0'), 16);
-                config.TemperatureCalibration = Convert.ToDouble(nTemperatureCalibration) / 10.0;
+                config.TemperatureCalibration = nTemperatureCalibration / 10.0;
 
                 // 按键LCD显示时间
-                config.LCD = Convert.ToInt32(bytes[34]);
+                config.LCD = bytes[34];
 
                 // PDF多语言(0x1A:日文 0x3E:中文 其他:英文)
                 if (bytes[35] == 0x1A)
@@ -532,12 +531,12 @@ namespace VibrationManage.Services
                 // 温度报警信息
                 int address = 64;
                 var temperatureAlarmLowerLimit = new AlarmSetting();
-                temperatureAlarmLowerLimit.L_Enable = bytes[address] == 0x1A ? true : false;
+                temperatureAlarmLowerLimit.L_Enable = bytes[address] == 0x1A;
                 temperatureAlarmLowerLimit.L_AlarmType = bytes[address + 1] == 0x1A ? 1 : 0;
                 // Each alarm entry is 16 bytes: low enable, type, signed tenths and a 32-bit
                 // delay, then the same for high at +8. Example: 0x38 0xFF gives 65336 - 65536 =
                 // -200, which is -20.0.
-                var double_L = ((double)bytes[address + 3] * 256 + (double)bytes[address + 2]);
+                var double_L = (double)bytes[address + 3] * 256 + bytes[address + 2];
                 if (double_L > 32767)
                 {
                     double_L = (double_L - 65536) / 10.0;
@@ -547,10 +546,10 @@ namespace VibrationManage.Services
                     double_L = double_L / 10.0;
                 }
                 temperatureAlarmLowerLimit.L = double_L;
-                temperatureAlarmLowerLimit.L_DelayTime = Convert.ToInt64(BitConverter.ToUInt32(BytesUtil.CloneRange(bytes, address + 4, 4), 0));
-                temperatureAlarmLowerLimit.H_Enable = bytes[address + 8] == 0x1A ? true : false;
+                temperatureAlarmLowerLimit.L_DelayTime = BitConverter.ToUInt32(BytesUtil.CloneRange(bytes, address + 4, 4), 0);
+                temperatureAlarmLowerLimit.H_Enable = bytes[address + 8] == 0x1A;
                 temperatureAlarmLowerLimit.H_AlarmType = bytes[address + 9] == 0x1A ? 1 : 0;
-                var double_H = ((double)bytes[address + 11] * 256 + (double)bytes[address + 10]);
+                var double_H = (double)bytes[address + 11] * 256 + bytes[address + 10];
                 if (double_H > 32767)
                 {
                     double_H = (double_H - 65536) / 10.0;
@@ -560,14 +559,14 @@ namespace VibrationManage.Services
                     double_H = double_H / 10.0;
                 }
                 temperatureAlarmLowerLimit.H = double_H;
-                temperatureAlarmLowerLimit.H_DelayTime = Convert.ToInt64(BitConverter.ToUInt32(BytesUtil.CloneRange(bytes, address + 12, 4), 0));
+                temperatureAlarmLowerLimit.H_DelayTime = BitConverter.ToUInt32(BytesUtil.CloneRange(bytes, address + 12, 4), 0);
 
                 // 温度报警信息2
                 address = 80;
                 var temperatureAlarmLowerLimit2 = new AlarmSetting();
-                temperatureAlarmLowerLimit2.L_Enable = bytes[address] == 0x1A ? true : false;
+                temperatureAlarmLowerLimit2.L_Enable = bytes[address] == 0x1A;
                 temperatureAlarmLowerLimit2.L_AlarmType = bytes[address + 1] == 0x1A ? 1 : 0;
-                var double_L2 = ((double)bytes[address + 3] * 256 + (double)bytes[address + 2]);
+                var double_L2 = (double)bytes[address + 3] * 256 + bytes[address + 2];
                 if (double_L2 > 32767)
                 {
                     double_L2 = (double_L2 - 65536) / 10.0;
@@ -577,10 +576,10 @@ namespace VibrationManage.Services
                     double_L2 = double_L2 / 10.0;
                 }
                 temperatureAlarmLowerLimit2.L = double_L2;
-                temperatureAlarmLowerLimit2.L_DelayTime = Convert.ToInt64(BitConverter.ToUInt32(BytesUtil.CloneRange(bytes, address + 4, 4), 0));
-                temperatureAlarmLowerLimit2.H_Enable = bytes[address + 8] == 0x1A ? true : false;
+                temperatureAlarmLowerLimit2.L_DelayTime = BitConverter.ToUInt32(BytesUtil.CloneRange(bytes, address + 4, 4), 0);
+                temperatureAlarmLowerLimit2.H_Enable = bytes[address + 8] == 0x1A;
                 temperatureAlarmLowerLimit2.H_AlarmType = bytes[address + 9] == 0x1A ? 1 : 0;
-                var double_H2 = ((double)bytes[address + 11] * 256 + (double)bytes[address + 10]);
+                var double_H2 = (double)bytes[address + 11] * 256 + bytes[address + 10];
                 if (double_H2 > 32767)
                 {
                     double_H2 = (double_H2 - 65536) / 10.0;
@@ -590,7 +589,7 @@ namespace VibrationManage.Services
                     double_H2 = double_H2 / 10.0;
                 }
                 temperatureAlarmLowerLimit2.H = double_H2;
-                temperatureAlarmLowerLimit2.H_DelayTime = Convert.ToInt64(BitConverter.ToUInt32(BytesUtil.CloneRange(bytes, address + 12, 4), 0));
+                temperatureAlarmLowerLimit2.H_DelayTime = BitConverter.ToUInt32(BytesUtil.CloneRange(bytes, address + 12, 4), 0);
 
                 config.TemperatureAlarmList = new List<AlarmSetting>();
                 config.TemperatureAlarmList.Add(temperatureAlarmLowerLimit);
@@ -619,12 +618,12 @@ namespace VibrationManage.Services
 
                 // 加速度测量信息
                 int address2 = 256;
-                config.AccelerationSamplingRate = Convert.ToInt32(BitConverter.ToUInt16(BytesUtil.CloneRange(bytes, address2, 2), 0));
+                config.AccelerationSamplingRate = BitConverter.ToUInt16(BytesUtil.CloneRange(bytes, address2, 2), 0);
                 config.AccelerationMode = bytes[address2 + 2] == 0x1A ? AccelerationMode.Trigger : AccelerationMode.Interval;
-                config.IsOpenAccelerationAlarm = bytes[address2 + 3] == 0x1A ? true : false;
+                config.IsOpenAccelerationAlarm = bytes[address2 + 3] == 0x1A;
                 // The device stores hundredths; integer division drops the fraction. Example: 350
                 // gives 3.
-                config.HighAcceleration = Convert.ToInt32(BitConverter.ToUInt16(BytesUtil.CloneRange(bytes, address2 + 4, 2), 0)) / 100;
+                config.HighAcceleration = BitConverter.ToUInt16(BytesUtil.CloneRange(bytes, address2 + 4, 2), 0) / 100;
 
                 // A copy is kept, so the caller changing the returned object does not change the
                 // cached config.
@@ -683,7 +682,7 @@ namespace VibrationManage.Services
                 bytes[4] = 0x00;
                 // Only a positive StartTime selects timed start, so both 0 and -1 mean no timed
                 // start.
-                if (config.StartTime > (long)0)
+                if (config.StartTime > 0)
                 {
                     bytes[4] = 0x01;
                 }
@@ -784,7 +783,7 @@ namespace VibrationManage.Services
                 }
 
                 // 温度校正值
-                Int16 nTemperatureCalibration = Convert.ToInt16(Convert.ToInt32(Convert.ToDouble(config.TemperatureCalibration) * 10));
+                Int16 nTemperatureCalibration = Convert.ToInt16(Convert.ToInt32(config.TemperatureCalibration * 10));
                 bytes[30] = (byte)(nTemperatureCalibration);
                 bytes[31] = (byte)(nTemperatureCalibration >> 8);
 
@@ -1169,19 +1168,18 @@ namespace VibrationManage.Services
                     report.StartMode = bytes[start + 2];
                     report.StopMode = bytes[start + 3];
                     DATA_Count = bytes[start + 5] * 256 + bytes[start + 4];
-                    var sYear = Convert.ToString((int)bytes[start + 6]);
-                    var sMonth = Convert.ToString((int)bytes[start + 7]);
-                    var sDay = Convert.ToString((int)bytes[start + 8]);
-                    var sHour = Convert.ToString((int)bytes[start + 9]);
-                    var sMinute = Convert.ToString((int)bytes[start + 10]);
-                    var sSecond = Convert.ToString((int)bytes[start + 11]);
+                    var sYear = Convert.ToString(bytes[start + 6]);
+                    var sMonth = Convert.ToString(bytes[start + 7]);
+                    var sDay = Convert.ToString(bytes[start + 8]);
+                    var sHour = Convert.ToString(bytes[start + 9]);
+                    var sMinute = Convert.ToString(bytes[start + 10]);
+                    var sSecond = Convert.ToString(bytes[start + 11]);
                     // The year byte is two digits after "20", unlike the config dates, which count
                     // from 1980.
                     var dt = Convert.ToDateTime("20" + sYear + "/" + sMonth + "/" + sDay + " " + sHour + ":" + sMinute + ":" + sSecond);
                     dt = dt.AddHours(-(_DeviceConfig.Timezone[0]));
                     dt = dt.AddMinutes(_DeviceConfig.Timezone[0] > 0 ? -(_DeviceConfig.Timezone[1]) : _DeviceConfig.Timezone[1]);
-                    String timeString = dt.ToString("yyyy/MM/dd HH:mm:ss");
-                    DATA_BeginTime = DateTimeUtil.GetUTCTimestamp(Convert.ToDateTime(timeString));
+                    DATA_BeginTime = DateTimeUtil.GetUTCTimestamp(Convert.ToDateTime(dt.ToString("yyyy/MM/dd HH:mm:ss")));
 
                     // 如果大于等于12位则计算MKT值
                     if (blockSize >= 12)
@@ -1196,7 +1194,7 @@ namespace VibrationManage.Services
                         else
                         {
                             // 小数点部分
-                            var mktValue = (int)((byte)((byte)(mktBytes[0] << 1) >> 1)) * 256 + (int)mktBytes[1];
+                            var mktValue = ((byte)(mktBytes[0] << 1) >> 1) * 256 + mktBytes[1];
                             if (mktBytes[0] >> 7 == 1)
                             {
                                 mktValue *= -1;
@@ -1382,9 +1380,8 @@ namespace VibrationManage.Services
                                 {
                                     return null;
                                 }
-                                var residueAddress = temperatureAddress;
                                 byte[] residueTemperatureBytes = new byte[(DATA_Count - count) * 2];
-                                bytes4 = BitConverter.GetBytes(residueAddress);
+                                bytes4 = BitConverter.GetBytes(temperatureAddress);
                                 if (TM_ReadDeviceData(0xEC, Convert.ToInt32(BytesUtil.ToHexString(new byte[] { 0x01, bytes4[2], bytes4[1], bytes4[0] }), 16), ref residueTemperatureBytes) == false)
                                 {
                                     return null;
@@ -1410,9 +1407,8 @@ namespace VibrationManage.Services
                         if (DATA_Count > splitCount)
                         {
                             {
-                                var address = temperatureAddress;
                                 byte[] firstTemperatureBytes = new byte[splitCount * 2];
-                                var bytes4 = BitConverter.GetBytes(address);
+                                var bytes4 = BitConverter.GetBytes(temperatureAddress);
                                 if (TM_ReadDeviceData(0xEC, Convert.ToInt32(BytesUtil.ToHexString(new byte[] { 0x01, bytes4[2], bytes4[1], bytes4[0] }), 16), ref firstTemperatureBytes) == false)
                                 {
                                     return null;
@@ -1450,7 +1446,7 @@ namespace VibrationManage.Services
                         else
                         {
                             // 小数点部分
-                            var value = (int)((byte)((byte)(temCode[0] << 1) >> 1)) * 256 + temCode[1];
+                            var value = ((byte)(temCode[0] << 1) >> 1) * 256 + temCode[1];
                             // Samples are little-endian, so temCode is built high byte first.
                             if (temCode[0] >> 7 == 1)
                             {
@@ -1517,19 +1513,18 @@ namespace VibrationManage.Services
                             try
                             {
                                 string sYear = Convert.ToString(vibrationBytes[i * vibrationByteLength + 0] + 1980);
-                                string sMonth = Convert.ToString((int)vibrationBytes[i * vibrationByteLength + 1]);
-                                string sDay = Convert.ToString((int)vibrationBytes[i * vibrationByteLength + 2]);
-                                string sHour = Convert.ToString((int)vibrationBytes[i * vibrationByteLength + 3]);
-                                string sMinute = Convert.ToString((int)vibrationBytes[i * vibrationByteLength + 4]);
-                                string sSecond = Convert.ToString((int)vibrationBytes[i * vibrationByteLength + 5]);
+                                string sMonth = Convert.ToString(vibrationBytes[i * vibrationByteLength + 1]);
+                                string sDay = Convert.ToString(vibrationBytes[i * vibrationByteLength + 2]);
+                                string sHour = Convert.ToString(vibrationBytes[i * vibrationByteLength + 3]);
+                                string sMinute = Convert.ToString(vibrationBytes[i * vibrationByteLength + 4]);
+                                string sSecond = Convert.ToString(vibrationBytes[i * vibrationByteLength + 5]);
                                 var dt = Convert.ToDateTime(sYear + "/" + sMonth + "/" + sDay + " " + sHour + ":" + sMinute + ":" + sSecond);
                                 // The device stores local time, so the zone is removed to get UTC.
                                 // The minutes are subtracted for positive hours and added
                                 // otherwise, because the zone minutes carry no sign of their own.
                                 dt = dt.AddHours(-(_DeviceConfig.Timezone[0]));
                                 dt = dt.AddMinutes(_DeviceConfig.Timezone[0] > 0 ? -(_DeviceConfig.Timezone[1]) : _DeviceConfig.Timezone[1]);
-                                String timeString = dt.ToString("yyyy/MM/dd HH:mm:ss");
-                                var createTime = DateTimeUtil.GetUTCTimestamp(Convert.ToDateTime(timeString));
+                                var createTime = DateTimeUtil.GetUTCTimestamp(Convert.ToDateTime(dt.ToString("yyyy/MM/dd HH:mm:ss")));
                                 // Two's complement here, unlike the sign-magnitude temperatures;
                                 // the result is raw * 10 / 1000. Example: 250 gives 2.5.
                                 var vibration = vibrationBytes[i * vibrationByteLength + 7] * 256 + vibrationBytes[i * vibrationByteLength + 6];
@@ -1541,7 +1536,7 @@ namespace VibrationManage.Services
                                 {
                                     ID = i + 1,
                                     CreateTime = createTime,
-                                    Vibration = (float)vibration * 10 / 1000.0,
+                                    Vibration = vibration * 10 / 1000.0,
                                 });
                             }
                             catch (Exception ex)
@@ -1556,7 +1551,7 @@ namespace VibrationManage.Services
                             {
                                 vibration -= 65536;
                             }
-                            vibrations[i] = (float)vibration * 10 / 1000.0;
+                            vibrations[i] = vibration * 10 / 1000.0;
                         }
                     }
                 }
@@ -1574,7 +1569,7 @@ namespace VibrationManage.Services
                 for (var i = 0; i < DATA_Count; i++)
                 {
                     TerminalData temData = new TerminalData();
-                    temData.ID = (int)(i + 1);
+                    temData.ID = i + 1;
                     temData.Temperature = temperatures[i];
                     if (report.AccelerationMode == AccelerationMode.Interval)
                     {
@@ -1582,7 +1577,7 @@ namespace VibrationManage.Services
                     }
                     // states holds 1 only at indexes listed in the status table at 0x07000000;
                     // out-of-range indexes and 0xFE/0xFFFF entries are skipped.
-                    temData.DataTypeID = (DataType)(states[i] == 1 ? DataType.Error : DataType.Normal);
+                    temData.DataTypeID = states[i] == 1 ? DataType.Error : DataType.Normal;
                     temData.CreateTime = tempDataCreateTime;
                     terminalDatas.Add(temData);
                     // Sample times are derived from the begin time plus Interval seconds each, in

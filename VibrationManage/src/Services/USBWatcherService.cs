@@ -28,7 +28,7 @@ namespace VibrationManage.Services
             catch (Exception ex)
             {
                 RemoveUSBEventWatcher();
-                LogHelper.WriteLog(LogFile.Error, this.GetType().ToString() + " AddUSBEventWatcher => " + ex.Message.ToString());
+                LogHelper.WriteLog(LogFile.Error, this.GetType().ToString() + " AddUSBEventWatcher => " + ex.Message);
             }
         }
 
@@ -49,7 +49,7 @@ namespace VibrationManage.Services
             }
             catch (Exception ex)
             {
-                LogHelper.WriteLog(LogFile.Error, this.GetType().ToString() + " RemoveUSBEventWatcher => " + ex.Message.ToString());
+                LogHelper.WriteLog(LogFile.Error, this.GetType().ToString() + " RemoveUSBEventWatcher => " + ex.Message);
             }
         }
     }
