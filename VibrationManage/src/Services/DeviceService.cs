@@ -530,70 +530,70 @@ namespace VibrationManage.Services
 
                 // 温度报警信息
                 int address = 64;
-                var temperatureAlarmLowerLimit = new AlarmSetting();
-                temperatureAlarmLowerLimit.L_Enable = bytes[address] == 0x1A;
-                temperatureAlarmLowerLimit.L_AlarmType = bytes[address + 1] == 0x1A ? 1 : 0;
+                var temperatureAlarm = new AlarmSetting();
+                temperatureAlarm.L_Enable = bytes[address] == 0x1A;
+                temperatureAlarm.L_AlarmType = bytes[address + 1] == 0x1A ? 1 : 0;
                 // Each alarm entry is 16 bytes: low enable, type, signed tenths and a 32-bit
                 // delay, then the same for high at +8. Example: 0x38 0xFF gives 65336 - 65536 =
                 // -200, which is -20.0.
-                var double_L = (double)bytes[address + 3] * 256 + bytes[address + 2];
-                if (double_L > 32767)
+                var lowLimit = (double)bytes[address + 3] * 256 + bytes[address + 2];
+                if (lowLimit > 32767)
                 {
-                    double_L = (double_L - 65536) / 10.0;
+                    lowLimit = (lowLimit - 65536) / 10.0;
                 }
                 else
                 {
-                    double_L = double_L / 10.0;
+                    lowLimit = lowLimit / 10.0;
                 }
-                temperatureAlarmLowerLimit.L = double_L;
-                temperatureAlarmLowerLimit.L_DelayTime = BitConverter.ToUInt32(BytesUtil.CloneRange(bytes, address + 4, 4), 0);
-                temperatureAlarmLowerLimit.H_Enable = bytes[address + 8] == 0x1A;
-                temperatureAlarmLowerLimit.H_AlarmType = bytes[address + 9] == 0x1A ? 1 : 0;
-                var double_H = (double)bytes[address + 11] * 256 + bytes[address + 10];
-                if (double_H > 32767)
+                temperatureAlarm.L = lowLimit;
+                temperatureAlarm.L_DelayTime = BitConverter.ToUInt32(BytesUtil.CloneRange(bytes, address + 4, 4), 0);
+                temperatureAlarm.H_Enable = bytes[address + 8] == 0x1A;
+                temperatureAlarm.H_AlarmType = bytes[address + 9] == 0x1A ? 1 : 0;
+                var highLimit = (double)bytes[address + 11] * 256 + bytes[address + 10];
+                if (highLimit > 32767)
                 {
-                    double_H = (double_H - 65536) / 10.0;
+                    highLimit = (highLimit - 65536) / 10.0;
                 }
                 else
                 {
-                    double_H = double_H / 10.0;
+                    highLimit = highLimit / 10.0;
                 }
-                temperatureAlarmLowerLimit.H = double_H;
-                temperatureAlarmLowerLimit.H_DelayTime = BitConverter.ToUInt32(BytesUtil.CloneRange(bytes, address + 12, 4), 0);
+                temperatureAlarm.H = highLimit;
+                temperatureAlarm.H_DelayTime = BitConverter.ToUInt32(BytesUtil.CloneRange(bytes, address + 12, 4), 0);
 
                 // 温度报警信息2
                 address = 80;
-                var temperatureAlarmLowerLimit2 = new AlarmSetting();
-                temperatureAlarmLowerLimit2.L_Enable = bytes[address] == 0x1A;
-                temperatureAlarmLowerLimit2.L_AlarmType = bytes[address + 1] == 0x1A ? 1 : 0;
-                var double_L2 = (double)bytes[address + 3] * 256 + bytes[address + 2];
-                if (double_L2 > 32767)
+                var temperatureAlarm2 = new AlarmSetting();
+                temperatureAlarm2.L_Enable = bytes[address] == 0x1A;
+                temperatureAlarm2.L_AlarmType = bytes[address + 1] == 0x1A ? 1 : 0;
+                var lowLimit2 = (double)bytes[address + 3] * 256 + bytes[address + 2];
+                if (lowLimit2 > 32767)
                 {
-                    double_L2 = (double_L2 - 65536) / 10.0;
+                    lowLimit2 = (lowLimit2 - 65536) / 10.0;
                 }
                 else
                 {
-                    double_L2 = double_L2 / 10.0;
+                    lowLimit2 = lowLimit2 / 10.0;
                 }
-                temperatureAlarmLowerLimit2.L = double_L2;
-                temperatureAlarmLowerLimit2.L_DelayTime = BitConverter.ToUInt32(BytesUtil.CloneRange(bytes, address + 4, 4), 0);
-                temperatureAlarmLowerLimit2.H_Enable = bytes[address + 8] == 0x1A;
-                temperatureAlarmLowerLimit2.H_AlarmType = bytes[address + 9] == 0x1A ? 1 : 0;
-                var double_H2 = (double)bytes[address + 11] * 256 + bytes[address + 10];
-                if (double_H2 > 32767)
+                temperatureAlarm2.L = lowLimit2;
+                temperatureAlarm2.L_DelayTime = BitConverter.ToUInt32(BytesUtil.CloneRange(bytes, address + 4, 4), 0);
+                temperatureAlarm2.H_Enable = bytes[address + 8] == 0x1A;
+                temperatureAlarm2.H_AlarmType = bytes[address + 9] == 0x1A ? 1 : 0;
+                var highLimit2 = (double)bytes[address + 11] * 256 + bytes[address + 10];
+                if (highLimit2 > 32767)
                 {
-                    double_H2 = (double_H2 - 65536) / 10.0;
+                    highLimit2 = (highLimit2 - 65536) / 10.0;
                 }
                 else
                 {
-                    double_H2 = double_H2 / 10.0;
+                    highLimit2 = highLimit2 / 10.0;
                 }
-                temperatureAlarmLowerLimit2.H = double_H2;
-                temperatureAlarmLowerLimit2.H_DelayTime = BitConverter.ToUInt32(BytesUtil.CloneRange(bytes, address + 12, 4), 0);
+                temperatureAlarm2.H = highLimit2;
+                temperatureAlarm2.H_DelayTime = BitConverter.ToUInt32(BytesUtil.CloneRange(bytes, address + 12, 4), 0);
 
                 config.TemperatureAlarmList = new List<AlarmSetting>();
-                config.TemperatureAlarmList.Add(temperatureAlarmLowerLimit);
-                config.TemperatureAlarmList.Add(temperatureAlarmLowerLimit2);
+                config.TemperatureAlarmList.Add(temperatureAlarm);
+                config.TemperatureAlarmList.Add(temperatureAlarm2);
 
                 // 报告注释
                 string sDescription = BytesUtil.ToHexString(BytesUtil.CloneRange(bytes, 128, 128 - 8)).TrimEnd(new char[] { '0' });
@@ -617,13 +617,13 @@ namespace VibrationManage.Services
                 }
 
                 // 加速度测量信息
-                int address2 = 256;
-                config.AccelerationSamplingRate = BitConverter.ToUInt16(BytesUtil.CloneRange(bytes, address2, 2), 0);
-                config.AccelerationMode = bytes[address2 + 2] == 0x1A ? AccelerationMode.Trigger : AccelerationMode.Interval;
-                config.IsOpenAccelerationAlarm = bytes[address2 + 3] == 0x1A;
+                int accelerationAddress = 256;
+                config.AccelerationSamplingRate = BitConverter.ToUInt16(BytesUtil.CloneRange(bytes, accelerationAddress, 2), 0);
+                config.AccelerationMode = bytes[accelerationAddress + 2] == 0x1A ? AccelerationMode.Trigger : AccelerationMode.Interval;
+                config.IsOpenAccelerationAlarm = bytes[accelerationAddress + 3] == 0x1A;
                 // The device stores hundredths; integer division drops the fraction. Example: 350
                 // gives 3.
-                config.HighAcceleration = BitConverter.ToUInt16(BytesUtil.CloneRange(bytes, address2 + 4, 2), 0) / 100;
+                config.HighAcceleration = BitConverter.ToUInt16(BytesUtil.CloneRange(bytes, accelerationAddress + 4, 2), 0) / 100;
 
                 // A copy is kept, so the caller changing the returned object does not change the
                 // cached config.
@@ -824,27 +824,27 @@ namespace VibrationManage.Services
                 }
 
                 // 温度报警信息
-                int address01 = 64;
+                int alarmAddress = 64;
                 // Only the first 6 bytes of each half are cleared; the top two delay bytes keep
                 // the old value unless an enabled alarm rewrites them.
                 for (int i = 0; i < 6; i++)
                 {
-                    bytes[address01 + i] = 0x00;
+                    bytes[alarmAddress + i] = 0x00;
                 }
                 for (int i = 0; i < 6; i++)
                 {
-                    bytes[address01 + 8 + i] = 0x00;
+                    bytes[alarmAddress + 8 + i] = 0x00;
                 }
 
                 // 温度报警信息2
-                int address02 = 80;
+                int alarmAddress2 = 80;
                 for (int i = 0; i < 6; i++)
                 {
-                    bytes[address02 + i] = 0x00;
+                    bytes[alarmAddress2 + i] = 0x00;
                 }
                 for (int i = 0; i < 6; i++)
                 {
-                    bytes[address02 + 8 + i] = 0x00;
+                    bytes[alarmAddress2 + 8 + i] = 0x00;
                 }
 
                 if (config.TemperatureAlarmList != null)
@@ -854,29 +854,29 @@ namespace VibrationManage.Services
                         var temperatureAlarmLowUpLimit = config.TemperatureAlarmList[0];
                         if (temperatureAlarmLowUpLimit.L_Enable)
                         {
-                            bytes[address01 + 0] = 0x1A;
-                            bytes[address01 + 1] = temperatureAlarmLowUpLimit.L_AlarmType == 1 ? (byte)0x1A : (byte)0x00;
-                            Int16 double_L = Convert.ToInt16(temperatureAlarmLowUpLimit.L * 10);
-                            bytes[address01 + 2] = (byte)(double_L);
-                            bytes[address01 + 3] = (byte)(double_L >> 8);
+                            bytes[alarmAddress + 0] = 0x1A;
+                            bytes[alarmAddress + 1] = temperatureAlarmLowUpLimit.L_AlarmType == 1 ? (byte)0x1A : (byte)0x00;
+                            Int16 lowTenths = Convert.ToInt16(temperatureAlarmLowUpLimit.L * 10);
+                            bytes[alarmAddress + 2] = (byte)(lowTenths);
+                            bytes[alarmAddress + 3] = (byte)(lowTenths >> 8);
                             Int32 delayTime_L = (Int32)temperatureAlarmLowUpLimit.L_DelayTime;
-                            bytes[address01 + 4] = (byte)(delayTime_L);
-                            bytes[address01 + 5] = (byte)(delayTime_L >> 8);
-                            bytes[address01 + 6] = (byte)(delayTime_L >> 16);
-                            bytes[address01 + 7] = (byte)(delayTime_L >> 24);
+                            bytes[alarmAddress + 4] = (byte)(delayTime_L);
+                            bytes[alarmAddress + 5] = (byte)(delayTime_L >> 8);
+                            bytes[alarmAddress + 6] = (byte)(delayTime_L >> 16);
+                            bytes[alarmAddress + 7] = (byte)(delayTime_L >> 24);
                         }
                         if (temperatureAlarmLowUpLimit.H_Enable)
                         {
-                            bytes[address01 + 8] = 0x1A;
-                            bytes[address01 + 9] = temperatureAlarmLowUpLimit.H_AlarmType == 1 ? (byte)0x1A : (byte)0x00;
-                            Int16 double_H = Convert.ToInt16(temperatureAlarmLowUpLimit.H * 10);
-                            bytes[address01 + 10] = (byte)(double_H);
-                            bytes[address01 + 11] = (byte)(double_H >> 8);
+                            bytes[alarmAddress + 8] = 0x1A;
+                            bytes[alarmAddress + 9] = temperatureAlarmLowUpLimit.H_AlarmType == 1 ? (byte)0x1A : (byte)0x00;
+                            Int16 highTenths = Convert.ToInt16(temperatureAlarmLowUpLimit.H * 10);
+                            bytes[alarmAddress + 10] = (byte)(highTenths);
+                            bytes[alarmAddress + 11] = (byte)(highTenths >> 8);
                             Int32 delayTime_H = (Int32)temperatureAlarmLowUpLimit.H_DelayTime;
-                            bytes[address01 + 12] = (byte)(delayTime_H);
-                            bytes[address01 + 13] = (byte)(delayTime_H >> 8);
-                            bytes[address01 + 14] = (byte)(delayTime_H >> 16);
-                            bytes[address01 + 15] = (byte)(delayTime_H >> 24);
+                            bytes[alarmAddress + 12] = (byte)(delayTime_H);
+                            bytes[alarmAddress + 13] = (byte)(delayTime_H >> 8);
+                            bytes[alarmAddress + 14] = (byte)(delayTime_H >> 16);
+                            bytes[alarmAddress + 15] = (byte)(delayTime_H >> 24);
                         }
                     }
                     if (config.TemperatureAlarmList.Count > 1)
@@ -884,52 +884,52 @@ namespace VibrationManage.Services
                         var temperatureAlarmLowUpLimit = config.TemperatureAlarmList[1];
                         if (temperatureAlarmLowUpLimit.L_Enable)
                         {
-                            bytes[address02 + 0] = 0x1A;
-                            bytes[address02 + 1] = temperatureAlarmLowUpLimit.L_AlarmType == 1 ? (byte)0x1A : (byte)0x00;
-                            Int16 double_L = Convert.ToInt16(temperatureAlarmLowUpLimit.L * 10);
-                            bytes[address02 + 2] = (byte)(double_L);
-                            bytes[address02 + 3] = (byte)(double_L >> 8);
+                            bytes[alarmAddress2 + 0] = 0x1A;
+                            bytes[alarmAddress2 + 1] = temperatureAlarmLowUpLimit.L_AlarmType == 1 ? (byte)0x1A : (byte)0x00;
+                            Int16 lowTenths = Convert.ToInt16(temperatureAlarmLowUpLimit.L * 10);
+                            bytes[alarmAddress2 + 2] = (byte)(lowTenths);
+                            bytes[alarmAddress2 + 3] = (byte)(lowTenths >> 8);
                             Int32 delayTime_L = (Int32)temperatureAlarmLowUpLimit.L_DelayTime;
-                            bytes[address02 + 4] = (byte)(delayTime_L);
-                            bytes[address02 + 5] = (byte)(delayTime_L >> 8);
-                            bytes[address02 + 6] = (byte)(delayTime_L >> 16);
-                            bytes[address02 + 7] = (byte)(delayTime_L >> 24);
+                            bytes[alarmAddress2 + 4] = (byte)(delayTime_L);
+                            bytes[alarmAddress2 + 5] = (byte)(delayTime_L >> 8);
+                            bytes[alarmAddress2 + 6] = (byte)(delayTime_L >> 16);
+                            bytes[alarmAddress2 + 7] = (byte)(delayTime_L >> 24);
                         }
                         if (temperatureAlarmLowUpLimit.H_Enable)
                         {
-                            bytes[address02 + 8] = 0x1A;
-                            bytes[address02 + 9] = temperatureAlarmLowUpLimit.H_AlarmType == 1 ? (byte)0x1A : (byte)0x00;
-                            Int16 double_H = Convert.ToInt16(temperatureAlarmLowUpLimit.H * 10);
-                            bytes[address02 + 10] = (byte)(double_H);
-                            bytes[address02 + 11] = (byte)(double_H >> 8);
+                            bytes[alarmAddress2 + 8] = 0x1A;
+                            bytes[alarmAddress2 + 9] = temperatureAlarmLowUpLimit.H_AlarmType == 1 ? (byte)0x1A : (byte)0x00;
+                            Int16 highTenths = Convert.ToInt16(temperatureAlarmLowUpLimit.H * 10);
+                            bytes[alarmAddress2 + 10] = (byte)(highTenths);
+                            bytes[alarmAddress2 + 11] = (byte)(highTenths >> 8);
                             Int32 delayTime_H = (Int32)temperatureAlarmLowUpLimit.H_DelayTime;
-                            bytes[address02 + 12] = (byte)(delayTime_H);
-                            bytes[address02 + 13] = (byte)(delayTime_H >> 8);
-                            bytes[address02 + 14] = (byte)(delayTime_H >> 16);
-                            bytes[address02 + 15] = (byte)(delayTime_H >> 24);
+                            bytes[alarmAddress2 + 12] = (byte)(delayTime_H);
+                            bytes[alarmAddress2 + 13] = (byte)(delayTime_H >> 8);
+                            bytes[alarmAddress2 + 14] = (byte)(delayTime_H >> 16);
+                            bytes[alarmAddress2 + 15] = (byte)(delayTime_H >> 24);
                         }
                     }
                 }
                 // These two areas are zeroed the same way on every write.
-                var address03 = 256 + 16;
+                var reservedAddress = 256 + 16;
                 for (int i = 0; i < 6; i++)
                 {
-                    bytes[address03 + i] = 0x00;
+                    bytes[reservedAddress + i] = 0x00;
                 }
                 for (int i = 0; i < 6; i++)
                 {
-                    bytes[address03 + 8 + i] = 0x00;
+                    bytes[reservedAddress + 8 + i] = 0x00;
                 }
 
                 // 冗余内存
-                int address04 = 288;
+                int redundantAddress = 288;
                 for (int i = 0; i < 6; i++)
                 {
-                    bytes[address04 + i] = 0x00;
+                    bytes[redundantAddress + i] = 0x00;
                 }
                 for (int i = 0; i < 6; i++)
                 {
-                    bytes[address04 + 8 + i] = 0x00;
+                    bytes[redundantAddress + 8 + i] = 0x00;
                 }
 
                 // 报告注释
@@ -963,24 +963,24 @@ namespace VibrationManage.Services
                 }
 
                 // 加速度测量信息
-                int address05 = 256;
-                UInt16 samplingRateBytes = Convert.ToUInt16(config.AccelerationSamplingRate);
-                bytes[address05] = (byte)(samplingRateBytes);
-                bytes[address05 + 1] = (byte)(samplingRateBytes >> 8);
-                bytes[address05 + 2] = 0x00;
+                int accelerationAddress = 256;
+                UInt16 samplingRate = Convert.ToUInt16(config.AccelerationSamplingRate);
+                bytes[accelerationAddress] = (byte)(samplingRate);
+                bytes[accelerationAddress + 1] = (byte)(samplingRate >> 8);
+                bytes[accelerationAddress + 2] = 0x00;
                 if (config.AccelerationMode == AccelerationMode.Trigger)
                 {
-                    bytes[address05 + 2] = 0x1A;
+                    bytes[accelerationAddress + 2] = 0x1A;
                 }
-                bytes[address05 + 3] = 0x00;
+                bytes[accelerationAddress + 3] = 0x00;
                 if (config.IsOpenAccelerationAlarm)
                 {
-                    bytes[address05 + 3] = 0x1A;
+                    bytes[accelerationAddress + 3] = 0x1A;
                 }
                 // The device stores hundredths; a value above 655 throws.
-                UInt16 accelerationAlarmTriggerEvent = Convert.ToUInt16(config.HighAcceleration * 100);
-                bytes[address05 + 4] = (byte)(accelerationAlarmTriggerEvent);
-                bytes[address05 + 5] = (byte)(accelerationAlarmTriggerEvent >> 8);
+                UInt16 highAcceleration = Convert.ToUInt16(config.HighAcceleration * 100);
+                bytes[accelerationAddress + 4] = (byte)(highAcceleration);
+                bytes[accelerationAddress + 5] = (byte)(highAcceleration >> 8);
 
                 // 保存到记录仪内存中
                 if (TM_WriteDeviceData(0xCE, 0x00018000, bytes) == false)
@@ -1000,10 +1000,10 @@ namespace VibrationManage.Services
                 {
                     if (deviceConfig.TemperatureAlarmList.Count > 0)
                     {
-                        var deviceTemperatureAlarmLowerLimit = deviceConfig.TemperatureAlarmList[0];
+                        var deviceTemperatureAlarm = deviceConfig.TemperatureAlarmList[0];
                         if (config.TemperatureAlarmList != null && config.TemperatureAlarmList.Count > 0)
                         {
-                            if (deviceTemperatureAlarmLowerLimit.IsSame(config.TemperatureAlarmList[0]) == false)
+                            if (deviceTemperatureAlarm.IsSame(config.TemperatureAlarmList[0]) == false)
                             {
                                 return false;
                             }
@@ -1012,10 +1012,10 @@ namespace VibrationManage.Services
                     }
                     if (deviceConfig.TemperatureAlarmList.Count > 1)
                     {
-                        var deviceTemperatureAlarmLowerLimit2 = deviceConfig.TemperatureAlarmList[1];
+                        var deviceTemperatureAlarm2 = deviceConfig.TemperatureAlarmList[1];
                         if (config.TemperatureAlarmList != null && config.TemperatureAlarmList.Count > 1)
                         {
-                            if (deviceTemperatureAlarmLowerLimit2.IsSame(config.TemperatureAlarmList[1]) == false)
+                            if (deviceTemperatureAlarm2.IsSame(config.TemperatureAlarmList[1]) == false)
                             {
                                 return false;
                             }
@@ -1212,20 +1212,20 @@ namespace VibrationManage.Services
 
                 // Computed even when blockSize is 0, so an empty first section still moves the
                 // chain forward by its 2-byte length field.
-                var address2 = blockSize + start + 2;
-                var nRunCode = bytes[address2 + 1] * 256 + bytes[address2];
+                var runAddress = blockSize + start + 2;
+                var nRunCode = bytes[runAddress + 1] * 256 + bytes[runAddress];
                 if (nRunCode > 0)
                 {
-                    byte temp_DK_DR = bytes[address2 + 3];
+                    byte temp_DK_DR = bytes[runAddress + 3];
                     // A byte is always >= 0, so the temperature address is taken whenever nRunCode
                     // > 0; the vibration address needs a value of 2 or more.
                     if (temp_DK_DR >= 0)
                     {
-                        DATA_Address_T = BytesUtil.CloneRange(bytes, address2 + 4, 4);
+                        DATA_Address_T = BytesUtil.CloneRange(bytes, runAddress + 4, 4);
                     }
                     if (temp_DK_DR >= 2)
                     {
-                        DATA_Address_V = BytesUtil.CloneRange(bytes, address2 + 8, 4);
+                        DATA_Address_V = BytesUtil.CloneRange(bytes, runAddress + 8, 4);
                     }
                 }
 
@@ -1234,34 +1234,34 @@ namespace VibrationManage.Services
                 // Each later section address depends on the one before it, so these four reads
                 // must stay in this order; an unexpected length walks past the 64-byte buffer and
                 // the exception path returns null.
-                var address3 = nRunCode + address2 + 2;
-                var nErrCode = bytes[address3 + 1] * 256 + bytes[address3];
+                var errAddress = nRunCode + runAddress + 2;
+                var nErrCode = bytes[errAddress + 1] * 256 + bytes[errAddress];
                 if (nErrCode > 0)
                 {
-                    int temp_DE_A = bytes[address3 + 2];
-                    int temp_DE_B = bytes[address3 + 3];
-                    int temp_DE_C = bytes[address3 + 4];
+                    int temp_DE_A = bytes[errAddress + 2];
+                    int temp_DE_B = bytes[errAddress + 3];
+                    int temp_DE_C = bytes[errAddress + 4];
                     if (temp_DE_A > 0)
                     {
-                        byte[] refer_bytes = new byte[64];
-                        if (TM_ReadDeviceData(0xEC, 0x07000000, ref refer_bytes) == false)
+                        byte[] tableBytes = new byte[64];
+                        if (TM_ReadDeviceData(0xEC, 0x07000000, ref tableBytes) == false)
                         {
                             return null;
                         }
-                        if (refer_bytes == null)
+                        if (tableBytes == null)
                         {
                             return null;
                         }
-                        if (refer_bytes[0] != 0x54 || refer_bytes[1] != 0x55 || refer_bytes[4] != 0x26 || refer_bytes[5] != 0x4D)
+                        if (tableBytes[0] != 0x54 || tableBytes[1] != 0x55 || tableBytes[4] != 0x26 || tableBytes[5] != 0x4D)
                         {
                             return null;
                         }
-                        var length = refer_bytes[7] * 256 + refer_bytes[6];
+                        var length = tableBytes[7] * 256 + tableBytes[6];
                         if (length > 6)
                         {
                             // The status entries begin at byte 12 and are temp_DE_C bytes each;
                             // the first two bytes are a little-endian sample index.
-                            var temperatureStatus = BytesUtil.CloneRange(refer_bytes, 12, length - 4);
+                            var temperatureStatus = BytesUtil.CloneRange(tableBytes, 12, length - 4);
                             for (var i = 0; i < temp_DE_A; i++)
                             {
                                 var temCode = BytesUtil.CloneRange(temperatureStatus, i * temp_DE_C, temp_DE_C);
@@ -1284,25 +1284,25 @@ namespace VibrationManage.Services
                 }
 
                 // 温度报警信息
-                var address4 = nErrCode + address3 + 2;
-                var nAlarmCode = bytes[address4 + 1] * 256 + bytes[address4];
+                var alarmAddress = nErrCode + errAddress + 2;
+                var nAlarmCode = bytes[alarmAddress + 1] * 256 + bytes[alarmAddress];
                 if (nAlarmCode > 0)
                 {
-                    int temp_DM_A = bytes[address4 + 2];
-                    int temp_DM_B = bytes[address4 + 3];
-                    int temp_DM_C = bytes[address4 + 4];
+                    int temp_DM_A = bytes[alarmAddress + 2];
+                    int temp_DM_B = bytes[alarmAddress + 3];
+                    int temp_DM_C = bytes[alarmAddress + 4];
                     if (temp_DM_A > 0)
                     {
-                        byte[] refer_bytes = new byte[64];
-                        if (TM_ReadDeviceData(0xEC, 0x08000000, ref refer_bytes) == false)
+                        byte[] tableBytes = new byte[64];
+                        if (TM_ReadDeviceData(0xEC, 0x08000000, ref tableBytes) == false)
                         {
                             return null;
                         }
-                        if (refer_bytes == null)
+                        if (tableBytes == null)
                         {
                             return null;
                         }
-                        if (refer_bytes[0] != 0x54 || refer_bytes[1] != 0x55 || refer_bytes[4] != 0x26 || refer_bytes[5] != 0x54)
+                        if (tableBytes[0] != 0x54 || tableBytes[1] != 0x55 || tableBytes[4] != 0x26 || tableBytes[5] != 0x54)
                         {
                             return null;
                         }
@@ -1310,28 +1310,28 @@ namespace VibrationManage.Services
                 }
 
                 // 加速度触发事件数据
-                var address5 = nAlarmCode + address4 + 2;
-                // The section at address5 is skipped by its length without being read; only the
+                var skippedAddress = nAlarmCode + alarmAddress + 2;
+                // The section at skippedAddress is skipped by its length without being read; only the
                 // section after it is read.
-                var address6 = bytes[address5 + 1] * 256 + bytes[address5] + address5 + 2;
-                var nAlarmCode2 = bytes[address6 + 1] * 256 + bytes[address6];
-                if (nAlarmCode2 > 0)
+                var triggerAddress = bytes[skippedAddress + 1] * 256 + bytes[skippedAddress] + skippedAddress + 2;
+                var nTriggerCode = bytes[triggerAddress + 1] * 256 + bytes[triggerAddress];
+                if (nTriggerCode > 0)
                 {
-                    byte temp_DMV_A = bytes[address6 + 2];
-                    byte temp_DMV_B = bytes[address6 + 3];
-                    byte temp_DMV_C = bytes[address6 + 4];
+                    byte temp_DMV_A = bytes[triggerAddress + 2];
+                    byte temp_DMV_B = bytes[triggerAddress + 3];
+                    byte temp_DMV_C = bytes[triggerAddress + 4];
                     if (temp_DMV_A > 0)
                     {
-                        byte[] refer_bytes = new byte[64];
-                        if (TM_ReadDeviceData(0xEC, 0x09000000, ref refer_bytes) == false)
+                        byte[] tableBytes = new byte[64];
+                        if (TM_ReadDeviceData(0xEC, 0x09000000, ref tableBytes) == false)
                         {
                             return null;
                         }
-                        if (refer_bytes == null)
+                        if (tableBytes == null)
                         {
                             return null;
                         }
-                        if (refer_bytes[0] != 0x54 || refer_bytes[1] != 0x55)
+                        if (tableBytes[0] != 0x54 || tableBytes[1] != 0x55)
                         {
                             return null;
                         }
@@ -1360,29 +1360,29 @@ namespace VibrationManage.Services
                     if (offset > 0)
                     {
                         // 如果大于指定的读取个数
-                        Int32 temperatureReadCount = 0x0000FA00;
+                        Int32 temperatureAreaSize = 0x0000FA00;
                         // With an offset the stored samples wrap around a 0xFA00-byte (64000-byte,
                         // 32000-sample) area. The part from the offset to the end of the area is
                         // read first, then the rest from the area start. Example: offset 31000
                         // gives count (64000 - 62000) / 2 = 1000 samples before the wrap.
-                        if (offset * 2 < temperatureReadCount)
+                        if (offset * 2 < temperatureAreaSize)
                         {
-                            int count = (temperatureReadCount - offset * 2) / 2;
+                            int count = (temperatureAreaSize - offset * 2) / 2;
                             if (count < DATA_Count)
                             {
                                 var firstAddress = temperatureAddress + offset * 2;
                                 byte[] firstTemperatureBytes = new byte[count * 2];
-                                var bytes4 = BitConverter.GetBytes(firstAddress);
+                                var addressBytes = BitConverter.GetBytes(firstAddress);
                                 // The device address is formed as the byte 0x01 followed by the
                                 // low three bytes of the address, big-endian. Example: 0x00012340
                                 // becomes 0x01012340.
-                                if (TM_ReadDeviceData(0xEC, Convert.ToInt32(BytesUtil.ToHexString(new byte[] { 0x01, bytes4[2], bytes4[1], bytes4[0] }), 16), ref firstTemperatureBytes) == false)
+                                if (TM_ReadDeviceData(0xEC, Convert.ToInt32(BytesUtil.ToHexString(new byte[] { 0x01, addressBytes[2], addressBytes[1], addressBytes[0] }), 16), ref firstTemperatureBytes) == false)
                                 {
                                     return null;
                                 }
                                 byte[] residueTemperatureBytes = new byte[(DATA_Count - count) * 2];
-                                bytes4 = BitConverter.GetBytes(temperatureAddress);
-                                if (TM_ReadDeviceData(0xEC, Convert.ToInt32(BytesUtil.ToHexString(new byte[] { 0x01, bytes4[2], bytes4[1], bytes4[0] }), 16), ref residueTemperatureBytes) == false)
+                                addressBytes = BitConverter.GetBytes(temperatureAddress);
+                                if (TM_ReadDeviceData(0xEC, Convert.ToInt32(BytesUtil.ToHexString(new byte[] { 0x01, addressBytes[2], addressBytes[1], addressBytes[0] }), 16), ref residueTemperatureBytes) == false)
                                 {
                                     return null;
                                 }
@@ -1392,8 +1392,8 @@ namespace VibrationManage.Services
                             else
                             {
                                 temperatureAddress += offset * 2;
-                                var bytes4 = BitConverter.GetBytes(temperatureAddress);
-                                if (TM_ReadDeviceData(0xEC, Convert.ToInt32(BytesUtil.ToHexString(new byte[] { 0x01, bytes4[2], bytes4[1], bytes4[0] }), 16), ref temperatureBytes) == false)
+                                var addressBytes = BitConverter.GetBytes(temperatureAddress);
+                                if (TM_ReadDeviceData(0xEC, Convert.ToInt32(BytesUtil.ToHexString(new byte[] { 0x01, addressBytes[2], addressBytes[1], addressBytes[0] }), 16), ref temperatureBytes) == false)
                                 {
                                     return null;
                                 }
@@ -1408,15 +1408,15 @@ namespace VibrationManage.Services
                         {
                             {
                                 byte[] firstTemperatureBytes = new byte[splitCount * 2];
-                                var bytes4 = BitConverter.GetBytes(temperatureAddress);
-                                if (TM_ReadDeviceData(0xEC, Convert.ToInt32(BytesUtil.ToHexString(new byte[] { 0x01, bytes4[2], bytes4[1], bytes4[0] }), 16), ref firstTemperatureBytes) == false)
+                                var addressBytes = BitConverter.GetBytes(temperatureAddress);
+                                if (TM_ReadDeviceData(0xEC, Convert.ToInt32(BytesUtil.ToHexString(new byte[] { 0x01, addressBytes[2], addressBytes[1], addressBytes[0] }), 16), ref firstTemperatureBytes) == false)
                                 {
                                     return null;
                                 }
                                 var residueAddress = temperatureAddress + splitCount * 2;
                                 byte[] residueTemperatureBytes = new byte[(DATA_Count - splitCount) * 2];
-                                var bytes42 = BitConverter.GetBytes(residueAddress);
-                                if (TM_ReadDeviceData(0xEC, Convert.ToInt32(BytesUtil.ToHexString(new byte[] { 0x01, bytes42[2], bytes42[1], bytes42[0] }), 16), ref residueTemperatureBytes) == false)
+                                var restAddressBytes = BitConverter.GetBytes(residueAddress);
+                                if (TM_ReadDeviceData(0xEC, Convert.ToInt32(BytesUtil.ToHexString(new byte[] { 0x01, restAddressBytes[2], restAddressBytes[1], restAddressBytes[0] }), 16), ref residueTemperatureBytes) == false)
                                 {
                                     return null;
                                 }
@@ -1426,8 +1426,8 @@ namespace VibrationManage.Services
                         }
                         else
                         {
-                            var bytes4 = BitConverter.GetBytes(temperatureAddress);
-                            if (TM_ReadDeviceData(0xEC, Convert.ToInt32(BytesUtil.ToHexString(new byte[] { 0x01, bytes4[2], bytes4[1], bytes4[0] }), 16), ref temperatureBytes) == false)
+                            var addressBytes = BitConverter.GetBytes(temperatureAddress);
+                            if (TM_ReadDeviceData(0xEC, Convert.ToInt32(BytesUtil.ToHexString(new byte[] { 0x01, addressBytes[2], addressBytes[1], addressBytes[0] }), 16), ref temperatureBytes) == false)
                             {
                                 return null;
                             }
@@ -1496,8 +1496,8 @@ namespace VibrationManage.Services
                         {
                             buf = new byte[DATA_Count * vibrationByteLength - loadSize * i];
                         }
-                        var bytes4 = BitConverter.GetBytes(address + loadSize * i);
-                        if (TM_ReadDeviceData(0xEC, Convert.ToInt32(BytesUtil.ToHexString(new byte[] { 0x01, bytes4[2], bytes4[1], bytes4[0] }), 16), ref buf) == false)
+                        var addressBytes = BitConverter.GetBytes(address + loadSize * i);
+                        if (TM_ReadDeviceData(0xEC, Convert.ToInt32(BytesUtil.ToHexString(new byte[] { 0x01, addressBytes[2], addressBytes[1], addressBytes[0] }), 16), ref buf) == false)
                         {
                             return null;
                         }
