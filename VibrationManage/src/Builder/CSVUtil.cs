@@ -166,33 +166,33 @@ namespace VibrationManage.Builder
 
                 sw.AppendLine(Properties.Resources.l_239);
                 sw.AppendLine("******************************");
-                var markTimeList = _Report.GetMarkList();
+                var markList = _Report.GetMarkList();
                 // At most six marked points are written; entries beyond the sixth are dropped.
-                if (markTimeList != null && markTimeList.Count > 0)
+                if (markList != null && markList.Count > 0)
                 {
-                    sw.AppendLine("1." + _AppServer.GetDateTime(markTimeList[0].CreateTime) +
-                                  " " + _Report.GetStringVibration(markTimeList[0].Vibration) + "g " +
-                                  _Report.GetStringTemperature(markTimeList[0].Temperature) + TemperatureUnit);
-                    if (markTimeList.Count > 1)
-                        sw.AppendLine("2." + _AppServer.GetDateTime(markTimeList[1].CreateTime) +
-                                      " " + _Report.GetStringVibration(markTimeList[1].Vibration) + "g " +
-                                      _Report.GetStringTemperature(markTimeList[1].Temperature) + TemperatureUnit);
-                    if (markTimeList.Count > 2)
-                        sw.AppendLine("3." + _AppServer.GetDateTime(markTimeList[2].CreateTime) +
-                                      " " + _Report.GetStringVibration(markTimeList[2].Vibration) + "g " +
-                                      _Report.GetStringTemperature(markTimeList[2].Temperature) + TemperatureUnit);
-                    if (markTimeList.Count > 3)
-                        sw.AppendLine("4." + _AppServer.GetDateTime(markTimeList[3].CreateTime) +
-                                      " " + _Report.GetStringVibration(markTimeList[3].Vibration) + "g " +
-                                      _Report.GetStringTemperature(markTimeList[3].Temperature) + TemperatureUnit);
-                    if (markTimeList.Count > 4)
-                        sw.AppendLine("5." + _AppServer.GetDateTime(markTimeList[4].CreateTime) +
-                                      " " + _Report.GetStringVibration(markTimeList[4].Vibration) + "g " +
-                                      _Report.GetStringTemperature(markTimeList[4].Temperature) + TemperatureUnit);
-                    if (markTimeList.Count > 5)
-                        sw.AppendLine("6." + _AppServer.GetDateTime(markTimeList[5].CreateTime) +
-                                      " " + _Report.GetStringVibration(markTimeList[5].Vibration) + "g " +
-                                      _Report.GetStringTemperature(markTimeList[5].Temperature) + TemperatureUnit);
+                    sw.AppendLine("1." + _AppServer.GetDateTime(markList[0].CreateTime) +
+                                  " " + _Report.GetStringVibration(markList[0].Vibration) + "g " +
+                                  _Report.GetStringTemperature(markList[0].Temperature) + TemperatureUnit);
+                    if (markList.Count > 1)
+                        sw.AppendLine("2." + _AppServer.GetDateTime(markList[1].CreateTime) +
+                                      " " + _Report.GetStringVibration(markList[1].Vibration) + "g " +
+                                      _Report.GetStringTemperature(markList[1].Temperature) + TemperatureUnit);
+                    if (markList.Count > 2)
+                        sw.AppendLine("3." + _AppServer.GetDateTime(markList[2].CreateTime) +
+                                      " " + _Report.GetStringVibration(markList[2].Vibration) + "g " +
+                                      _Report.GetStringTemperature(markList[2].Temperature) + TemperatureUnit);
+                    if (markList.Count > 3)
+                        sw.AppendLine("4." + _AppServer.GetDateTime(markList[3].CreateTime) +
+                                      " " + _Report.GetStringVibration(markList[3].Vibration) + "g " +
+                                      _Report.GetStringTemperature(markList[3].Temperature) + TemperatureUnit);
+                    if (markList.Count > 4)
+                        sw.AppendLine("5." + _AppServer.GetDateTime(markList[4].CreateTime) +
+                                      " " + _Report.GetStringVibration(markList[4].Vibration) + "g " +
+                                      _Report.GetStringTemperature(markList[4].Temperature) + TemperatureUnit);
+                    if (markList.Count > 5)
+                        sw.AppendLine("6." + _AppServer.GetDateTime(markList[5].CreateTime) +
+                                      " " + _Report.GetStringVibration(markList[5].Vibration) + "g " +
+                                      _Report.GetStringTemperature(markList[5].Temperature) + TemperatureUnit);
                 }
                 else
                 {

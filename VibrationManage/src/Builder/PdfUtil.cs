@@ -219,8 +219,8 @@ namespace VibrationManage.Builder
 
                 // A random GUID in the file name stops repeated exports for the same device and
                 // serial from overwriting each other.
-                var pdfFileMash = _Report.DeviceID + "-" + _Report.SerialID + "-" + Guid.NewGuid().ToString("N");
-                var filePath = AppServer.AppDataPath + "OutPut\\" + pdfFileMash + ".pdf";
+                var fileName = _Report.DeviceID + "-" + _Report.SerialID + "-" + Guid.NewGuid().ToString("N");
+                var filePath = AppServer.AppDataPath + "OutPut\\" + fileName + ".pdf";
                 // FileMode.Create replaces any existing file at this path. The OutPut folder under
                 // AppDataPath has to exist already, or this call throws.
                 var fileStream = new FileStream(filePath, FileMode.Create);
@@ -303,35 +303,35 @@ namespace VibrationManage.Builder
                     // The template must contain this image field. Otherwise the index throws and
                     // the whole summary page fails.
                     var af_image = form.GetFieldPositions("ImageLogo_af_image")[0];
-                    int ch1 = af_image.page;
-                    Rectangle ch_position1 = af_image.position;
-                    float x = ch_position1.Left;
-                    float y = ch_position1.Bottom;
+                    int pageNumber = af_image.page;
+                    Rectangle fieldRect = af_image.position;
+                    float x = fieldRect.Left;
+                    float y = fieldRect.Bottom;
                     iTextSharp.text.Image image = iTextSharp.text.Image.GetInstance(PdfLogo);
                     // 图片大小自适应文本框
-                    PdfContentByte cb = stamp.GetOverContent(ch1);
-                    image.ScaleToFit(ch_position1.Width, ch_position1.Height);
+                    PdfContentByte cb = stamp.GetOverContent(pageNumber);
+                    image.ScaleToFit(fieldRect.Width, fieldRect.Height);
                     image.SetAbsolutePosition(x, y);
                     cb.AddImage(image);
                 }
 
                 // Shows a check icon for a normal trip and a cross for an alarm trip.
-                var v = Directory.GetCurrentDirectory() + "\\Resources\\v.png";
+                var statusIconPath = Directory.GetCurrentDirectory() + "\\Resources\\v.png";
                 if (_Report.Status == ReportStatus.Alarm)
                 {
-                    v = Directory.GetCurrentDirectory() + "\\Resources\\x.png";
+                    statusIconPath = Directory.GetCurrentDirectory() + "\\Resources\\x.png";
                 }
-                if (v != null && File.Exists(v))
+                if (statusIconPath != null && File.Exists(statusIconPath))
                 {
                     var af_image = form.GetFieldPositions("ImageAlarm_af_image")[0];
-                    int ch2 = af_image.page;
-                    Rectangle ch_position2 = af_image.position;
-                    float x2 = ch_position2.Left;
-                    float y2 = ch_position2.Bottom;
-                    iTextSharp.text.Image image2 = iTextSharp.text.Image.GetInstance(v);
+                    int pageNumber = af_image.page;
+                    Rectangle fieldRect = af_image.position;
+                    float x2 = fieldRect.Left;
+                    float y2 = fieldRect.Bottom;
+                    iTextSharp.text.Image image2 = iTextSharp.text.Image.GetInstance(statusIconPath);
                     // 图片大小自适应文本框
-                    PdfContentByte cb = stamp.GetOverContent(ch2);
-                    image2.ScaleToFit(ch_position2.Width, ch_position2.Height);
+                    PdfContentByte cb = stamp.GetOverContent(pageNumber);
+                    image2.ScaleToFit(fieldRect.Width, fieldRect.Height);
                     image2.SetAbsolutePosition(x2, y2);
                     cb.AddImage(image2);
                 }
@@ -341,14 +341,14 @@ namespace VibrationManage.Builder
                 if (PdfChartByV != null && File.Exists(PdfChartByV))
                 {
                     var af_image = form.GetFieldPositions("ImageChart_af_image")[0];
-                    int ch = af_image.page;
-                    Rectangle ch_positionV = af_image.position;
-                    float xV = ch_positionV.Left;
-                    float yV = ch_positionV.Bottom;
+                    int pageNumber = af_image.page;
+                    Rectangle fieldRect = af_image.position;
+                    float xV = fieldRect.Left;
+                    float yV = fieldRect.Bottom;
                     iTextSharp.text.Image imageV = iTextSharp.text.Image.GetInstance(PdfChartByV);
                     // 图片大小自适应文本框
-                    PdfContentByte cbV = stamp.GetOverContent(ch);
-                    imageV.ScaleToFit(ch_positionV.Width, ch_positionV.Height);
+                    PdfContentByte cbV = stamp.GetOverContent(pageNumber);
+                    imageV.ScaleToFit(fieldRect.Width, fieldRect.Height);
                     imageV.SetAbsolutePosition(xV, yV);
                     cbV.AddImage(imageV);
                 }
@@ -612,7 +612,7 @@ namespace VibrationManage.Builder
             }
             catch (Exception ex)
             {
-                LogHelper.WriteLog(LogFile.Error, "PdfUtil GeneratePDF_Summary => " + ex.StackTrace + ex.Message);
+                LogHelper.WriteLog(LogFile.Error, "PdfUtil GeneratePDF_Chart => " + ex.StackTrace + ex.Message);
             }
 
             return null;
@@ -642,14 +642,14 @@ namespace VibrationManage.Builder
                 if (PdfChartByTemp != null && File.Exists(PdfChartByTemp))
                 {
                     var af_image = form.GetFieldPositions("ImageChart_af_image")[0];
-                    int ch = af_image.page;
-                    Rectangle ch_position = af_image.position;
-                    float x = ch_position.Left;
-                    float y = ch_position.Bottom;
+                    int pageNumber = af_image.page;
+                    Rectangle fieldRect = af_image.position;
+                    float x = fieldRect.Left;
+                    float y = fieldRect.Bottom;
                     iTextSharp.text.Image image = iTextSharp.text.Image.GetInstance(PdfChartByTemp);
                     // 图片大小自适应文本框
-                    PdfContentByte cb = stamp.GetOverContent(ch);
-                    image.ScaleToFit(ch_position.Width, ch_position.Height);
+                    PdfContentByte cb = stamp.GetOverContent(pageNumber);
+                    image.ScaleToFit(fieldRect.Width, fieldRect.Height);
                     image.SetAbsolutePosition(x, y);
                     cb.AddImage(image);
                 }
@@ -671,7 +671,7 @@ namespace VibrationManage.Builder
             }
             catch (Exception ex)
             {
-                LogHelper.WriteLog(LogFile.Error, "PdfUtil GeneratePDF_Summary => " + ex.StackTrace + ex.Message);
+                LogHelper.WriteLog(LogFile.Error, "PdfUtil GeneratePDF_Chart => " + ex.StackTrace + ex.Message);
             }
 
             return null;
@@ -707,14 +707,14 @@ namespace VibrationManage.Builder
                     if (PdfLogo != null)
                     {
                         var af_image = form.GetFieldPositions("ImageLogo_af_image")[0];
-                        int ch = af_image.page;
-                        Rectangle ch_position = af_image.position;
-                        float x = ch_position.Left;
-                        float y = ch_position.Bottom;
+                        int pageNumber = af_image.page;
+                        Rectangle fieldRect = af_image.position;
+                        float x = fieldRect.Left;
+                        float y = fieldRect.Bottom;
                         iTextSharp.text.Image image = iTextSharp.text.Image.GetInstance(PdfLogo);
                         // 图片大小自适应文本框
-                        PdfContentByte cb = stamp.GetOverContent(ch);
-                        image.ScaleToFit(ch_position.Width, ch_position.Height);
+                        PdfContentByte cb = stamp.GetOverContent(pageNumber);
+                        image.ScaleToFit(fieldRect.Width, fieldRect.Height);
                         image.SetAbsolutePosition(x, y);
                         cb.AddImage(image);
                     }
@@ -735,13 +735,13 @@ namespace VibrationManage.Builder
                     // The page's block is split across the column fields, Pdf_Row_Size rows each.
                     // For example, 200 records with 96 rows fill txtList1 and txtList2 with 96
                     // each and txtList3 with 8.
-                    int page = dataList.Count / Pdf_Row_Size;
+                    int columnCount = dataList.Count / Pdf_Row_Size;
                     if (dataList.Count % Pdf_Row_Size > 0)
                     {
-                        page++;
+                        columnCount++;
                     }
 
-                    for (int k = 0; k < page; k++)
+                    for (int k = 0; k < columnCount; k++)
                     {
                         var key = "txtList" + (k + 1);
                         DrawingTable(stamp, form, key, dataList.GetRange(Pdf_Row_Size * k, dataList.Count - Pdf_Row_Size * k > Pdf_Row_Size ? Pdf_Row_Size : dataList.Count - Pdf_Row_Size * k));
@@ -793,14 +793,14 @@ namespace VibrationManage.Builder
                     if (PdfLogo != null)
                     {
                         var af_image = form.GetFieldPositions("ImageLogo_af_image")[0];
-                        int ch = af_image.page;
-                        Rectangle ch_position = af_image.position;
-                        float x = ch_position.Left;
-                        float y = ch_position.Bottom;
+                        int pageNumber = af_image.page;
+                        Rectangle fieldRect = af_image.position;
+                        float x = fieldRect.Left;
+                        float y = fieldRect.Bottom;
                         iTextSharp.text.Image image = iTextSharp.text.Image.GetInstance(PdfLogo);
                         // 图片大小自适应文本框
-                        PdfContentByte cb = stamp.GetOverContent(ch);
-                        image.ScaleToFit(ch_position.Width, ch_position.Height);
+                        PdfContentByte cb = stamp.GetOverContent(pageNumber);
+                        image.ScaleToFit(fieldRect.Width, fieldRect.Height);
                         image.SetAbsolutePosition(x, y);
                         cb.AddImage(image);
                     }
@@ -815,13 +815,13 @@ namespace VibrationManage.Builder
                     form.SetField("txtT5", "   " + TemperatureUnit);
 
                     var dataList = TerminalDatasByTemp[i];
-                    int page = dataList.Count / Pdf_Row_Size;
+                    int columnCount = dataList.Count / Pdf_Row_Size;
                     if (dataList.Count % Pdf_Row_Size > 0)
                     {
-                        page++;
+                        columnCount++;
                     }
 
-                    for (int k = 0; k < page; k++)
+                    for (int k = 0; k < columnCount; k++)
                     {
                         var key = "txtList" + (k + 1);
                         // typeId 1 selects the two-column time/temperature layout.
@@ -875,14 +875,14 @@ namespace VibrationManage.Builder
                     if (PdfLogo != null)
                     {
                         var af_image = form.GetFieldPositions("ImageLogo_af_image")[0];
-                        int ch = af_image.page;
-                        Rectangle ch_position = af_image.position;
-                        float x = ch_position.Left;
-                        float y = ch_position.Bottom;
+                        int pageNumber = af_image.page;
+                        Rectangle fieldRect = af_image.position;
+                        float x = fieldRect.Left;
+                        float y = fieldRect.Bottom;
                         iTextSharp.text.Image image = iTextSharp.text.Image.GetInstance(PdfLogo);
                         // 图片大小自适应文本框
-                        PdfContentByte cb = stamp.GetOverContent(ch);
-                        image.ScaleToFit(ch_position.Width, ch_position.Height);
+                        PdfContentByte cb = stamp.GetOverContent(pageNumber);
+                        image.ScaleToFit(fieldRect.Width, fieldRect.Height);
                         image.SetAbsolutePosition(x, y);
                         cb.AddImage(image);
                     }
@@ -899,13 +899,13 @@ namespace VibrationManage.Builder
                     form.SetField("txtT5", "     g       " + TemperatureUnit);
 
                     var dataList = TerminalDatasByTemp[i];
-                    int page = dataList.Count / Pdf_Row_Size;
+                    int columnCount = dataList.Count / Pdf_Row_Size;
                     if (dataList.Count % Pdf_Row_Size > 0)
                     {
-                        page++;
+                        columnCount++;
                     }
 
-                    for (int k = 0; k < page; k++)
+                    for (int k = 0; k < columnCount; k++)
                     {
                         var key = "txtList" + (k + 1);
                         // typeId 0 selects the three-column layout: time, vibration, temperature.
@@ -937,15 +937,15 @@ namespace VibrationManage.Builder
         {
             try
             {
-                int ch11 = form.GetFieldPositions(key)[0].page;
-                PdfContentByte cb = stamp.GetOverContent(ch11);
-                Rectangle ch_position1 = form.GetFieldPositions(key)[0].position;
+                int pageNumber = form.GetFieldPositions(key)[0].page;
+                PdfContentByte cb = stamp.GetOverContent(pageNumber);
+                Rectangle fieldRect = form.GetFieldPositions(key)[0].position;
                 PdfPTable table = new PdfPTable(1);
 
-                float right = ch_position1.Right;
-                float left = ch_position1.Left;
+                float right = fieldRect.Right;
+                float left = fieldRect.Left;
 
-                table.SetTotalWidth(new float[] { ch_position1.Width });
+                table.SetTotalWidth(new float[] { fieldRect.Width });
                 table.LockedWidth = true;
                 table.KeepTogether = true;
                 // 单元格内的文字超出时就推迟显示
@@ -1094,7 +1094,7 @@ namespace VibrationManage.Builder
 
                 // Rows -1 means all rows are written. Rows that do not fit the field rectangle are
                 // still drawn, and they run below it.
-                table.WriteSelectedRows(0, -1, ch_position1.Left, ch_position1.Top, cb);
+                table.WriteSelectedRows(0, -1, fieldRect.Left, fieldRect.Top, cb);
             }
             catch (Exception ex)
             {
@@ -1110,15 +1110,15 @@ namespace VibrationManage.Builder
         {
             try
             {
-                int ch11 = form.GetFieldPositions(key)[0].page;
-                PdfContentByte cb = stamp.GetOverContent(ch11);
-                Rectangle ch_position1 = form.GetFieldPositions(key)[0].position;
+                int pageNumber = form.GetFieldPositions(key)[0].page;
+                PdfContentByte cb = stamp.GetOverContent(pageNumber);
+                Rectangle fieldRect = form.GetFieldPositions(key)[0].position;
                 PdfPTable table = new PdfPTable(1);
 
-                float right = ch_position1.Right;
-                float left = ch_position1.Left;
+                float right = fieldRect.Right;
+                float left = fieldRect.Left;
 
-                table.SetTotalWidth(new float[] { ch_position1.Width });
+                table.SetTotalWidth(new float[] { fieldRect.Width });
                 table.LockedWidth = true;
                 table.KeepTogether = true;
                 // 单元格内的文字超出时就推迟显示
@@ -1152,18 +1152,18 @@ namespace VibrationManage.Builder
                     ///设置表格下面空白宽度
                     table2.SpacingAfter = 0f;
                     var createTimeText = new PdfPCell(new Paragraph(_AppServer.GetDateTime(item.CreateTime), font1_6_Black));
-                    var temperatureText = new PdfPCell(new Paragraph(_Report.GetStringVibration(item.Vibration), font1_6_Black));
+                    var vibrationText = new PdfPCell(new Paragraph(_Report.GetStringVibration(item.Vibration), font1_6_Black));
 
                     if (item.Vibration != DeviceConfig.Temperature_None)
                     {
                         if (_Report.HV != DeviceConfig.Temperature_None && item.Vibration > _Report.HV)
                         {
-                            temperatureText = new PdfPCell(new Paragraph(_Report.GetStringVibration(item.Vibration), font1_6_Red));
+                            vibrationText = new PdfPCell(new Paragraph(_Report.GetStringVibration(item.Vibration), font1_6_Red));
                         }
 
                         if (_Report.LV != DeviceConfig.Temperature_None && item.Vibration < _Report.LV)
                         {
-                            temperatureText = new PdfPCell(new Paragraph(_Report.GetStringVibration(item.Vibration), font1_6_Blue));
+                            vibrationText = new PdfPCell(new Paragraph(_Report.GetStringVibration(item.Vibration), font1_6_Blue));
                         }
                     }
 
@@ -1171,12 +1171,12 @@ namespace VibrationManage.Builder
                     createTimeText.BorderWidth = 0;
                     createTimeText.SetLeading(0, 0.5f);
 
-                    temperatureText.BorderWidth = 0;
-                    temperatureText.SetLeading(0, 0.5f);
+                    vibrationText.BorderWidth = 0;
+                    vibrationText.SetLeading(0, 0.5f);
 
 
                     table2.AddCell(createTimeText);
-                    table2.AddCell(temperatureText);
+                    table2.AddCell(vibrationText);
 
                     PdfPCell tableCell = new PdfPCell();
                     tableCell.AddElement(table2);
@@ -1190,7 +1190,7 @@ namespace VibrationManage.Builder
                     table.AddCell(tableCell);
                 }
 
-                table.WriteSelectedRows(0, -1, ch_position1.Left, ch_position1.Top, cb);
+                table.WriteSelectedRows(0, -1, fieldRect.Left, fieldRect.Top, cb);
             }
             catch (Exception ex)
             {
@@ -1207,15 +1207,15 @@ namespace VibrationManage.Builder
             try
             {
 
-                int ch11 = form.GetFieldPositions(key)[0].page;
-                PdfContentByte cb = stamp.GetOverContent(ch11);
-                Rectangle ch_position1 = form.GetFieldPositions(key)[0].position;
+                int pageNumber = form.GetFieldPositions(key)[0].page;
+                PdfContentByte cb = stamp.GetOverContent(pageNumber);
+                Rectangle fieldRect = form.GetFieldPositions(key)[0].position;
                 PdfPTable table = new PdfPTable(1);
 
-                float right = ch_position1.Right;
-                float left = ch_position1.Left;
+                float right = fieldRect.Right;
+                float left = fieldRect.Left;
 
-                table.SetTotalWidth(new float[] { ch_position1.Width });
+                table.SetTotalWidth(new float[] { fieldRect.Width });
                 table.LockedWidth = true;
                 table.KeepTogether = true;
                 // 单元格内的文字超出时就推迟显示
@@ -1239,7 +1239,7 @@ namespace VibrationManage.Builder
                     table.AddCell(markText);
                 }
 
-                table.WriteSelectedRows(0, -1, ch_position1.Left, ch_position1.Top, cb);
+                table.WriteSelectedRows(0, -1, fieldRect.Left, fieldRect.Top, cb);
             }
             catch (Exception ex)
             {
@@ -1254,15 +1254,15 @@ namespace VibrationManage.Builder
         {
             try
             {
-                int ch11 = form.GetFieldPositions(key)[0].page;
-                PdfContentByte cb = stamp.GetOverContent(ch11);
-                Rectangle ch_position1 = form.GetFieldPositions(key)[0].position;
+                int pageNumber = form.GetFieldPositions(key)[0].page;
+                PdfContentByte cb = stamp.GetOverContent(pageNumber);
+                Rectangle fieldRect = form.GetFieldPositions(key)[0].position;
                 PdfPTable table = new PdfPTable(1);
 
-                float right = ch_position1.Right;
-                float left = ch_position1.Left;
+                float right = fieldRect.Right;
+                float left = fieldRect.Left;
 
-                table.SetTotalWidth(new float[] { ch_position1.Width });
+                table.SetTotalWidth(new float[] { fieldRect.Width });
                 table.LockedWidth = true;
                 table.KeepTogether = true;
                 // 单元格内的文字超出时就推迟显示
@@ -1286,7 +1286,7 @@ namespace VibrationManage.Builder
                     table.AddCell(markText);
                 }
 
-                table.WriteSelectedRows(0, -1, ch_position1.Left, ch_position1.Top, cb);
+                table.WriteSelectedRows(0, -1, fieldRect.Left, fieldRect.Top, cb);
             }
             catch (Exception ex)
             {
@@ -1302,25 +1302,25 @@ namespace VibrationManage.Builder
         {
             try
             {
-                int ch = form.GetFieldPositions(textName)[0].page;
-                Rectangle ch_position = form.GetFieldPositions(textName)[0].position;
+                int pageNumber = form.GetFieldPositions(textName)[0].page;
+                Rectangle fieldRect = form.GetFieldPositions(textName)[0].position;
 
                 // new一个文本域，把文本域的范围坐标放到文本域中,左下和右上分别是对角线的坐标
-                float x1 = ch_position.Left;
-                float x2 = ch_position.Right;
-                float y1 = ch_position.Top;
-                float y2 = ch_position.Bottom;
-                ColumnText Column_Text = new ColumnText(stamp.GetOverContent(ch));
+                float x1 = fieldRect.Left;
+                float x2 = fieldRect.Right;
+                float y1 = fieldRect.Top;
+                float y2 = fieldRect.Bottom;
+                ColumnText columnText = new ColumnText(stamp.GetOverContent(pageNumber));
                 // Rectangle takes the lower-left corner, then the upper-right corner, so Bottom
                 // goes in as y and Top as the second y.
                 Rectangle rect = new Rectangle(x1, y2, x2, y1);
-                Column_Text.SetSimpleColumn(rect);
+                columnText.SetSimpleColumn(rect);
 
                 // 输入想要输入的文本
                 Paragraph content = new Paragraph(text, font);
 
-                Column_Text.AddElement(content);
-                Column_Text.Go();
+                columnText.AddElement(content);
+                columnText.Go();
             }
             catch (Exception)
             {

@@ -296,11 +296,11 @@ namespace VibrationManage.Builder
                 // happens when all values are equal, skips the padding and falls back to
                 // auto-scale, avoiding an empty axis. The float casts reduce the precision of the
                 // bounds.
-                var absDirg = Math.Abs(Pic_max - Pic_min);
-                if (absDirg > 0)
+                var span = Math.Abs(Pic_max - Pic_min);
+                if (span > 0)
                 {
-                    dataAxisTemp.Minimum = (float)Pic_min - (float)(absDirg * 0.1);
-                    dataAxisTemp.Maximum = (float)Pic_max + (float)(absDirg * 0.1);
+                    dataAxisTemp.Minimum = (float)Pic_min - (float)(span * 0.1);
+                    dataAxisTemp.Maximum = (float)Pic_max + (float)(span * 0.1);
                 }
             }
 
@@ -349,12 +349,12 @@ namespace VibrationManage.Builder
 
             plotModel.Axes.Add(timeAxis);
             plotModel.Axes.Add(dataAxisV);
-            LineSeries seriesAccelerat = new OxyPlot.Series.LineSeries();
-            seriesAccelerat.Title = Properties.Resources.l_076;
-            seriesAccelerat.YAxisKey = "V";
-            seriesAccelerat.TrackerFormatString = "{2}\n{0}: {4:0.#}g";
-            seriesAccelerat.Color = OxyColor.FromRgb(0, 0, 0);
-            plotModel.Series.Add(seriesAccelerat);
+            LineSeries seriesVibration = new OxyPlot.Series.LineSeries();
+            seriesVibration.Title = Properties.Resources.l_076;
+            seriesVibration.YAxisKey = "V";
+            seriesVibration.TrackerFormatString = "{2}\n{0}: {4:0.#}g";
+            seriesVibration.Color = OxyColor.FromRgb(0, 0, 0);
+            plotModel.Series.Add(seriesVibration);
             //Mark
             LineSeries seriesMark = new OxyPlot.Series.LineSeries();
             seriesMark.Title = Properties.Resources.l_219;
@@ -378,7 +378,7 @@ namespace VibrationManage.Builder
                             AccelerationTriggerEventData item = datas[i];
                             points.Add(OxyPlot.Axes.DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(item.CreateTime), item.Vibration != DeviceConfig.Temperature_None ? item.Vibration : double.NaN));
                         }
-                        seriesAccelerat.ItemsSource = points;
+                        seriesVibration.ItemsSource = points;
                     }
                 }
                 #endregion
@@ -396,7 +396,7 @@ namespace VibrationManage.Builder
                             TerminalData item = datas[i];
                             points.Add(OxyPlot.Axes.DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(item.CreateTime), item.Vibration != DeviceConfig.Temperature_None ? item.Vibration : double.NaN));
                         }
-                        seriesAccelerat.ItemsSource = points;
+                        seriesVibration.ItemsSource = points;
                     }
                 }
             }
@@ -544,11 +544,11 @@ namespace VibrationManage.Builder
 
             if (!double.IsNaN(Pic_max) && !double.IsNaN(Pic_min))
             {
-                var absDet = Math.Abs(Pic_max - Pic_min);
-                if (absDet > 0)
+                var span = Math.Abs(Pic_max - Pic_min);
+                if (span > 0)
                 {
-                    dataAxisV.Minimum = (float)Pic_min - (float)(absDet * 0.1);
-                    dataAxisV.Maximum = (float)Pic_max + (float)(absDet * 0.1);
+                    dataAxisV.Minimum = (float)Pic_min - (float)(span * 0.1);
+                    dataAxisV.Maximum = (float)Pic_max + (float)(span * 0.1);
                 }
             }
 
@@ -601,12 +601,12 @@ namespace VibrationManage.Builder
             plotModel.Axes.Add(timeAxis);
             plotModel.Axes.Add(dataAxisTemp);
             plotModel.Axes.Add(dataAxisV);
-            LineSeries seriesAccelerat = new OxyPlot.Series.LineSeries();
-            seriesAccelerat.Title = Properties.Resources.l_076;
-            seriesAccelerat.YAxisKey = "V";
-            seriesAccelerat.TrackerFormatString = "{2}\n{0}: {4:0.#}g";
-            seriesAccelerat.Color = OxyColor.FromRgb(0, 0, 0);
-            plotModel.Series.Add(seriesAccelerat);
+            LineSeries seriesVibration = new OxyPlot.Series.LineSeries();
+            seriesVibration.Title = Properties.Resources.l_076;
+            seriesVibration.YAxisKey = "V";
+            seriesVibration.TrackerFormatString = "{2}\n{0}: {4:0.#}g";
+            seriesVibration.Color = OxyColor.FromRgb(0, 0, 0);
+            plotModel.Series.Add(seriesVibration);
             LineSeries seriesTemp = new OxyPlot.Series.LineSeries();
             seriesTemp.YAxisKey = "Temp";
             seriesTemp.Title = Properties.Resources.l_075;
@@ -640,7 +640,7 @@ namespace VibrationManage.Builder
                     }
                 }
                 seriesTemp.ItemsSource = points;
-                seriesAccelerat.ItemsSource = pointsV;
+                seriesVibration.ItemsSource = pointsV;
             }
             if (_Report.TemperatureAlarmList != null && _Report.TemperatureAlarmList.Count() > 0)
             {
@@ -820,11 +820,11 @@ namespace VibrationManage.Builder
 
             if (!double.IsNaN(Pic_max) && !double.IsNaN(Pic_min))
             {
-                var absDirg = Math.Abs(Pic_max - Pic_min);
-                if (absDirg > 0)
+                var span = Math.Abs(Pic_max - Pic_min);
+                if (span > 0)
                 {
-                    dataAxisTemp.Minimum = (float)Pic_min - (float)(absDirg * 0.1);
-                    dataAxisTemp.Maximum = (float)Pic_max + (float)(absDirg * 0.1);
+                    dataAxisTemp.Minimum = (float)Pic_min - (float)(span * 0.1);
+                    dataAxisTemp.Maximum = (float)Pic_max + (float)(span * 0.1);
                 }
             }
 

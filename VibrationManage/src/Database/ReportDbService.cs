@@ -56,8 +56,8 @@ namespace VibrationManage.Database
             {
                 Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
 
-                var tsql_1 = "SELECT count(*) FROM [" + TableName + "] where DeviceID = '" + report.DeviceID.Replace("'", "''") + "';";
-                int deviceCount = TypeConvert.GetInt(SQLiteHelper.ExecuteScalar(DatabaseName, tsql_1));
+                var sql = "SELECT count(*) FROM [" + TableName + "] where DeviceID = '" + report.DeviceID.Replace("'", "''") + "';";
+                int deviceCount = TypeConvert.GetInt(SQLiteHelper.ExecuteScalar(DatabaseName, sql));
 
                 if (string.IsNullOrEmpty(report.SerialID))
                 {
@@ -81,8 +81,8 @@ namespace VibrationManage.Database
                         {
                             cmd.Connection = conn;
 
-                            tsql_1 = "INSERT INTO [" + TableName + "] (DeviceID,SerialID,DeviceType,FirmwareVersion,TemperatureUnit,StartDelay,LogInterval,AccelerationMode,Description,BeginTime,EndTime,DataCount,TotalTime,StartMode,StopMode,T_Max,T_Min,T_Average,V_Max,V_Min,V_Average,MKT,TemperatureAlarmJson,VibrationAlarmJson,Status,CreateTime,IsDelete) VALUES (@DeviceID,@SerialID," + ((int)report.DType).ToString() + "," + report.FirmwareVersion.ToString() + "," + report.TemperatureUnit.ToString() + "," + report.StartDelay.ToString() + "," + report.LogInterval.ToString() + "," + report.AccelerationMode.ToString() + ",@Description," + report.BeginTime.ToString() + "," + report.EndTime.ToString() + "," + report.DataCount.ToString() + "," + report.TotalTime.ToString() + "," + report.StartMode.ToString() + "," + report.StopMode.ToString() + "," + report.T_Max.ToString() + "," + report.T_Min.ToString() + "," + report.T_Average.ToString() + "," + report.V_Max.ToString() + "," + report.V_Min.ToString() + "," + report.V_Average.ToString() + "," + report.MKT.ToString() + ",@TemperatureAlarmJson,@VibrationAlarmJson," + report.Status.ToString() + "," + report.CreateTime.ToString() + ",0)";
-                            cmd.CommandText = tsql_1;
+                            sql = "INSERT INTO [" + TableName + "] (DeviceID,SerialID,DeviceType,FirmwareVersion,TemperatureUnit,StartDelay,LogInterval,AccelerationMode,Description,BeginTime,EndTime,DataCount,TotalTime,StartMode,StopMode,T_Max,T_Min,T_Average,V_Max,V_Min,V_Average,MKT,TemperatureAlarmJson,VibrationAlarmJson,Status,CreateTime,IsDelete) VALUES (@DeviceID,@SerialID," + ((int)report.DType).ToString() + "," + report.FirmwareVersion.ToString() + "," + report.TemperatureUnit.ToString() + "," + report.StartDelay.ToString() + "," + report.LogInterval.ToString() + "," + report.AccelerationMode.ToString() + ",@Description," + report.BeginTime.ToString() + "," + report.EndTime.ToString() + "," + report.DataCount.ToString() + "," + report.TotalTime.ToString() + "," + report.StartMode.ToString() + "," + report.StopMode.ToString() + "," + report.T_Max.ToString() + "," + report.T_Min.ToString() + "," + report.T_Average.ToString() + "," + report.V_Max.ToString() + "," + report.V_Min.ToString() + "," + report.V_Average.ToString() + "," + report.MKT.ToString() + ",@TemperatureAlarmJson,@VibrationAlarmJson," + report.Status.ToString() + "," + report.CreateTime.ToString() + ",0)";
+                            cmd.CommandText = sql;
                             cmd.Parameters.AddWithValue("@DeviceID", report.DeviceID);
                             cmd.Parameters.AddWithValue("@SerialID", report.SerialID ?? "");
                             cmd.Parameters.AddWithValue("@Description", report.Description.ToBase64String() ?? "");
@@ -155,7 +155,7 @@ namespace VibrationManage.Database
 
                 report.Generate();
 
-                var tsql_1 = "";
+                var sql = "";
 
                 using (var conn = new SQLiteConnection(SQLiteHelper.GetConnectionString(DatabaseName)))
                 {
@@ -166,8 +166,8 @@ namespace VibrationManage.Database
                         {
                             cmd.Connection = conn;
 
-                            tsql_1 = "Update [" + TableName + "] set EndTime = " + report.EndTime.ToString() + ",DataCount = " + report.DataCount.ToString() + ",TotalTime = " + report.TotalTime.ToString() + ",StopMode = " + report.StopMode.ToString() + ",T_Max = " + report.T_Max.ToString() + ",T_Min = " + report.T_Min.ToString() + ",T_Average = " + report.T_Average.ToString() + ",V_Max = " + report.V_Max.ToString() + ",V_Min = " + report.V_Min.ToString() + ",V_Average = " + report.V_Average.ToString() + ",MKT = " + report.MKT.ToString() + ",TemperatureAlarmJson = @TemperatureAlarmJson,VibrationAlarmJson = @VibrationAlarmJson,Status = " + report.Status.ToString() + " where id = " + id.ToString() + " and IsDelete = 0 ";
-                            cmd.CommandText = tsql_1;
+                            sql = "Update [" + TableName + "] set EndTime = " + report.EndTime.ToString() + ",DataCount = " + report.DataCount.ToString() + ",TotalTime = " + report.TotalTime.ToString() + ",StopMode = " + report.StopMode.ToString() + ",T_Max = " + report.T_Max.ToString() + ",T_Min = " + report.T_Min.ToString() + ",T_Average = " + report.T_Average.ToString() + ",V_Max = " + report.V_Max.ToString() + ",V_Min = " + report.V_Min.ToString() + ",V_Average = " + report.V_Average.ToString() + ",MKT = " + report.MKT.ToString() + ",TemperatureAlarmJson = @TemperatureAlarmJson,VibrationAlarmJson = @VibrationAlarmJson,Status = " + report.Status.ToString() + " where id = " + id.ToString() + " and IsDelete = 0 ";
+                            cmd.CommandText = sql;
                             cmd.Parameters.AddWithValue("@TemperatureAlarmJson", JsonConvert.SerializeObject(report.TemperatureAlarmList));
                             cmd.Parameters.AddWithValue("@VibrationAlarmJson", JsonConvert.SerializeObject(report.VibrationAlarmList));
                             cmd.ExecuteNonQuery();
@@ -206,8 +206,8 @@ namespace VibrationManage.Database
                         {
                             cmd.Connection = conn;
 
-                            var tsql_1 = "INSERT INTO [" + TableName + "] (DeviceID,SerialID,DeviceType,FirmwareVersion,TemperatureUnit,StartDelay,LogInterval,AccelerationMode,Description,BeginTime,EndTime,DataCount,TotalTime,StartMode,StopMode,T_Max,T_Min,T_Average,V_Max,V_Min,V_Average,MKT,TemperatureAlarmJson,VibrationAlarmJson,Status,CreateTime,IsDelete) VALUES (@DeviceID,@SerialID," + ((int)report.DType).ToString() + "," + report.FirmwareVersion.ToString() + "," + report.TemperatureUnit.ToString() + "," + report.StartDelay.ToString() + "," + report.LogInterval.ToString() + "," + report.AccelerationMode.ToString() + ",@Description," + report.BeginTime.ToString() + "," + report.EndTime.ToString() + "," + report.DataCount.ToString() + "," + report.TotalTime.ToString() + "," + report.StartMode.ToString() + "," + report.StopMode.ToString() + "," + report.T_Max.ToString() + "," + report.T_Min.ToString() + "," + report.T_Average.ToString() + "," + report.V_Max.ToString() + "," + report.V_Min.ToString() + "," + report.V_Average.ToString() + "," + report.MKT.ToString() + ",@TemperatureAlarmJson,@VibrationAlarmJson," + report.Status.ToString() + "," + report.CreateTime.ToString() + ",0)";
-                            cmd.CommandText = tsql_1;
+                            var sql = "INSERT INTO [" + TableName + "] (DeviceID,SerialID,DeviceType,FirmwareVersion,TemperatureUnit,StartDelay,LogInterval,AccelerationMode,Description,BeginTime,EndTime,DataCount,TotalTime,StartMode,StopMode,T_Max,T_Min,T_Average,V_Max,V_Min,V_Average,MKT,TemperatureAlarmJson,VibrationAlarmJson,Status,CreateTime,IsDelete) VALUES (@DeviceID,@SerialID," + ((int)report.DType).ToString() + "," + report.FirmwareVersion.ToString() + "," + report.TemperatureUnit.ToString() + "," + report.StartDelay.ToString() + "," + report.LogInterval.ToString() + "," + report.AccelerationMode.ToString() + ",@Description," + report.BeginTime.ToString() + "," + report.EndTime.ToString() + "," + report.DataCount.ToString() + "," + report.TotalTime.ToString() + "," + report.StartMode.ToString() + "," + report.StopMode.ToString() + "," + report.T_Max.ToString() + "," + report.T_Min.ToString() + "," + report.T_Average.ToString() + "," + report.V_Max.ToString() + "," + report.V_Min.ToString() + "," + report.V_Average.ToString() + "," + report.MKT.ToString() + ",@TemperatureAlarmJson,@VibrationAlarmJson," + report.Status.ToString() + "," + report.CreateTime.ToString() + ",0)";
+                            cmd.CommandText = sql;
                             cmd.Parameters.AddWithValue("@DeviceID", report.DeviceID);
                             cmd.Parameters.AddWithValue("@SerialID", report.SerialID ?? "");
                             cmd.Parameters.AddWithValue("@Description", report.Description.ToBase64String() ?? "");
@@ -234,9 +234,9 @@ namespace VibrationManage.Database
         {
             try
             {
-                var tsql_1 = "select * from [" + TableName + "] where DeviceID = '" + (deviceId ?? "").Replace("'", "''") + "' and IsDelete = 0 order by CreateTime desc limit 0,1";
+                var sql = "select * from [" + TableName + "] where DeviceID = '" + (deviceId ?? "").Replace("'", "''") + "' and IsDelete = 0 order by CreateTime desc limit 0,1";
 
-                DataSet ds = SQLiteHelper.ExecuteDataSet(DatabaseName, tsql_1);
+                DataSet ds = SQLiteHelper.ExecuteDataSet(DatabaseName, sql);
 
                 if (ds.Tables.Count > 0)
                 {
@@ -298,9 +298,9 @@ namespace VibrationManage.Database
             {
                 Report report = new Report();
 
-                var tsql_1 = "select * from [" + TableName + "] where id = " + id.ToString() + " and IsDelete = 0";
+                var sql = "select * from [" + TableName + "] where id = " + id.ToString() + " and IsDelete = 0";
 
-                DataSet ds = SQLiteHelper.ExecuteDataSet(DatabaseName, tsql_1);
+                DataSet ds = SQLiteHelper.ExecuteDataSet(DatabaseName, sql);
 
                 if (ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
                 {
@@ -380,9 +380,9 @@ namespace VibrationManage.Database
             {
                 Report report = new Report();
 
-                var tsql_1 = "select * from [" + TableName + "] where DeviceID = '" + (deviceId ?? "").Replace("'", "''") + "' and SerialID = '" + (serialID ?? "").Replace("'", "''") + "' and IsDelete = 0";
+                var sql = "select * from [" + TableName + "] where DeviceID = '" + (deviceId ?? "").Replace("'", "''") + "' and SerialID = '" + (serialID ?? "").Replace("'", "''") + "' and IsDelete = 0";
 
-                DataSet ds = SQLiteHelper.ExecuteDataSet(DatabaseName, tsql_1);
+                DataSet ds = SQLiteHelper.ExecuteDataSet(DatabaseName, sql);
 
                 if (ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
                 {
@@ -462,34 +462,34 @@ namespace VibrationManage.Database
 
             try
             {
-                var tsql_1 = "";
-                var tsql_2 = "";
+                var sql = "";
+                var countSql = "";
 
                 var list = new List<Report>();
-                var nums_skip = (pageIndex - 1) * pageSize;
+                var offset = (pageIndex - 1) * pageSize;
 
-                tsql_1 = "select * from [" + TableName + "] where ( BeginTime > " + beginTime.ToString() + " and EndTime < " + endTime.ToString() + " )";
+                sql = "select * from [" + TableName + "] where ( BeginTime > " + beginTime.ToString() + " and EndTime < " + endTime.ToString() + " )";
 
                 if (!string.IsNullOrEmpty(tsql_where))
                 {
-                    tsql_1 += " and " + tsql_where;
+                    sql += " and " + tsql_where;
                 }
 
-                tsql_1 += " and IsDelete = 0";
+                sql += " and IsDelete = 0";
 
-                tsql_1 += " order by CreateTime asc";
+                sql += " order by CreateTime asc";
                 //获取分页数据
-                tsql_1 += " limit " + nums_skip + "," + pageSize;
+                sql += " limit " + offset + "," + pageSize;
 
                 //总数量
-                tsql_2 = " select count(*) from [" + TableName + "] where ( BeginTime > " + beginTime.ToString() + " and EndTime < " + endTime.ToString() + " )";
+                countSql = " select count(*) from [" + TableName + "] where ( BeginTime > " + beginTime.ToString() + " and EndTime < " + endTime.ToString() + " )";
                 if (!string.IsNullOrEmpty(tsql_where))
                 {
-                    tsql_2 += " and " + tsql_where;
+                    countSql += " and " + tsql_where;
                 }
-                tsql_2 += " and IsDelete = 0";
+                countSql += " and IsDelete = 0";
 
-                DataSet ds = SQLiteHelper.ExecuteDataSet(DatabaseName, tsql_1);
+                DataSet ds = SQLiteHelper.ExecuteDataSet(DatabaseName, sql);
 
                 if (ds.Tables.Count > 0)
                 {
@@ -533,7 +533,7 @@ namespace VibrationManage.Database
                     }
                 }
 
-                var dataset = SQLiteHelper.ExecuteDataSet(DatabaseName, tsql_2);
+                var dataset = SQLiteHelper.ExecuteDataSet(DatabaseName, countSql);
 
                 if (dataset.Tables.Count > 0)
                 {
@@ -579,12 +579,12 @@ namespace VibrationManage.Database
             var deleted = false;
             try
             {
-                var tsql_1 = "select * from [" + TableName + "] where id = " + id.ToString() + " limit 0,1";
+                var sql = "select * from [" + TableName + "] where id = " + id.ToString() + " limit 0,1";
 
                 var terminalID = "";
                 var serialID = "";
 
-                DataSet ds = SQLiteHelper.ExecuteDataSet(DatabaseName, tsql_1);
+                DataSet ds = SQLiteHelper.ExecuteDataSet(DatabaseName, sql);
 
                 if (ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
                 {
@@ -597,15 +597,15 @@ namespace VibrationManage.Database
 
                 if (!string.IsNullOrEmpty(terminalID) && !string.IsNullOrEmpty(serialID))
                 {
-                    tsql_1 = "update [" + TableName + "] set isdelete = 1 where id = '" + id.ToString() + "'";
-                    SQLiteHelper.ExecuteNonQuery(DatabaseName, tsql_1);
+                    sql = "update [" + TableName + "] set isdelete = 1 where id = '" + id.ToString() + "'";
+                    SQLiteHelper.ExecuteNonQuery(DatabaseName, sql);
                     deleted = true;
 
-                    tsql_1 = "drop table " + QuoteIdentifier("TerminalData_" + terminalID + "-" + serialID);
-                    SQLiteHelper.ExecuteNonQuery(DatabaseName, tsql_1);
+                    sql = "drop table " + QuoteIdentifier("TerminalData_" + terminalID + "-" + serialID);
+                    SQLiteHelper.ExecuteNonQuery(DatabaseName, sql);
 
-                    tsql_1 = "drop table " + QuoteIdentifier("AccelerationTriggerEventData_" + terminalID + "-" + serialID);
-                    SQLiteHelper.ExecuteNonQuery(DatabaseName, tsql_1);
+                    sql = "drop table " + QuoteIdentifier("AccelerationTriggerEventData_" + terminalID + "-" + serialID);
+                    SQLiteHelper.ExecuteNonQuery(DatabaseName, sql);
 
                     return true;
                 }

@@ -50,7 +50,7 @@ namespace VibrationManage.Database
                 // culture and it stays changed.
                 Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US");
 
-                string strSqlBuilder = "";
+                string sql = "";
                 using (SQLiteConnection conn = new SQLiteConnection(SQLiteHelper.GetConnectionString(DatabaseName)))
                 {
                     conn.Open();
@@ -66,24 +66,24 @@ namespace VibrationManage.Database
                         int loopNum = terminalDatas.Count() / onceNum;
                         for (int i = 0; i < loopNum + 1; i++)
                         {
-                            strSqlBuilder = "";
+                            sql = "";
                             for (int j = 0; j < onceNum && j < terminalDatas.Count() - i * onceNum; j++)
                             {
                                 TerminalData terminalData = terminalDatas[i * onceNum + j];
                                 // Mark and MarkAlarm are stored as 1 and everything else as 0, so
                                 // alarm types do not survive a round trip.
-                                strSqlBuilder += "INSERT INTO [" + this.TableName + "](Temperature,Vibration,Mark,CreateTime,IsDelete)"
+                                sql += "INSERT INTO [" + this.TableName + "](Temperature,Vibration,Mark,CreateTime,IsDelete)"
                                               + " VALUES (" + terminalData.Temperature.ToString() + ","
                                               + terminalData.Vibration.ToString() + ","
                                               + ((terminalData.DataTypeID == DataType.Mark || terminalData.DataTypeID == DataType.MarkAlarm) ? 1 : 0).ToString() + "," 
                                               + terminalData.CreateTime.ToString() 
                                               + ",0);";
                             }
-                            if (strSqlBuilder != "")
+                            if (sql != "")
                             {
                                 // Strips only the semicolon after the last statement.
-                                strSqlBuilder = strSqlBuilder.Trim(';');
-                                comm.CommandText = strSqlBuilder;
+                                sql = sql.Trim(';');
+                                comm.CommandText = sql;
                                 comm.ExecuteNonQuery();
                             }
                         }

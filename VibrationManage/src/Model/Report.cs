@@ -976,14 +976,14 @@ namespace VibrationManage.Model
                     sum += temp;
                 }
 
-                double temp1 = sum / list_temp.Count;
-                temp1 = Math.Log(temp1);
-                temp1 = -10000 / temp1;
+                double mkt = sum / list_temp.Count;
+                mkt = Math.Log(mkt);
+                mkt = -10000 / mkt;
 
-                temp1 -= 273.1;
+                mkt -= 273.1;
 
                 // Rounded to six places before the cut, so that a steady 20 (19.99999…) stays 20.0.
-                MKT = Math.Truncate(Math.Round(temp1 * 10, 6)) / 10;
+                MKT = Math.Truncate(Math.Round(mkt * 10, 6)) / 10;
             }
             catch (Exception)
             {
