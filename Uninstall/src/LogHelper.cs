@@ -38,7 +38,7 @@ namespace Uninstall
             return File.Exists(filename);
         }
 
-        public static void CreateFile(string filename, string pagestr)
+        public static void CreateFile(string filename, string content)
         {
             // Normalizing to backslashes lets the parent folder be cut off at the last one before
             // creating it.
@@ -46,15 +46,15 @@ namespace Uninstall
             if (filename.IndexOf("\\") > -1)
                 FolderCreate(filename.Substring(0, filename.LastIndexOf("\\")));
             StreamWriter streamWriter = new StreamWriter(filename, false, Encoding.GetEncoding("GB2312"));
-            streamWriter.Write(pagestr);
+            streamWriter.Write(content);
             streamWriter.Close();
         }
 
-        public static void FolderCreate(string Path)
+        public static void FolderCreate(string path)
         {
-            if (!Directory.Exists(Path))
+            if (!Directory.Exists(path))
             {
-                Directory.CreateDirectory(Path);
+                Directory.CreateDirectory(path);
             }
         }
 

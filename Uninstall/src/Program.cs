@@ -39,13 +39,13 @@ namespace Uninstall
 
                     // The log file sits in AppDataPath itself, so deleting subfolders never
                     // removes it.
-                    string[] folderFiles = Directory.GetDirectories(AppDataPath);
-                    foreach (string folderFile in folderFiles)
+                    string[] subfolders = Directory.GetDirectories(AppDataPath);
+                    foreach (string subfolder in subfolders)
                     {
                         // An exception here aborts the loop, leaving the remaining folders in
                         // place; entries already logged stay accurate.
-                        Directory.Delete(folderFile, true);
-                        LogHelper.WriteLog(AppDataPath, LogFileName, "Delete the directory " + folderFile + ".");
+                        Directory.Delete(subfolder, true);
+                        LogHelper.WriteLog(AppDataPath, LogFileName, "Delete the directory " + subfolder + ".");
                     }
                     LogHelper.WriteLog(AppDataPath, LogFileName, "All file have been successfully deleted.");
                     Console.WriteLine("All file have been successfully deleted.");

@@ -110,7 +110,7 @@ namespace VibrationManage
 
 		/// <summary>
 		/// Shows one report's statistics, or resets every field to "--" when report is null, and
-		/// remembers what is shown in _LastDevcieInfo.
+		/// remembers what is shown in _LastDeviceReport.
 		/// </summary>
 		public void ShowStatistical(Report report)
 		{
@@ -130,55 +130,55 @@ namespace VibrationManage
 					labDeviceMKT.Content = ((report.MKT != DeviceConfig.Temperature_None) ? report.GetStringTemperature(report.MKT) : "--") + report.GetTemperatureUnit();
 					labDeviceStartDelay.Content = _AppServer.GetTimeSpan(TimeSpan.FromSeconds(report.StartDelay));
 					labDeviceLogInterval.Content = _AppServer.GetTimeSpan(TimeSpan.FromSeconds(report.LogInterval));
-					string text = Properties.Resources.l_151;
+					string startModeText = Properties.Resources.l_151;
 					// StartMode values other than 1 and 2 fall back to the l_151 text.
 					if (report.StartMode == StartMode.Immediately)
 					{
-						text = Properties.Resources.l_152;
+						startModeText = Properties.Resources.l_152;
 					}
 					else if (report.StartMode == StartMode.NFC)
 					{
-						text = Properties.Resources.l_433;
+						startModeText = Properties.Resources.l_433;
 					}
-					labDeviceStartMode.Text = text;
-					string text2 = Properties.Resources.l_153;
+					labDeviceStartMode.Text = startModeText;
+					string stopModeText = Properties.Resources.l_153;
 					// StopMode codes 3, 8 and 9 and any unlisted value fall back to the l_153
 					// text.
 					if (report.StopMode == StopMode.LowTemp)
 					{
-						text2 = Properties.Resources.l_154;
+						stopModeText = Properties.Resources.l_154;
 					}
 					else if (report.StopMode == StopMode.FullMemory)
 					{
-						text2 = Properties.Resources.l_155;
+						stopModeText = Properties.Resources.l_155;
 					}
 					else if (report.StopMode == StopMode.ButtonStop)
 					{
-						text2 = Properties.Resources.l_156;
+						stopModeText = Properties.Resources.l_156;
 					}
 					else if (report.StopMode == StopMode.ShockAlarm)
 					{
-						text2 = Properties.Resources.l_434;
+						stopModeText = Properties.Resources.l_434;
 					}
 					else if (report.StopMode == StopMode.Internal)
 					{
-						text2 = Properties.Resources.l_457;
+						stopModeText = Properties.Resources.l_457;
 					}
 					else if (report.StopMode == StopMode.Shaking)
 					{
-						text2 = Properties.Resources.l_458;
+						stopModeText = Properties.Resources.l_458;
 					}
 					else if (report.StopMode == StopMode.ForceStop)
 					{
-						text2 = Properties.Resources.l_435;
+						stopModeText = Properties.Resources.l_435;
 					}
 					else if (report.StopMode == StopMode.NFC)
 					{
-						text2 = Properties.Resources.l_459;
+						stopModeText = Properties.Resources.l_459;
 					}
-					labDeviceStopMode.Text = text2;
+					labDeviceStopMode.Text = stopModeText;
 					labDeviceDescription.Text = report.Description;
-					_LastDevcieInfo = report;
+					_LastDeviceReport = report;
 				}
 				else
 				{
@@ -195,7 +195,7 @@ namespace VibrationManage
 					labDeviceStartMode.Text = "--";
 					labDeviceStopMode.Text = "--";
 					labDeviceDescription.Text = "";
-					_LastDevcieInfo = null;
+					_LastDeviceReport = null;
 				}
 			}
 			catch (Exception ex)

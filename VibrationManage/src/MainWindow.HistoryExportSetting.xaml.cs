@@ -497,10 +497,10 @@ namespace VibrationManage
                     // AppDataPath is joined by plain concatenation, so it must already end with a
                     // path separator.
                     var strFilePath = AppServer.AppDataPath + "OutPut\\" + fileName + ".dat";
-                    using (StreamWriter _sw = new StreamWriter(strFilePath, false))
+                    using (StreamWriter writer = new StreamWriter(strFilePath, false))
                     {
-                        PrivateXmlConvert.Serialize(_sw, _Report);
-                        _sw.Close();
+                        ReportXmlSerializer.Serialize(writer, _Report);
+                        writer.Close();
                     }
 
                     Dispatcher.BeginInvoke(new Action(() =>
@@ -556,7 +556,7 @@ namespace VibrationManage
             {
                 string subject = Properties.Resources.l_195;
                 string contents = "";
-                List<string> filesUrl = new List<string>();
+                List<string> attachmentPaths = new List<string>();
                 var win = new SendMailWindow();
                 if (win.ShowDialog().GetValueOrDefault())
                 {
@@ -571,7 +571,7 @@ namespace VibrationManage
                     // SendMailJob builds the attachments chosen in the dialog and sends them off the UI
                     // thread.
                     SendMailJob job = new SendMailJob { chartPngPathByTemp = chartPngPathByTemp, chartPngPathByV = chartPngPathByV };
-                    job.context = new SendMailContext { sendMailWindow = win, filesUrl = filesUrl, subject = subject, contents = contents, owner = this };
+                    job.context = new SendMailContext { sendMailWindow = win, attachmentPaths = attachmentPaths, subject = subject, contents = contents, owner = this };
                     new Task(job.Run).Start();
                 }
             }
@@ -607,9 +607,9 @@ namespace VibrationManage
                 Thread.CurrentThread.CurrentCulture = new CultureInfo(AppServer.AppLanguage);
                 // GeneratePDF and Printer must run on the same instance, because printing works on
                 // the document that instance generated.
-                PdfUtil httpService = new PdfUtil(new BuilderOptions());
-                var strFilePath = httpService.GeneratePDF(_AppServer, _Report, chartPngPathByTemp, chartPngPathByV);
-                httpService.Printer();
+                PdfUtil pdfUtil = new PdfUtil(new BuilderOptions());
+                var strFilePath = pdfUtil.GeneratePDF(_AppServer, _Report, chartPngPathByTemp, chartPngPathByV);
+                pdfUtil.Printer();
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
                     _loading.Visibility = Visibility.Hidden;
@@ -652,10 +652,10 @@ namespace VibrationManage
                     // to use in the duplicate check below. Reports beyond that first page are not
                     // compared.
                     var dbReports = _AppServer.GetReports(1, 1000, 0, DateTimeUtil.GetTimestamp(DateTime.Now.AddDays(1)), "", out totlecount);
-                    using (StreamReader _sr = new StreamReader(path))
+                    using (StreamReader reader = new StreamReader(path))
                     {
-                        var report = (Report)PrivateXmlConvert.Deserialize(_sr);
-                        _sr.Close();
+                        var report = (Report)ReportXmlSerializer.Deserialize(reader);
+                        reader.Close();
                         if (string.IsNullOrEmpty(report.DeviceID) || string.IsNullOrEmpty(report.SerialID))
                         {
                             MessageBox.Show(Properties.Resources.l_203, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
@@ -802,16 +802,16 @@ namespace VibrationManage
                 // A port that is not a number throws here, and the outer handler then discards the
                 // whole save, so nothing is written, and says that a setting is not valid.
                 _AppServer.AppSetting.MailPort = Convert.ToInt32(txtSettingEmailPort.Text);
-                string llkk = cbbSettingLanguage.SelectedIndex == 0 ? "zh-CN" : "en-US";
+                string selectedLanguage = cbbSettingLanguage.SelectedIndex == 0 ? "zh-CN" : "en-US";
                 bool reload = false;
                 // The flag is computed before SysLanguage is overwritten, because afterwards the
                 // two values would always match.
-                if (_AppServer.AppSetting.SysLanguage != llkk)
+                if (_AppServer.AppSetting.SysLanguage != selectedLanguage)
                 {
                     reload = true;
                 }
 
-                _AppServer.AppSetting.SysLanguage = llkk;
+                _AppServer.AppSetting.SysLanguage = selectedLanguage;
                 _AppServer.AppSetting.WebUrl = txtSettingUrl.Text;
                 // Saving applies the same rule as loading: Chinese keeps only format index 0,
                 // whatever the user picked.
@@ -846,9 +846,9 @@ namespace VibrationManage
                 MessageBox.Show(Properties.Resources.l_172, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                 // Without a restart, the open statistics and report are redrawn so the new date
                 // format and settings take effect at once.
-                if (this._LastDevcieInfo != null)
+                if (this._LastDeviceReport != null)
                 {
-                    ShowStatistical(_LastDevcieInfo);
+                    ShowStatistical(_LastDeviceReport);
                 }
                 ShowReport(_Report);
             }

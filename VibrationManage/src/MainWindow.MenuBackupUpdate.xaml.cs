@@ -64,9 +64,9 @@ namespace VibrationManage
                 {
                     imgSettingLogo.Source = new BitmapImage(new Uri(Directory.GetCurrentDirectory() + "\\Resources\\" + _AppServer.AppSetting.Logo, UriKind.Absolute));
                 }
-                if (_LastDevcieInfo != null)
+                if (_LastDeviceReport != null)
                 {
-                    ShowStatistical(_LastDevcieInfo);
+                    ShowStatistical(_LastDeviceReport);
                 }
                 ShowReport(_Report);
             }
@@ -195,12 +195,12 @@ namespace VibrationManage
                 btnCheckUpdate.Content = VibrationManage.Properties.Resources.l_279;
                 Task task = new Task(delegate
                 {
-                    string[] csInfo = GetCheckUpdate();
+                    string[] updateInfo = GetCheckUpdate();
                     // The task body runs off the UI thread, so the button and the message boxes
                     // must be touched only through the Dispatcher.
                     btnCheckUpdate.Dispatcher.BeginInvoke(new Action(delegate
                     {
-                        if (csInfo == null || csInfo.Length < 3)
+                        if (updateInfo == null || updateInfo.Length < 3)
                         {
                             btnCheckUpdate.Content = VibrationManage.Properties.Resources.l_276;
                             btnCheckUpdate.IsEnabled = true;
@@ -218,7 +218,7 @@ namespace VibrationManage
 
                             // A plain string comparison, not a version order. Any difference
                             // counts as an update, including an older ID.
-                            if (GetVersion() == csInfo[0])
+                            if (GetVersion() == updateInfo[0])
                             {
                                 //没有更新
                                 btnCheckUpdate.Content = VibrationManage.Properties.Resources.l_277;
@@ -232,11 +232,11 @@ namespace VibrationManage
                                 //有更新了
                                 btnCheckUpdate.Content = VibrationManage.Properties.Resources.l_278;
                                 btnCheckUpdate.IsEnabled = true;
-                                string tip = VibrationManage.Properties.Resources.l_282 + ":" + csInfo[0] + "\n";
-                                tip = tip + VibrationManage.Properties.Resources.l_283 + ":" + csInfo[1] + "\n";
+                                string tip = VibrationManage.Properties.Resources.l_282 + ":" + updateInfo[0] + "\n";
+                                tip = tip + VibrationManage.Properties.Resources.l_283 + ":" + updateInfo[1] + "\n";
                                 // The release notes use both full-width and ASCII semicolons as
                                 // line separators; both become newlines.
-                                tip = tip + "\n" + csInfo[2].Replace("；", "\n").Replace(";", "\n") + "\n";
+                                tip = tip + "\n" + updateInfo[2].Replace("；", "\n").Replace(";", "\n") + "\n";
 
                                 if (MessageBox.Show(tip, VibrationManage.Properties.Resources.l_278, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                                 {
@@ -322,7 +322,7 @@ namespace VibrationManage
             ShowData();
         }
 
-        private void btnExportExport_Click(object sender, RoutedEventArgs e)
+        private void btnImportExport_Click(object sender, RoutedEventArgs e)
         {
             ShowMenu(4);
         }
@@ -476,7 +476,7 @@ namespace VibrationManage
         public string[] GetCheckUpdate()
         {
             string ID = "";
-            string BuildDate = "";
+            string PublishDate = "";
             string Description = "";
             try
             {
@@ -506,7 +506,7 @@ namespace VibrationManage
                     {
                         if (childNode.Name == "PublishDate")
                         {
-                            BuildDate = childNode.InnerText;
+                            PublishDate = childNode.InnerText;
                         }
                         // Only the child element named exactly like AppServer.AppLanguage is used.
                         // If no child matches, the description stays empty. If several match, the
@@ -526,7 +526,7 @@ namespace VibrationManage
                 return new string[3]
                 {
                     ID,
-                    BuildDate,
+                    PublishDate,
                     Description
                 };
             }

@@ -94,12 +94,12 @@ namespace VibrationManage
 
         /// <summary>
         /// Holds the inputs of one send and the callback that reports success; SendMailJob fills
-        /// filesUrl and receiveEmail, then reads them from a worker thread.
+        /// attachmentPaths and receiveEmail, then reads them from a worker thread.
         /// </summary>
         private sealed class SendMailContext
         {
             public SendMailWindow sendMailWindow;
-            public List<string> filesUrl;
+            public List<string> attachmentPaths;
             public string receiveEmail;
             public string subject;
             public string contents;
@@ -135,26 +135,26 @@ namespace VibrationManage
                         BuilderOptions options = new BuilderOptions();
                         PdfUtil pdfUtil = new PdfUtil(options);
                         String pdfPath = pdfUtil.GeneratePDF(context.owner._AppServer, context.owner._Report, this.chartPngPathByTemp, this.chartPngPathByV);
-                        if (pdfPath != null) context.filesUrl.Add(pdfPath);
+                        if (pdfPath != null) context.attachmentPaths.Add(pdfPath);
                     }
                     if (context.sendMailWindow.CSV)
                     {
                         BuilderOptions options = new BuilderOptions();
                         CsvUtil csvUtil = new CsvUtil(options);
                         String csvPath = csvUtil.GenerateCSV(context.owner._AppServer, context.owner._Report, false);
-                        if (csvPath != null) context.filesUrl.Add(csvPath);
+                        if (csvPath != null) context.attachmentPaths.Add(csvPath);
                     }
                     // With neither format chosen, or with both generators returning null, the list
                     // is replaced by null instead of being passed empty.
-                    if (context.filesUrl.Count == 0)
+                    if (context.attachmentPaths.Count == 0)
                     {
-                        context.filesUrl = null;
+                        context.attachmentPaths = null;
                     }
 
                     context.receiveEmail = context.sendMailWindow.ReceiveEmail;
                     // Only a positive return counts as sent; zero or below shows the failure
                     // message, and the error text is not shown.
-                    if (EmailHelper.ToSendEmail(context.subject, context.contents, context.filesUrl, context.owner._AppServer.AppSetting.MailName, context.owner._AppServer.AppSetting.MailPassword, context.owner._AppServer.AppSetting.MailSMTP, context.owner._AppServer.AppSetting.MailPort, context.owner._AppServer.AppSetting.MailSSL, context.receiveEmail, out _) > 0)
+                    if (EmailHelper.ToSendEmail(context.subject, context.contents, context.attachmentPaths, context.owner._AppServer.AppSetting.MailName, context.owner._AppServer.AppSetting.MailPassword, context.owner._AppServer.AppSetting.MailSMTP, context.owner._AppServer.AppSetting.MailPort, context.owner._AppServer.AppSetting.MailSSL, context.receiveEmail, out _) > 0)
                     {
                         context.owner.Dispatcher.BeginInvoke(new Action(context.ShowSent));
                     }

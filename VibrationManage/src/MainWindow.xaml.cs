@@ -36,7 +36,7 @@ namespace VibrationManage
         public string TimeFormat = "yyyy/MM/dd HH:mm:ss";
 
         //保存配置文件
-        public XmlSerializer ConfigTempXmlConvert = new XmlSerializer(typeof(DeviceConfig));
+        public XmlSerializer ConfigTemplateXmlSerializer = new XmlSerializer(typeof(DeviceConfig));
         public readonly string ConfigTempFilePath = AppServer.AppDataPath+"Config\\";  //配置文件保存路径
 
         #region 报告
@@ -59,7 +59,7 @@ namespace VibrationManage
 
         #region 当设备连接后 设备发送过来的配置数据也会保存到文件
 
-        public XmlSerializer PrivateXmlConvert = new XmlSerializer(typeof(Report));
+        public XmlSerializer ReportXmlSerializer = new XmlSerializer(typeof(Report));
         #endregion
 
         private System.Collections.Generic.List<AlarmSetting> TemperatureAlarmList;
@@ -70,7 +70,7 @@ namespace VibrationManage
         public DateTime LastStatusTime = DateTime.Now;
 
         public bool CheckUpdated = false;
-        public Report _LastDevcieInfo = null;//保存插拔设备前的设备
+        public Report _LastDeviceReport = null;//保存插拔设备前的设备
 
         private bool IsRestart;
 
@@ -347,17 +347,17 @@ namespace VibrationManage
                 // "8" or "10" with no fraction, so only the hour is set. A zero offset leaves no
                 // text, and like any other failure here, such as a current culture whose decimal
                 // separator is not '.', it drops to the catch and selects "UTC".
-                string TimeZone = System.TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).TotalHours.ToString("#.00").TrimEnd('0').TrimEnd('.');
+                string utcOffsetText = System.TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).TotalHours.ToString("#.00").TrimEnd('0').TrimEnd('.');
 
-                string[] TempTimeZoneArray = TimeZone.Split('.');
+                string[] offsetParts = utcOffsetText.Split('.');
 
-                if (TempTimeZoneArray.Length > 1)
+                if (offsetParts.Length > 1)
                 {
-                    _TimeZone = Convert.ToInt32(TempTimeZoneArray[0]);
+                    _TimeZone = Convert.ToInt32(offsetParts[0]);
                     // The fraction digits are padded to two places before scaling to minutes.
                     // Example: "75" from 5.75 becomes 75 * 0.6 = 45 minutes; "5" from 5.5 becomes
                     // "50", which gives 30.
-                    _TimeZone_Min = Convert.ToInt32(Convert.ToInt32(TempTimeZoneArray[1].PadRight(2, '0')) * 0.6);
+                    _TimeZone_Min = Convert.ToInt32(Convert.ToInt32(offsetParts[1].PadRight(2, '0')) * 0.6);
                     // The minutes take the hour's sign, as the time zone handlers give them: -3.5
                     // is -3 h -30 min.
                     if (_TimeZone < 0)
@@ -367,7 +367,7 @@ namespace VibrationManage
                 }
                 else
                 {
-                    _TimeZone = Convert.ToInt32(TempTimeZoneArray[0]);
+                    _TimeZone = Convert.ToInt32(offsetParts[0]);
                 }
 
                 // Positive offsets get a leading "+" so the text matches the time zone list

@@ -45,7 +45,7 @@ namespace VibrationManage
                 }
                 using (StreamReader sr = new StreamReader(path))
                 {
-                    DeviceConfig config = (DeviceConfig)ConfigTempXmlConvert.Deserialize(sr);
+                    DeviceConfig config = (DeviceConfig)ConfigTemplateXmlSerializer.Deserialize(sr);
                     sr.Close();
                     // The serializer appends the file's alarm bands to the one the constructor made.
                     config.TemperatureAlarmList.RemoveRange(0, new DeviceConfig().TemperatureAlarmList.Count);
@@ -123,7 +123,7 @@ namespace VibrationManage
                 using (StreamWriter sw = new StreamWriter(ConfigTempFilePath + _Device.DType.ToString() + "-" + _Device.FirmwareVersion.ToString() + "-" +
                                                           window.OutputName + ".config", false))
                 {
-                    ConfigTempXmlConvert.Serialize(sw, config);
+                    ConfigTemplateXmlSerializer.Serialize(sw, config);
                     sw.Close();
                 }
                 // The dropdown is rebuilt so the new template can be picked at once.

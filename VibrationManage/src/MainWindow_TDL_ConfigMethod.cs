@@ -23,23 +23,23 @@ namespace VibrationManage
 
         private void SetComboBoxMonth(ComboBox cbb)
         {
-            string[] year = new string[12];
+            string[] months = new string[12];
             for (int i = 0; i < 12; i++)
             {
-                year[i] = (i + 1).ToString().PadLeft(2, '0');
+                months[i] = (i + 1).ToString().PadLeft(2, '0');
             }
-            cbb.ItemsSource = year;
+            cbb.ItemsSource = months;
             cbb.SelectedIndex = 0;
         }
 
         private void SetComboBoxDay(ComboBox cbb)
         {
-            string[] year = new string[31];
+            string[] days = new string[31];
             for (int i = 0; i < 31; i++)
             {
-                year[i] = (i + 1).ToString().PadLeft(2, '0');
+                days[i] = (i + 1).ToString().PadLeft(2, '0');
             }
-            cbb.ItemsSource = year;
+            cbb.ItemsSource = days;
             cbb.SelectedIndex = 0;
         }
 
@@ -51,12 +51,12 @@ namespace VibrationManage
         {
             // There are max + 1 entries, "00" up to max. Values with more than two digits are not
             // cut.
-            string[] year = new string[max + 1];
+            string[] items = new string[max + 1];
             for (int i = 0; i <= max; i++)
             {
-                year[i] = i.ToString().PadLeft(2, '0');
+                items[i] = i.ToString().PadLeft(2, '0');
             }
-            cbb.ItemsSource = year;
+            cbb.ItemsSource = items;
             cbb.SelectedIndex = 0;
         }
 

@@ -54,16 +54,16 @@ namespace VibrationManage
                 {
                     return;
                 }
-                TempV tempAndV = new TempV();
-                tempAndV.FontStyle = FontStyles.Normal;
-                gdChartByV.Children.Clear();
-                gdChartByV.Children.Add(tempAndV);
-                TempV tempAndTemp = new TempV();
-                tempAndTemp.FontStyle = FontStyles.Normal;
+                TempV temperatureChart = new TempV();
+                temperatureChart.FontStyle = FontStyles.Normal;
                 gdChartByTemp.Children.Clear();
-                gdChartByTemp.Children.Add(tempAndTemp);
-                tempAndV.CreateChart(_AppServer, _Report, 1);
-                tempAndTemp.CreateChart(_AppServer, _Report, 2);
+                gdChartByTemp.Children.Add(temperatureChart);
+                TempV vibrationChart = new TempV();
+                vibrationChart.FontStyle = FontStyles.Normal;
+                gdChartByV.Children.Clear();
+                gdChartByV.Children.Add(vibrationChart);
+                temperatureChart.CreateChart(_AppServer, _Report, 1);
+                vibrationChart.CreateChart(_AppServer, _Report, 2);
             }
             catch (Exception ex)
             {
@@ -408,8 +408,8 @@ namespace VibrationManage
                     DID = a.DeviceID + "-" + a.SerialID,
                     DType = "SYBEZO-" + a.GetDeviceTypeName(),
                     Count = a.DataCount,
-                    HighLow = (a.V_Max != DeviceConfig.Temperature_None ? a.V_Max.ToString("F1") + "g" : "--g") + "\n" + a.GetStringTemperature(a.T_Max) + a.GetTemperatureUnit(),
-                    HighLow1 = (a.V_Min != DeviceConfig.Temperature_None ? a.V_Min.ToString("F1") + "g" : "--g") + "\n" + a.GetStringTemperature(a.T_Min) + a.GetTemperatureUnit(),
+                    Max = (a.V_Max != DeviceConfig.Temperature_None ? a.V_Max.ToString("F1") + "g" : "--g") + "\n" + a.GetStringTemperature(a.T_Max) + a.GetTemperatureUnit(),
+                    Min = (a.V_Min != DeviceConfig.Temperature_None ? a.V_Min.ToString("F1") + "g" : "--g") + "\n" + a.GetStringTemperature(a.T_Min) + a.GetTemperatureUnit(),
                     BT = _AppServer.GetDateTime(a.BeginTime),
                     ET = _AppServer.GetDateTime(a.EndTime),
                     Status = a.Status == ReportStatus.Alarm ? Properties.Resources.l_087 : Properties.Resources.l_179,

@@ -25,12 +25,12 @@ namespace VibrationManage
             _ShowUnit = showUnit;
 
             //图形            
-            VibrationManage.WpfControls.Chart.MultTempV TempV = new VibrationManage.WpfControls.Chart.MultTempV();
-            TempV.FontStyle = FontStyles.Normal;
+            VibrationManage.WpfControls.Chart.MultTempV chart = new VibrationManage.WpfControls.Chart.MultTempV();
+            chart.FontStyle = FontStyles.Normal;
             gdChart.Children.Clear();
-            gdChart.Children.Add(TempV);
+            gdChart.Children.Add(chart);
 
-            TempV.CreateChart(_AppServer, _Reports, _ShowUnit);
+            chart.CreateChart(_AppServer, _Reports, _ShowUnit);
         }
     }
 }

@@ -20,26 +20,26 @@ namespace Tests
             AppServer._ReportDbService.Create(MakeReport("A0001", day, 5, 5, 5));
             AppServer._ReportDbService.Create(MakeReport("A0001", day.AddDays(1), 5, 9, 9, 9, 9, 9, 9, 9, 9, 9, 9, 9));
             AppServer._ReportDbService.Create(MakeReport("B0002", day.AddDays(2), 1, 1));
-            long all0 = DateTimeUtil.GetTimestamp(day.AddDays(-1)), all1 = DateTimeUtil.GetTimestamp(day.AddDays(5));
+            long beginTime = DateTimeUtil.GetTimestamp(day.AddDays(-1)), endTime = DateTimeUtil.GetTimestamp(day.AddDays(5));
 
-            var reports = server.GetReports(1, 14, all0, all1, "", out int total);
+            var reports = server.GetReports(1, 14, beginTime, endTime, "", out int total);
             Assert.Equal(3, total);
             Assert.Equal(new[] { 3, 12, 2 }, reports.OrderBy(a => a.BeginTime).Select(a => a.DataCount));
 
-            server.GetReports(1, 14, all0, all1, " DeviceID = 'A0001'", out total);
+            server.GetReports(1, 14, beginTime, endTime, " DeviceID = 'A0001'", out total);
             Assert.Equal(2, total);
-            var alarms = server.GetReports(1, 14, all0, all1, " DeviceID = 'A0001' and Status = 1", out total);
+            var alarms = server.GetReports(1, 14, beginTime, endTime, " DeviceID = 'A0001' and Status = 1", out total);
             Assert.Equal(12, Assert.Single(alarms).DataCount);
 
-            var page2 = server.GetReports(2, 2, all0, all1, "", out total);
+            var page2 = server.GetReports(2, 2, beginTime, endTime, "", out total);
             Assert.Equal(3, total);
             Assert.Single(page2);
 
-            server.GetReports(1, 14, all0, DateTimeUtil.GetTimestamp(day.AddHours(12)), "", out total);
+            server.GetReports(1, 14, beginTime, DateTimeUtil.GetTimestamp(day.AddHours(12)), "", out total);
             Assert.Equal(1, total);
 
             Assert.Equal(2, server.DelReports(reports.Where(a => a.DeviceID == "A0001").Select(a => a.ID).ToArray()));
-            Assert.Equal("B0002", Assert.Single(server.GetReports(1, 14, all0, all1, "", out total)).DeviceID);
+            Assert.Equal("B0002", Assert.Single(server.GetReports(1, 14, beginTime, endTime, "", out total)).DeviceID);
             int deleted = reports.First(a => a.DeviceID == "A0001").ID;
             Assert.Null(server.GetReport(deleted));
             Assert.Null(AppServer._ReportDbService.AddData(deleted, MakeReport("A0001", day, 7).Datas, null));

@@ -307,17 +307,17 @@ namespace VibrationManage.WpfControls.Chart
             }
             if (!double.IsNaN(maxtemp) && !double.IsNaN(mintemp))
             {
-                var bigpos = Math.Abs(maxtemp - mintemp);
+                var span = Math.Abs(maxtemp - mintemp);
                 // When the range is zero, as with a single reading and no limits, no manual range
                 // is set. Setting one would collapse the axis to a single value.
-                if (bigpos > 0)
+                if (span > 0)
                 {
                     // 10% of the span is added as padding on each side. For example, with min 2
                     // and max 8 the span is 6, so the axis runs from 1.4 to 8.6.
-                    tempaxis.Minimum = (float)mintemp - (float)(bigpos * 0.1);
-                    tempaxis.Maximum = (float)maxtemp + (float)(bigpos * 0.1);
-                    markaxis.Minimum = (float)mintemp - (float)(bigpos * 0.1);
-                    markaxis.Maximum = (float)maxtemp + (float)(bigpos * 0.1);
+                    tempaxis.Minimum = (float)mintemp - (float)(span * 0.1);
+                    tempaxis.Maximum = (float)maxtemp + (float)(span * 0.1);
+                    markaxis.Minimum = (float)mintemp - (float)(span * 0.1);
+                    markaxis.Maximum = (float)maxtemp + (float)(span * 0.1);
                 }
             }
 
@@ -381,15 +381,15 @@ namespace VibrationManage.WpfControls.Chart
                 var list = _Report.AccelerationTriggerEventDatas;
                 if (list.Count > 0)
                 {
-                    List<DataPoint> dTemp = new List<DataPoint>();
+                    List<DataPoint> dV = new List<DataPoint>();
                     for (int i = 0; i < list.Count; i++)
                     {
                         var data = list[i];
                         // A -1000 vibration is plotted as NaN, which OxyPlot draws as a gap in the
                         // line.
-                        dTemp.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Vibration != DeviceConfig.Temperature_None ? data.Vibration : double.NaN));
+                        dV.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Vibration != DeviceConfig.Temperature_None ? data.Vibration : double.NaN));
                     }
-                    vSeries.ItemsSource = dTemp;
+                    vSeries.ItemsSource = dV;
 
                 }
 
@@ -399,17 +399,17 @@ namespace VibrationManage.WpfControls.Chart
                 var list = _Report.Datas;
                 if (list.Count > 0)
                 {
-                    List<DataPoint> dTemp = new List<DataPoint>();
+                    List<DataPoint> dV = new List<DataPoint>();
                     for (int i = 0; i < list.Count; i++)
                     {
                         var data = list[i];
-                        dTemp.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Vibration != DeviceConfig.Temperature_None ? data.Vibration : double.NaN));
+                        dV.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Vibration != DeviceConfig.Temperature_None ? data.Vibration : double.NaN));
                         if (data.DataTypeID == DataType.Mark || data.DataTypeID == DataType.MarkAlarm)
                         {
                             markList.Add(DateTimeUtil.GetDateTime(data.CreateTime));
                         }
                     }
-                    vSeries.ItemsSource = dTemp;
+                    vSeries.ItemsSource = dV;
                 }
 
             }
@@ -563,13 +563,13 @@ namespace VibrationManage.WpfControls.Chart
             }
             if (!double.IsNaN(maxv) && !double.IsNaN(minv))
             {
-                var bigpos = Math.Abs(maxv - minv);
-                if (bigpos > 0)
+                var span = Math.Abs(maxv - minv);
+                if (span > 0)
                 {
-                    vaxis.Minimum = (float)minv - (float)(bigpos * 0.1);
-                    vaxis.Maximum = (float)maxv + (float)(bigpos * 0.1);
-                    markaxis.Minimum = (float)minv - (float)(bigpos * 0.1);
-                    markaxis.Maximum = (float)maxv + (float)(bigpos * 0.1);
+                    vaxis.Minimum = (float)minv - (float)(span * 0.1);
+                    vaxis.Maximum = (float)maxv + (float)(span * 0.1);
+                    markaxis.Minimum = (float)minv - (float)(span * 0.1);
+                    markaxis.Maximum = (float)maxv + (float)(span * 0.1);
                 }
             }
 
@@ -849,13 +849,13 @@ namespace VibrationManage.WpfControls.Chart
             }
             if (!double.IsNaN(maxtemp) && !double.IsNaN(mintemp))
             {
-                var bigpos = Math.Abs(maxtemp - mintemp);
-                if (bigpos > 0)
+                var span = Math.Abs(maxtemp - mintemp);
+                if (span > 0)
                 {
-                    tempaxis.Minimum = (float)mintemp - (float)(bigpos * 0.1);
-                    tempaxis.Maximum = (float)maxtemp + (float)(bigpos * 0.1);
-                    markaxis.Minimum = (float)mintemp - (float)(bigpos * 0.1);
-                    markaxis.Maximum = (float)maxtemp + (float)(bigpos * 0.1);
+                    tempaxis.Minimum = (float)mintemp - (float)(span * 0.1);
+                    tempaxis.Maximum = (float)maxtemp + (float)(span * 0.1);
+                    markaxis.Minimum = (float)mintemp - (float)(span * 0.1);
+                    markaxis.Maximum = (float)maxtemp + (float)(span * 0.1);
                 }
             }
             // In this chart the vibration axis always spans 0 to 28 g, whatever the readings or
