@@ -103,7 +103,7 @@ namespace VibrationManage
             }
         }
         /// <summary>
-        /// Receives the identity of the connected logger. A null device or an Undefined type stops
+        /// Receives the identity of the connected logger. A null device or an Unknown type stops
         /// the chain here and hides the loading indicator; config is never requested.
         /// </summary>
         private void OnDeviceInfoReceived(Device device)

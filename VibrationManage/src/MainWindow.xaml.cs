@@ -167,7 +167,7 @@ namespace VibrationManage
 
                  this.Dispatcher.BeginInvoke(new Action(() =>
                  {
-                     // A null or Error device ends the chain here, and configuration and report
+                     // A null or Unknown device ends the chain here, and configuration and report
                      // are not requested.
                      if (device == null || device.DType == DeviceType.Unknown)
                      {
@@ -504,7 +504,7 @@ namespace VibrationManage
                         if (_AppServer.IsConnected)
                          {
                              // The device name is shown only when a report has been read and its
-                             // type is not Error; otherwise the status line keeps its last text.
+                             // type is not Unknown; otherwise the status line keeps its last text.
                              if (_AppServer._Report != null && _AppServer._Report.DType != DeviceType.Unknown)
                              {
                                  SetStatus(_AppServer._Report.GetDeviceTypeName() + " " + Properties.Resources.l_136);

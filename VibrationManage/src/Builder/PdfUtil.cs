@@ -1290,7 +1290,7 @@ namespace VibrationManage.Builder
             }
             catch (Exception ex)
             {
-                LogHelper.WriteLog(LogFile.Error, "PdfUtil DrawingEndorsement => " + ex.StackTrace + ex.Message);
+                LogHelper.WriteLog(LogFile.Error, "PdfUtil DrawingSystemLog => " + ex.StackTrace + ex.Message);
             }
         }
 

@@ -179,7 +179,7 @@ namespace VibrationManage.Database
             }
             catch (Exception ex)
             {
-                LogHelper.WriteLog(LogFile.Error, GetType().ToString() + " Create ex:" + ex.StackTrace + ex.Message);
+                LogHelper.WriteLog(LogFile.Error, GetType().ToString() + " AddData ex:" + ex.StackTrace + ex.Message);
                 tableName = null;
             }
 

@@ -495,7 +495,7 @@ namespace VibrationManage.Model
         /// </summary>
         private void HandleData_KeepAlarm()
         {
-            // Slot layout: 0 = H1, 1 = H2, 2 = L1, 3 = L2. Slots are filled as slot = index_H - 1
+            // Slot layout: 0 = H2, 1 = H1, 2 = L1, 3 = L2. Slots are filled as slot = index_H - 1
             // or index_L - 1.
             TempAlarmInfo = new string[4][];
             VAlarmInfo = new string[4][];
@@ -504,8 +504,8 @@ namespace VibrationManage.Model
             {
                 if (TemperatureAlarmList.Count > 0)
                 {
-                    // The first entry fills slots 0 (high) and 2 (low). The second entry fills
-                    // slots 1 (high) and 3 (low). Entries after the second are ignored.
+                    // The first entry fills slots 1 (high) and 2 (low). The second entry fills
+                    // slots 0 (high) and 3 (low). Entries after the second are ignored.
                     HandleData_KeepAlarm_Temperature(TemperatureAlarmList[0], 1, 2, 3);
                 }
 
