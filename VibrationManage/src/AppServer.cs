@@ -109,7 +109,7 @@ namespace VibrationManage
                 }
 
                 //查找设备
-                IsFindDevice();
+                FindDevice();
             }
             catch (Exception)
             {
@@ -156,7 +156,7 @@ namespace VibrationManage
                     }
                     LastIn = DateTime.Now;
 
-                    IsFindDevice();
+                    FindDevice();
                 }
                 else if (e.NewEvent.ClassPath.ClassName == "__InstanceDeletionEvent")
                 {
@@ -174,7 +174,7 @@ namespace VibrationManage
         /// <summary>
         /// 查找设备
         /// </summary>
-        private void IsFindDevice()
+        private void FindDevice()
         {
             if (IsConnected)
             {
